@@ -1,0 +1,39 @@
+using System;
+using System.Threading.Tasks;
+using Utilizr.IPC;
+
+namespace Engine.Win.ipc.VPN
+{
+    public class VpnServiceCallbacks : IVpnServiceCallbacks
+    {
+        private static VpnServiceCallbacks _instance;
+
+        public static VpnServiceCallbacks Instance
+        {
+            get
+            {
+                if (_instance == null)
+                {
+                    _instance = new VpnServiceCallbacks();
+                }
+
+                return _instance;
+            }
+        }
+
+        public event EventHandler Disconnected;
+
+        public async Task RaiseDisconnectEvent()
+        {
+            Disconnected?.Invoke(this, new EventArgs());
+        }
+
+        public async Task Hello()
+        {
+        }
+
+        private VpnServiceCallbacks()
+        {
+        }
+    }
+}
