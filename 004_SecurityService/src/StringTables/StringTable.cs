@@ -1,0 +1,116 @@
+namespace StringTables
+{
+    /// <summary>
+    /// Stand-in for a table of hidden strings: the real values are not known here and are not
+    /// decoded, so every member returns its own name.
+    /// </summary>
+    public static class StringTable
+    {
+        public static string StringEntry1() => nameof(StringEntry1);
+        public static string StringEntry2() => nameof(StringEntry2);
+        public static string StringEntry3() => nameof(StringEntry3);
+        public static string StringEntry4() => nameof(StringEntry4);
+        public static string StringEntry5() => nameof(StringEntry5);
+        public static string StringEntry6() => nameof(StringEntry6);
+        public static string StringEntry7() => nameof(StringEntry7);
+        public static string StringEntry8() => nameof(StringEntry8);
+        public static string StringEntry9() => nameof(StringEntry9);
+        public static string StringEntry10() => nameof(StringEntry10);
+        public static string StringEntry11() => nameof(StringEntry11);
+        public static string StringEntry12() => nameof(StringEntry12);
+        public static string StringEntry13() => nameof(StringEntry13);
+        public static string StringEntry14() => nameof(StringEntry14);
+        public static string StringEntry15() => nameof(StringEntry15);
+        public static string StringEntry16() => nameof(StringEntry16);
+        public static string StringEntry17() => nameof(StringEntry17);
+        public static string StringEntry18() => nameof(StringEntry18);
+        public static string StringEntry19() => nameof(StringEntry19);
+        public static string StringEntry20() => nameof(StringEntry20);
+        public static string StringEntry21() => nameof(StringEntry21);
+        public static string StringEntry22() => nameof(StringEntry22);
+        public static string StringEntry23() => nameof(StringEntry23);
+        public static string StringEntry24() => nameof(StringEntry24);
+        public static string StringEntry25() => nameof(StringEntry25);
+        public static string StringEntry26() => nameof(StringEntry26);
+        public static string StringEntry27() => nameof(StringEntry27);
+        public static string StringEntry28() => nameof(StringEntry28);
+        public static string StringEntry29() => nameof(StringEntry29);
+        public static string StringEntry30() => nameof(StringEntry30);
+        public static string StringEntry31() => nameof(StringEntry31);
+        public static string StringEntry32() => nameof(StringEntry32);
+        public static string StringEntry33() => nameof(StringEntry33);
+        public static string StringEntry34() => nameof(StringEntry34);
+        public static string StringEntry35() => nameof(StringEntry35);
+        public static string StringEntry36() => nameof(StringEntry36);
+        public static string StringEntry37() => nameof(StringEntry37);
+        public static string StringEntry38() => nameof(StringEntry38);
+        public static string StringEntry39() => nameof(StringEntry39);
+        public static string StringEntry40() => nameof(StringEntry40);
+        public static string StringEntry41() => nameof(StringEntry41);
+        public static string StringEntry42() => nameof(StringEntry42);
+        public static string StringEntry43() => nameof(StringEntry43);
+        public static string StringEntry44() => nameof(StringEntry44);
+        public static string StringEntry45() => nameof(StringEntry45);
+        public static string StringEntry46() => nameof(StringEntry46);
+        public static string StringEntry47() => nameof(StringEntry47);
+        public static string StringEntry48() => nameof(StringEntry48);
+        public static string StringEntry49() => nameof(StringEntry49);
+        public static string StringEntry50() => nameof(StringEntry50);
+        public static string StringEntry51() => nameof(StringEntry51);
+        public static string StringEntry52() => nameof(StringEntry52);
+        public static string StringEntry53() => nameof(StringEntry53);
+        public static string StringEntry54() => nameof(StringEntry54);
+        public static string StringEntry55() => nameof(StringEntry55);
+        public static string StringEntry56() => nameof(StringEntry56);
+        public static string StringEntry57() => nameof(StringEntry57);
+        public static string StringEntry58() => nameof(StringEntry58);
+        public static string StringEntry59() => nameof(StringEntry59);
+        public static string StringEntry60() => nameof(StringEntry60);
+        public static string StringEntry61() => nameof(StringEntry61);
+        public static string StringEntry62() => nameof(StringEntry62);
+        public static string StringEntry63() => nameof(StringEntry63);
+        public static string StringEntry64() => nameof(StringEntry64);
+        public static string StringEntry65() => nameof(StringEntry65);
+        public static string StringEntry66() => nameof(StringEntry66);
+        public static string StringEntry67() => nameof(StringEntry67);
+        public static string StringEntry68() => nameof(StringEntry68);
+        public static string StringEntry69() => nameof(StringEntry69);
+        public static string StringEntry70() => nameof(StringEntry70);
+        public static string StringEntry71() => nameof(StringEntry71);
+        public static string StringEntry72() => nameof(StringEntry72);
+        public static string StringEntry73() => nameof(StringEntry73);
+        public static string StringEntry74() => nameof(StringEntry74);
+        public static string StringEntry75() => nameof(StringEntry75);
+        public static string StringEntry76() => nameof(StringEntry76);
+        public static string StringEntry77() => nameof(StringEntry77);
+        public static string StringEntry78() => nameof(StringEntry78);
+        public static string StringEntry79() => nameof(StringEntry79);
+        public static string StringEntry80() => nameof(StringEntry80);
+        public static string StringEntry81() => nameof(StringEntry81);
+        public static string StringEntry82() => nameof(StringEntry82);
+        public static string StringEntry83() => nameof(StringEntry83);
+        public static string StringEntry84() => nameof(StringEntry84);
+        public static string StringEntry85() => nameof(StringEntry85);
+        public static string StringEntry86() => nameof(StringEntry86);
+        public static string StringEntry87() => nameof(StringEntry87);
+        public static string StringEntry88() => nameof(StringEntry88);
+        public static string StringEntry89() => nameof(StringEntry89);
+        public static string StringEntry90() => nameof(StringEntry90);
+        public static string StringEntry91() => nameof(StringEntry91);
+        public static string StringEntry92() => nameof(StringEntry92);
+        public static string StringEntry93() => nameof(StringEntry93);
+        public static string StringEntry94() => nameof(StringEntry94);
+        public static string StringEntry95() => nameof(StringEntry95);
+        public static string StringEntry96() => nameof(StringEntry96);
+        public static string StringEntry97() => nameof(StringEntry97);
+        public static string StringEntry98() => nameof(StringEntry98);
+        public static string StringEntry126() => nameof(StringEntry126);
+        public static string StringEntry127() => nameof(StringEntry127);
+        public static string StringEntry128() => nameof(StringEntry128);
+        public static string StringEntry129() => nameof(StringEntry129);
+        public static string StringEntry130() => nameof(StringEntry130);
+        public static string StringEntry131() => nameof(StringEntry131);
+        public static string StringEntry132() => nameof(StringEntry132);
+        public static string StringEntry133() => nameof(StringEntry133);
+    }
+}

@@ -1,0 +1,61 @@
+namespace CyleRia
+{
+    /// <summary>
+    /// Where in the app a website link was opened from. The name is written into the link's
+    /// query, so members are spelled as the site expects them. UNKNOWN is 0, the default: a link
+    /// with it gets no origin parameters.
+    /// </summary>
+    public enum SS_URL_ORIGIN
+    {
+        UNKNOWN = 0,
+        NA,
+        NULL,
+        ADD_DEVICE,
+        WD_DASH_ACTIVE,
+        BM_DASH_ACTIVE,
+        FS_REFINE_FREE_WIPE_BTN,
+        VPN_CONNECT_BTN_DASH,
+        VPN_CONNECT_BTN_AUTO,
+        VPN_CONNECT_BTN_TASKBAR,
+        AB_TOTALADBLOCK_DASH,
+        AB_TOTALADBLOCK_SETTINGS,
+        AB_TOTALADBLOCK_FILTER,
+        PV_DONE_DASH,
+        PV_STATUS_REFRESH_DASH,
+        PV_SETTINGS,
+        ID_PROTECT_ADD_BTN,
+        ID_PROTECT_OK_BTN,
+        ID_PROTECT_SETTINGS,
+        GUI_ADBLOCK_INSTALL,
+        GUI_PREMIUM_FEATURE_UPGRADE_LIGHTBOX,
+        GUI_ADBLOCK_EXPIRED_UPSELL,
+        STP_ADBLOCKADDON_APP_PAGE_IAP_BOUGHT_V3,
+        STP_ADBLOCKADDON_APP_PAGE_IAP_FAILED_V3,
+        STP_ADBLOCKADDON_APP_PAGE_IAP_STILL_PROCESSING_V3,
+        AddonUpgrade_FromIdentityProtectionView_Bought,
+        AddonUpgrade_FromIdentityProtectionView_Failed,
+        AddonUpgrade_FromIdentityProtectionView_StillProcessing,
+        LoginAndRenewCurrentSubscription_IdentityProtectionView,
+        UpgradeNow_PremiumFeatureUpgradeLightBox_IdentityProtection,
+        IdentityProtection_InAppPurchaseOrderProcessing_Lightbox,
+        IAP_BOUGHT,
+        IAP_FAILED,
+        IAP_STILL_IN_PROCESSING,
+        PaywallPlusPwd,
+        ExpiredTrialPlusPwd,
+        ORDER_PENDING,
+        DUPLICATE_AFTER_CLEAN_NAG_FREE,
+        DUPLICATE_AFTER_CLEAN_NAG_TRIAL,
+        DUPLICATE_PAYWALL_FREE,
+        DUPLICATE_AFTER_CLEAN_CTA_FREE,
+        DUPLICATE_AFTER_CLEAN_CTA_TRIAL,
+        UpgradePaywallRestrictionStartupManager,
+        UpgradeNagFreeTrialSmartScanResultsStartupManager,
+        UpgradeNagFreeUserSmartScanResultsStartupManager,
+        UpgradeNagFreeTrialSmartScanResultsStartupManagerUpgradeButton,
+        UpgradeNagFreeUserSmartScanResultsStartupManagerUpgradeButton,
+        AT_Eval_Notif,
+        PT_Eval_Notif,
+        AS_Eval_Notif,
+    }
+}

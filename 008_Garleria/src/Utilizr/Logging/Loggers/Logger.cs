@@ -1,0 +1,17 @@
+namespace Utilizr.Logging.Loggers
+{
+    /// <summary>
+    /// A logger that writes under one fixed category.
+    /// </summary>
+    public class Logger
+    {
+        private readonly string _name;
+
+        public Logger(string name)
+        {
+            _name = name;
+        }
+
+        public void Info(string message) => Log.Write(LoggingLevel.Info, _name, message);
+    }
+}

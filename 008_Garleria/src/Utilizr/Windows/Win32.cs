@@ -1,0 +1,154 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Security.Principal;
+using FILETIME = System.Runtime.InteropServices.ComTypes.FILETIME;
+
+namespace Utilizr.Windows
+{
+    /// <summary>
+    /// Calls into kernel32 and advapi32: file moves, find-file data, process resume and ownership.
+    /// </summary>
+    public static class Win32
+    {
+        private static readonly IntPtr INVALID_HANDLE_VALUE = new IntPtr(-1);
+
+        private const uint THREAD_SUSPEND_RESUME = 0x0002;
+        private const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000;
+        private const uint TOKEN_QUERY = 0x0008;
+
+        /// <summary>
+        /// The data FindFirstFileW gives for one file.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        public struct WIN32_FIND_DATAW
+        {
+            public FileAttributes dwFileAttributes;
+            public FILETIME ftCreationTime;
+            public FILETIME ftLastAccessTime;
+            public FILETIME ftLastWriteTime;
+            public uint nFileSizeHigh;
+            public uint nFileSizeLow;
+            public uint dwReserved0;
+            public uint dwReserved1;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+            public string cFileName;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]
+            public string cAlternateFileName;
+
+            /// <summary>
+            /// The file size in bytes.
+            /// </summary>
+            public long GetSize()
+            {
+                return ((long)nFileSizeHigh << 32) | nFileSizeLow;
+            }
+
+            /// <summary>
+            /// The extension of the file name, with its dot (".dmp"), or empty.
+            /// </summary>
+            public string GetExtension()
+            {
+                return Path.GetExtension(cFileName ?? string.Empty);
+            }
+        }
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern bool MoveFileExW(string lpExistingFileName, string lpNewFileName, MoveFileFlags dwFlags);
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern IntPtr FindFirstFileW(string lpFileName, out WIN32_FIND_DATAW lpFindFileData);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool FindClose(IntPtr hFindFile);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern IntPtr OpenThread(uint dwDesiredAccess, bool bInheritHandle, uint dwThreadId);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern int ResumeThread(IntPtr hThread);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern IntPtr OpenProcess(uint dwDesiredAccess, bool bInheritHandle, int dwProcessId);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool OpenProcessToken(IntPtr processHandle, uint desiredAccess, out IntPtr tokenHandle);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr hObject);
+
+        /// <summary>
+        /// Resumes every thread of the process once.
+        /// </summary>
+        public static void ResumeProcess(Process process)
+        {
+            foreach (ProcessThread thread in process.Threads)
+            {
+                IntPtr handle = OpenThread(THREAD_SUSPEND_RESUME, false, (uint)thread.Id);
+                if (handle == IntPtr.Zero)
+                    continue;
+
+                ResumeThread(handle);
+                CloseHandle(handle);
+            }
+        }
+
+        /// <summary>
+        /// True when the process runs under the account with this SID; false when it does not, or
+        /// its token cannot be read.
+        /// </summary>
+        public static bool ProcessOwnedByUser(int pid, string userSid)
+        {
+            IntPtr process = OpenProcess(PROCESS_QUERY_LIMITED_INFORMATION, false, pid);
+            if (process == IntPtr.Zero)
+                return false;
+
+            try
+            {
+                if (!OpenProcessToken(process, TOKEN_QUERY, out IntPtr token))
+                    return false;
+
+                try
+                {
+                    using (var identity = new WindowsIdentity(token))
+                    {
+                        return string.Equals(identity.User?.Value, userSid, StringComparison.OrdinalIgnoreCase);
+                    }
+                }
+                finally
+                {
+                    CloseHandle(token);
+                }
+            }
+            finally
+            {
+                CloseHandle(process);
+            }
+        }
+
+        /// <summary>
+        /// Reads the find-file data of the path; the handle must go back through OpenPathFinished.
+        /// Throws a Win32Exception when the path cannot be found or read.
+        /// </summary>
+        public static WIN32_FIND_DATAW OpenPath(this string path, out IntPtr handle)
+        {
+            handle = FindFirstFileW(path, out WIN32_FIND_DATAW data);
+            if (handle == INVALID_HANDLE_VALUE)
+                throw new Win32Exception(Marshal.GetLastWin32Error(), path);
+
+            return data;
+        }
+
+        /// <summary>
+        /// Closes a handle from OpenPath; an invalid handle (-1, as when OpenPath failed) is left
+        /// alone.
+        /// </summary>
+        public static void OpenPathFinished(this string path, IntPtr handle)
+        {
+            if (handle != INVALID_HANDLE_VALUE && handle != IntPtr.Zero)
+                FindClose(handle);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.IO;
+using Utilizr.Info;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// Points the program's data folders at a folder of the tests, emptied when a run starts.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        static TestEnvironment()
+        {
+            AppInfo.AppName = "SecurityTests";
+            if (Directory.Exists(AppInfo.DirectoryRootPath))
+                Directory.Delete(AppInfo.DirectoryRootPath, true);
+        }
+
+        public static void Use()
+        {
+        }
+    }
+}
