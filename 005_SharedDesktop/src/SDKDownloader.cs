@@ -59,7 +59,16 @@ namespace SharedDesktop
             InstallingSDK,
             ApplyingDefinitionsUpdate,
             DownloadingUpdates,
-            ExtractUpdates
+            ExtractUpdates,
+            Downloading,
+            DownloadingUpdate,
+            InstallingDefinitionsUpdate,
+            ExtractingDefinitions,
+            InstallingAv,
+            InitialisingAv,
+            InstalledAv,
+            Completed,
+            ExtractionFailed
         }
 
         #region Variables
@@ -124,6 +133,8 @@ namespace SharedDesktop
                         ReportProgress(0, status);
                         Log.Info(LogCat, $"Download failed, {status}");
                     }
+                    else if (ex is ZipExtractFailedException)
+                        ReportProgress(0, SDKStatus.ExtractionFailed);
 
                     Utilizr.Async.Sleeper.Sleep(2000);
 
@@ -163,6 +174,7 @@ namespace SharedDesktop
                 foreach (var filePath in Directory.GetFiles(savapiDir, "*", SearchOption.AllDirectories))
                 {
                     string path = filePath.Remove(0, savapiDir.Length)
+                                        .Replace(Path.DirectorySeparatorChar, '\\')
                                         .Trim('\\')
                                         .ToLowerInvariant();
 

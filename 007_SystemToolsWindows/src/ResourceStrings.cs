@@ -13,6 +13,7 @@ namespace SystemToolsWindows
         public static string aR() => nameof(aR);
         public static string ar() => nameof(ar);
         public static string aS() => nameof(aS);
+        public static string @as() => nameof(@as);
         public static string aT() => nameof(aT);
         public static string at() => nameof(at);
         public static string aU() => nameof(aU);

@@ -36,6 +36,8 @@ namespace Security.Tests.Base
             var translatable = L._i("%2$s of %1$s", () => L.args("all", "some"));
             var plural = L._ip("%d file", "%d files", () => 1, () => L.args(1));
 
+            L.SetLanguage("en");
+
             Assert.True(changed);
             Assert.Equal("Scanned 3 files", text);
             Assert.Equal("some of all", translatable.Translation);

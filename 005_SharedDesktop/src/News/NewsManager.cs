@@ -108,8 +108,23 @@ namespace SharedDesktop.News
 			this.OnShowNewsAlert(item, forceNextToShow);
 		}
 
+		/// <summary>
+		/// Replaces the cached articles with the blog's feed. A failed fetch is logged and leaves
+		/// the cache and its fetch time as they were, so the next tick tries again.
+		/// </summary>
 		private void FetchNews()
 		{
+			try
+			{
+				var items = _blogApiClient.GetFeed();
+				NewsCache.Instance.SetNewsItems(items);
+				NewsCache.Instance.LastNewsFetchTimestamp = DateTime.UtcNow.ToUnixTimestamp(DateTimeKind.Utc);
+				NewsCache.SaveInstance();
+			}
+			catch(Exception e)
+			{
+				Log.Exception("News Manager", e, "Fetching news");
+			}
 		}
 
 		protected virtual void OnShowNewsAlert(BlogFeedItem item, bool force = false)

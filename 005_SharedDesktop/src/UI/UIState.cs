@@ -264,7 +264,7 @@ namespace SharedDesktop.UI
 			    // The banner shows only for free-scan trial accounts that have not reverted, and
 			    // only once three hours have passed since LoginTimestamp; a LoginTimestamp of 1000
 			    // shows it from 1000 + 10800 seconds onward.
-			    if (Account.Instance.IsFreeScanTrial && !TrialRevertedOnce)
+			    if (CyleRia.User.Account.Instance.IsFreeScanTrial && !TrialRevertedOnce)
 			    {
 					return LoginTimestamp.ToDateTime(DateTimeKind.Utc).AddHours(3) < DateTime.UtcNow;
 			    }

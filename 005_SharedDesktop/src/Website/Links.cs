@@ -1,6 +1,7 @@
 using System;
 using Branding.Desktop;
 using System.Diagnostics;
+using System.Linq;
 using CyleRia;
 using CyleRia.Api;
 using CyleRia.Api.Requests;

@@ -23,7 +23,10 @@ namespace SharedDesktop.Notifications.EventArgs
 		public enum ActivationType
 		{
 			NowPaid,
-			NowTrialViaAutoEnroll
+			NowTrialViaAutoEnroll,
+			// The names the tray view reads.
+			FullVersion = NowPaid,
+			KeepTrying = NowTrialViaAutoEnroll
 		}
 	}
 }

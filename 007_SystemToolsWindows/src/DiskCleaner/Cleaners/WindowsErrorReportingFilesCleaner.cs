@@ -252,7 +252,7 @@ namespace SystemToolsWindows.DiskCleaner.Cleaners
         /// </summary>
         private void StartWorkerDumps(int index)
         {
-            while (!StopWork && GetIsAllWorkersStateFinished())
+            while (!StopWork && !GetIsAllWorkersStateFinished())
             {
                 string directory, file;
 
@@ -381,7 +381,7 @@ namespace SystemToolsWindows.DiskCleaner.Cleaners
         /// </summary>
         private void StartWorkerReports(int index)
         {
-            while (!StopWork && GetIsAllWorkersStateFinished())
+            while (!StopWork && !GetIsAllWorkersStateFinished())
             {
                 string directory, file;
 

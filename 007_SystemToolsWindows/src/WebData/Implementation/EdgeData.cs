@@ -41,20 +41,20 @@ namespace SystemToolsWindows.WebData.Implementation
 
         public override void ClearHistory()
         {
-            DeleteFilesWithSearchPattern(Path.Combine(GetEdgeUserDataLocalPath(), "DefaultWrapper"), "%History%", false);
+            DeleteFilesWithSearchPattern(Path.Combine(GetEdgeUserDataLocalPath(), "DefaultWrapper"), "*History*", false);
         }
 
         public override bool IsInstalled()
         {
             string processFileName = Path.Combine(@"Microsoft\Edge\Application", "msedge.exe");
 
-            if (Directory.Exists(Path.Combine(KnownFolders.GetProgramFiles(), processFileName)))
+            if (File.Exists(Path.Combine(KnownFolders.GetProgramFiles(), processFileName)))
                 return true;
 
             if (!Platform.Is64BitOS)
                 return false;
 
-            return Directory.Exists(Path.Combine(KnownFolders.GetProgramFilesx86(), processFileName));
+            return File.Exists(Path.Combine(KnownFolders.GetProgramFilesx86(), processFileName));
         }
 
         public override void TryGetCookies()
@@ -67,7 +67,7 @@ namespace SystemToolsWindows.WebData.Implementation
         {
             string sql = cookie.GenerateRemoveSql("cookies", "host_key", "name", "path");
 
-            int rowsAffected = ExecuteNonQuerySqlite3(CookieSQLiteFile, sql);
+            int rowsAffected = ExecuteNonQuerySqlite3(CookieSQLiteFile, sql, cookie.SqlParameters());
             // The in-memory collection is changed only when the database actually lost a row, so
             // the two stay consistent when nothing matched.
             if (rowsAffected != 0)

@@ -132,7 +132,7 @@ namespace SystemToolsWindows.WebData.Implementation
         {
             string sql = cookie.GenerateRemoveSql("moz_cookies", "baseDomain", "name", "path");
 
-            int rowsAffected = ExecuteNonQuerySqlite3(CookieSQLiteFile, sql);
+            int rowsAffected = ExecuteNonQuerySqlite3(CookieSQLiteFile, sql, cookie.SqlParameters());
             // The cached cookie is dropped only after the database reports at least one deleted
             // row.
             if (rowsAffected != 0)
@@ -147,6 +147,37 @@ namespace SystemToolsWindows.WebData.Implementation
         {
             var json = JObject.Parse(File.ReadAllText(PathHelper.Combine(GetFirefoxUserDataRoamingPath(), "extensions.json")));
             return json["addons"] as JArray;
+        }
+
+        public override bool? HasExtensionInstalledByName(string extensionName, out bool? isEnabled)
+        {
+            return HasExtensionInstalled(p => extensionName.Equals(p["defaultLocale"]?["name"]?.Value<string>(), StringComparison.OrdinalIgnoreCase), out isEnabled);
+        }
+
+        public override bool? HasExtensionInstalledByID(string extensionID, out bool? isEnabled)
+        {
+            return HasExtensionInstalled(p => extensionID.Equals(p["id"]?.Value<string>(), StringComparison.Ordinal), out isEnabled);
+        }
+
+        bool? HasExtensionInstalled(Func<JToken, bool> match, out bool? isEnabled)
+        {
+            isEnabled = null;
+            try
+            {
+                var addon = GetAddonsRootFromFile().FirstOrDefault(match);
+                if (addon == null)
+                    return false;
+
+                // "active" is false for an add-on that the user disabled or that doesn't fit this version.
+                isEnabled = addon["active"]?.Value<bool>();
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log.Exception(LogCat, e, "Can't read extension file!");
+            }
+
+            return null;
         }
 
         public override void InstallExtensionLegit(string extensionID)

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
+using Utilizr.Info;
 using FILETIME = System.Runtime.InteropServices.ComTypes.FILETIME;
 
 namespace Utilizr.Windows
@@ -18,6 +19,7 @@ namespace Utilizr.Windows
         private const uint THREAD_SUSPEND_RESUME = 0x0002;
         private const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000;
         private const uint TOKEN_QUERY = 0x0008;
+        private const int ERROR_FILE_NOT_FOUND = 2;
 
         /// <summary>
         /// The data FindFirstFileW gives for one file.
@@ -130,15 +132,47 @@ namespace Utilizr.Windows
 
         /// <summary>
         /// Reads the find-file data of the path; the handle must go back through OpenPathFinished.
-        /// Throws a Win32Exception when the path cannot be found or read.
+        /// Throws a Win32Exception when the path cannot be found or read. Off Windows, where
+        /// FindFirstFileW does not exist, the data comes from the file system and no handle is open.
         /// </summary>
         public static WIN32_FIND_DATAW OpenPath(this string path, out IntPtr handle)
         {
+            if (!Platform.IsWindows)
+            {
+                handle = INVALID_HANDLE_VALUE;
+                return ReadFindData(path);
+            }
+
             handle = FindFirstFileW(path, out WIN32_FIND_DATAW data);
             if (handle == INVALID_HANDLE_VALUE)
                 throw new Win32Exception(Marshal.GetLastWin32Error(), path);
 
             return data;
+        }
+
+        private static WIN32_FIND_DATAW ReadFindData(string path)
+        {
+            FileSystemInfo info = Directory.Exists(path) ? new DirectoryInfo(path) : (FileSystemInfo)new FileInfo(path);
+            if (!info.Exists)
+                throw new Win32Exception(ERROR_FILE_NOT_FOUND, path);
+
+            long size = (info as FileInfo)?.Length ?? 0;
+            return new WIN32_FIND_DATAW
+            {
+                dwFileAttributes = info.Attributes,
+                ftCreationTime = ToFileTime(info.CreationTimeUtc),
+                ftLastAccessTime = ToFileTime(info.LastAccessTimeUtc),
+                ftLastWriteTime = ToFileTime(info.LastWriteTimeUtc),
+                nFileSizeHigh = (uint)(size >> 32),
+                nFileSizeLow = (uint)size,
+                cFileName = info.Name,
+            };
+        }
+
+        private static FILETIME ToFileTime(DateTime utc)
+        {
+            long time = utc.ToFileTimeUtc();
+            return new FILETIME { dwLowDateTime = (int)time, dwHighDateTime = (int)(time >> 32) };
         }
 
         /// <summary>

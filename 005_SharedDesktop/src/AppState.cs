@@ -1,0 +1,63 @@
+using System;
+using Branding.Desktop;
+using CyleRia.Api;
+using SharedDesktop.Notifications;
+using SharedDesktop.UI;
+using SharedDesktop.Website;
+using Utilizr;
+using Utilizr.VPN;
+
+namespace SharedDesktop
+{
+    /// <summary>
+    /// The app's shared state: its version, the API client, the VPN controller, tray
+    /// notifications and website links, and the sign-in state with its events. An API call
+    /// refused for want of a valid sign-in signs the app out with LogoutReason.APIError.
+    /// </summary>
+    public class AppState
+    {
+        public event EventHandler LoggedIn;
+        public event EventHandler<LoggedOutEventArgs> LoggedOut;
+        public event EventHandler AccountTypeChanged;
+        public event EventHandler AccountDataUpdated;
+
+        public static Config Config => Loadable<Config>.Instance;
+
+        public Version ApplicationVersion { get; }
+
+        public APIClient APIClient { get; }
+
+        public IVPNController VPNController { get; }
+
+        public NotificationManager NotificationManager { get; }
+
+        public Links WebsiteLinks { get; }
+
+        public bool IsLoggedIn => Loadable<ApiCredentials>.Instance.IsLoggedIn;
+
+        public AppState(Version applicationVersion, IVPNController vpnController)
+        {
+            ApplicationVersion = applicationVersion;
+            VPNController = vpnController;
+            APIClient = new APIClient(Config.ApiServiceUrl, applicationVersion, true);
+            APIClient.AuthenticationError += (sender, args) =>
+            {
+                if (IsLoggedIn)
+                    Logout(LogoutReason.APIError, args.Message);
+            };
+            NotificationManager = new NotificationManager(this);
+            WebsiteLinks = new Links(this);
+        }
+
+        /// <summary>
+        /// Forgets the sign-in and the account's prompt flags, then raises LoggedOut.
+        /// </summary>
+        public void Logout(LogoutReason reason, string message = null)
+        {
+            Loadable<ApiCredentials>.Instance.Clear();
+            Loadable<ApiCredentials>.SaveInstance();
+            UIState.ResetForLogout();
+            LoggedOut?.Invoke(this, new LoggedOutEventArgs(reason, message));
+        }
+    }
+}

@@ -1,0 +1,58 @@
+namespace SharedDesktop.Website
+{
+    /// <summary>
+    /// A page of the brand's website that Links can build. Pages that Links.GetUrl has no case
+    /// for lead to the home page.
+    /// </summary>
+    public enum SS_URL
+    {
+        HOME,
+        ACCOUNT,
+        FORGOT_PASSWORD,
+        UPGRADE,
+        HELP,
+        HELP_NOT_LOGGED_IN,
+        SIGNUP,
+        TERMS,
+        TERMS_AUTO_RENEW,
+        TERMS_CANCEL_RENEW,
+        PRIVACY,
+        POST_SIGNUP,
+        ADD_DEVICE,
+        VPN_ADD_DEVICE,
+        CONTACT_SUPPORT,
+        VPN_UPGRADE,
+        VPN_LEARN_MORE,
+        ADBLOCK_UPGRADE,
+        PWD_VAULT_UPGRADE,
+        BILLING,
+        ADBLOCK_INSTALL,
+        TOTAL_ADBLOCK_INSTALL,
+        ID_PROTECT_UPGRADE,
+        ID_PROTECT_MANAGE,
+        PRE_RENEWAL,
+        RENEWAL,
+        MANAGE_EMAIL,
+        REVIEW,
+        MANAGE_DEVICES,
+        SUBMIT_MALICIOUS_URL,
+        DATA_BREACH_RESULTS,
+        MOBILE_DOWNLOAD,
+        FRIENDS_FAMILY_SHARE,
+        AT_Overview,
+        StaySafeMobile,
+        AFS_Buy,
+        Upgrade,
+        UpgradeNoTrialNoMessage,
+        UpgradeFromExpiredTrial,
+        ACCOUNT_COMPARISON,
+        GUI_ADBLOCK_EXPIRED_UPSELL,
+        ADBLOCKADDON,
+        ADBLOCKCART,
+        ID_PROTECT_DASHBOARD,
+        ID_PROTECT_ORDER,
+        ID_PROTECT_RENEW,
+        max_parent,
+        premium,
+    }
+}

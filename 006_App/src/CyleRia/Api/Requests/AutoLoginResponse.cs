@@ -1,0 +1,19 @@
+using Newtonsoft.Json;
+
+namespace CyleRia.Api.Requests
+{
+    public class AutoLoginResponse
+    {
+        [JsonProperty("token")]
+        public string Token { get; set; }
+
+        /// <summary>
+        /// Unix seconds (UTC).
+        /// </summary>
+        [JsonProperty("expires")]
+        public int Expires { get; set; }
+
+        [JsonProperty("query_param")]
+        public string QueryParam { get; set; }
+    }
+}
