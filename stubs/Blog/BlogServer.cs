@@ -19,8 +19,6 @@ namespace Stubs.Blog
         private const string FEED_ENDPOINT = "feed";
         private const string ARTICLES_PATH = "articles/";
 
-        private static readonly DateTime EPOCH = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
         private readonly string _articlesRoot;
 
         public BlogServer(string articlesRoot, int port = 8080)
@@ -39,24 +37,24 @@ namespace Stubs.Blog
 
             string file = path.StartsWith(ARTICLES_PATH, StringComparison.Ordinal) ? FileBelow(_articlesRoot, path.Substring(ARTICLES_PATH.Length)) : null;
             if (file == null)
-                WriteJson(context, 404, "{\"message\":\"no such article\"}");
+                WriteJson(context, 404, new { message = "no such article" });
             else
                 WriteBytes(context, 200, "text/html; charset=utf-8", File.ReadAllBytes(file));
         }
 
-        private string Feed()
+        private object Feed()
         {
-            var items = (Directory.Exists(_articlesRoot) ? Directory.GetFiles(_articlesRoot, "*.html") : new string[0])
+            return (Directory.Exists(_articlesRoot) ? Directory.GetFiles(_articlesRoot, "*.html") : new string[0])
                 .Select(f => new FileInfo(f))
                 .OrderByDescending(f => f.LastWriteTimeUtc)
                 .Select(f =>
                 {
                     string title = File.ReadLines(f.FullName, Encoding.UTF8).FirstOrDefault()?.Trim() ?? f.Name;
-                    long created = (long)Math.Floor((f.LastWriteTimeUtc - EPOCH).TotalSeconds);
+                    long created = new DateTimeOffset(f.LastWriteTimeUtc).ToUnixTimeSeconds();
                     string url = $"{BaseUrl}/{ARTICLES_PATH}{Uri.EscapeDataString(f.Name)}";
-                    return $"{{\"title\":{Quote(title)},\"url\":{Quote(url)},\"created\":{created}}}";
-                });
-            return "[" + string.Join(",", items) + "]";
+                    return new { title, url, created };
+                })
+                .ToList();
         }
     }
 }

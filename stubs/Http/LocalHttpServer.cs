@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Newtonsoft.Json;
 
 namespace Stubs.Http
 {
@@ -84,7 +84,7 @@ namespace Stubs.Http
                 }
                 catch (Exception ex)
                 {
-                    try { WriteJson(context, 500, "{\"message\":" + Quote(ex.Message) + "}"); } catch { }
+                    try { WriteJson(context, 500, new { message = ex.Message }); } catch { }
                 }
                 finally
                 {
@@ -93,9 +93,9 @@ namespace Stubs.Http
             }
         }
 
-        protected static void WriteJson(HttpListenerContext context, int status, string json)
+        protected static void WriteJson(HttpListenerContext context, int status, object value)
         {
-            WriteBytes(context, status, "application/json", Encoding.UTF8.GetBytes(json));
+            WriteBytes(context, status, "application/json", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value)));
         }
 
         /// <summary>
@@ -118,24 +118,6 @@ namespace Stubs.Http
             string full = Path.GetFullPath(Path.Combine(root, path));
             string rootFull = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             return full.StartsWith(rootFull, StringComparison.Ordinal) && File.Exists(full) ? full : null;
-        }
-
-        /// <summary>
-        /// A JSON string literal.
-        /// </summary>
-        protected static string Quote(string text)
-        {
-            var sb = new StringBuilder("\"");
-            foreach (char c in text)
-            {
-                if (c == '"' || c == '\\')
-                    sb.Append('\\').Append(c);
-                else if (c < ' ')
-                    sb.Append("\\u").Append(((int)c).ToString("x4", CultureInfo.InvariantCulture));
-                else
-                    sb.Append(c);
-            }
-            return sb.Append('"').ToString();
         }
 
         public void Dispose()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -35,7 +34,7 @@ namespace Stubs.ProductApi
             string method = context.Request.HttpMethod;
             if (path == VERSION_ENDPOINT && method == "GET")
             {
-                WriteJson(context, 200, "{\"result\":{\"streams\":{" + string.Join(",", Releases()) + "}}}");
+                WriteJson(context, 200, new { result = new { streams = Releases() } });
                 return;
             }
 
@@ -43,22 +42,23 @@ namespace Stubs.ProductApi
             {
                 string file = FileBelow(_releasesRoot, path.Substring(UPDATES_PATH.Length));
                 if (file == null)
-                    WriteJson(context, 404, "{\"message\":\"no such package\"}");
+                    WriteJson(context, 404, new { message = "no such package" });
                 else
                     WriteBytes(context, 200, "application/zip", File.ReadAllBytes(file));
                 return;
             }
 
-            WriteJson(context, 401, "{\"message\":\"not signed in: this server has no accounts\"}");
+            WriteJson(context, 401, new { message = "not signed in: this server has no accounts" });
         }
 
         /// <summary>
-        /// "stream":{"version":..,"url":..} for each stream folder that holds a release.
+        /// stream: {version, url} for each stream folder that holds a release.
         /// </summary>
-        private IEnumerable<string> Releases()
+        private Dictionary<string, object> Releases()
         {
+            var releases = new Dictionary<string, object>();
             if (!Directory.Exists(_releasesRoot))
-                yield break;
+                return releases;
 
             foreach (string streamDir in Directory.GetDirectories(_releasesRoot).OrderBy(d => d, StringComparer.Ordinal))
             {
@@ -72,8 +72,9 @@ namespace Stubs.ProductApi
 
                 string stream = Path.GetFileName(streamDir);
                 string url = $"{BaseUrl}/{UPDATES_PATH}{Uri.EscapeDataString(stream)}/{Uri.EscapeDataString(Path.GetFileName(newest.File))}";
-                yield return $"{Quote(stream)}:{{\"version\":{Quote(newest.Version.ToString())},\"url\":{Quote(url)}}}";
+                releases[stream] = new { version = newest.Version.ToString(), url };
             }
+            return releases;
         }
 
         private static Version ParseVersion(string text)
