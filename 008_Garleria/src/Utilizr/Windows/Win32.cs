@@ -133,7 +133,8 @@ namespace Utilizr.Windows
         /// <summary>
         /// Reads the find-file data of the path; the handle must go back through OpenPathFinished.
         /// Throws a Win32Exception when the path cannot be found or read. Off Windows, where
-        /// FindFirstFileW does not exist, the data comes from the file system and no handle is open.
+        /// FindFirstFileW does not exist, the attributes, size and name come from the file system and
+        /// no handle is open.
         /// </summary>
         public static WIN32_FIND_DATAW OpenPath(this string path, out IntPtr handle)
         {
@@ -160,19 +161,10 @@ namespace Utilizr.Windows
             return new WIN32_FIND_DATAW
             {
                 dwFileAttributes = info.Attributes,
-                ftCreationTime = ToFileTime(info.CreationTimeUtc),
-                ftLastAccessTime = ToFileTime(info.LastAccessTimeUtc),
-                ftLastWriteTime = ToFileTime(info.LastWriteTimeUtc),
                 nFileSizeHigh = (uint)(size >> 32),
                 nFileSizeLow = (uint)size,
                 cFileName = info.Name,
             };
-        }
-
-        private static FILETIME ToFileTime(DateTime utc)
-        {
-            long time = utc.ToFileTimeUtc();
-            return new FILETIME { dwLowDateTime = (int)time, dwHighDateTime = (int)(time >> 32) };
         }
 
         /// <summary>
