@@ -6,9 +6,6 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>
-    /// Points the program's data folders at a folder of the tests, emptied when a run starts.
-    /// </summary>
     internal static class TestEnvironment
     {
         static TestEnvironment()

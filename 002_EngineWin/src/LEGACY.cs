@@ -1,9 +1,5 @@
 namespace Engine.Win
 {
-    /// <summary>
-    /// Stand-in for a table of hidden strings: the real values are not known here and are not
-    /// decoded, so every member returns its own name.
-    /// </summary>
     public static class LEGACY
     {
         public const string ANTI_VIRUS_SCANNING = nameof(ANTI_VIRUS_SCANNING);

@@ -9,11 +9,6 @@ using Utilizr.VPN;
 
 namespace SharedDesktop
 {
-    /// <summary>
-    /// The app's shared state: its version, the API client, the VPN controller, tray
-    /// notifications and website links, and the sign-in state with its events. An API call
-    /// refused for want of a valid sign-in signs the app out with LogoutReason.APIError.
-    /// </summary>
     public class AppState
     {
         public event EventHandler LoggedIn;
@@ -49,9 +44,6 @@ namespace SharedDesktop
             WebsiteLinks = new Links(this);
         }
 
-        /// <summary>
-        /// Forgets the sign-in and the account's prompt flags, then raises LoggedOut.
-        /// </summary>
         public void Logout(LogoutReason reason, string message = null)
         {
             Loadable<ApiCredentials>.Instance.Clear();

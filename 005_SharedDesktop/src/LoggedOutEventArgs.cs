@@ -6,9 +6,6 @@ namespace SharedDesktop
     {
         public LogoutReason Reason { get; }
 
-        /// <summary>
-        /// What the account service said, when it caused the logout.
-        /// </summary>
         public string Message { get; }
 
         public LoggedOutEventArgs(LogoutReason reason, string message)

@@ -1,8 +1,5 @@
 namespace SharedDesktop
 {
-    /// <summary>
-    /// Why the app signed out.
-    /// </summary>
     public enum LogoutReason
     {
         User,

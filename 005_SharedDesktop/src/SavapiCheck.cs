@@ -5,11 +5,6 @@ using Utilizr.Info;
 
 namespace SharedDesktop
 {
-    /// <summary>
-    /// The MD5 of every file of the antivirus engine as published, shipped beside the program in
-    /// savapi_check.json: the path below the engine folder, in lower case with '\' between
-    /// folders, to the hash in lower-case hex.
-    /// </summary>
     public class SavapiCheck : Loadable<SavapiCheck>
     {
         public Dictionary<string, string> FileHashses { get; set; }

@@ -5,10 +5,6 @@ using Utilizr.Info;
 
 namespace SharedDesktop
 {
-    /// <summary>
-    /// The user's settings, kept in settings.json under the app data directory. A new install
-    /// shows every kind of notification and follows the live release stream.
-    /// </summary>
     public class Settings : Loadable<Settings>
     {
         public string ReleaseStream { get; set; } = SoftwareUpdate.UpdateManager.RELEASE_LIVE;
@@ -23,9 +19,6 @@ namespace SharedDesktop
         public bool ShowWebShieldAlerts { get; set; } = true;
         public bool VpnUnsecureWifiConnectionNotifcation { get; set; } = true;
 
-        /// <summary>
-        /// Holds back toasts the user did not ask for while a full-screen app runs.
-        /// </summary>
         public bool EnableSilentMode { get; set; }
 
         public WebshieldUserMode WebshieldUserMode { get; set; } = WebshieldUserMode.Default;
@@ -43,9 +36,6 @@ namespace SharedDesktop
 
         public bool PwdVaultAutoLockNotifcation { get; set; } = true;
 
-        /// <summary>
-        /// Unix seconds (UTC); 0 when the vault was never backed up.
-        /// </summary>
         public int LastPwdVaultBackupTimestamp { get; set; }
 
         public List<string> GetExcludedDuplicateFiles()

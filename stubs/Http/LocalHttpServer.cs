@@ -18,22 +18,12 @@ namespace Stubs.Http
         private readonly HttpListener _listener = new HttpListener();
         private readonly Thread _thread;
 
-        public int Port { get; }
-
-        /// <summary>
-        /// The address the served paths sit under, without a closing slash, for example
-        /// http://127.0.0.1:8080/api.
-        /// </summary>
         public string BaseUrl { get; }
 
-        /// <summary>
-        /// Every request answered so far, as "METHOD /path".
-        /// </summary>
         public List<string> Requests { get; } = new List<string>();
 
         protected LocalHttpServer(int port, string pathPrefix)
         {
-            Port = port;
             BaseUrl = $"http://127.0.0.1:{port}/{pathPrefix.Trim('/')}";
             _listener.Prefixes.Add(BaseUrl + "/");
             _listener.Start();
@@ -41,9 +31,6 @@ namespace Stubs.Http
             _thread.Start();
         }
 
-        /// <summary>
-        /// A port on 127.0.0.1 that nothing listens on now.
-        /// </summary>
         public static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -53,9 +40,6 @@ namespace Stubs.Http
             return port;
         }
 
-        /// <summary>
-        /// Answers one request; path is the part after the prefix, without a leading slash.
-        /// </summary>
         protected abstract void Handle(HttpListenerContext context, string path);
 
         private void Serve()
@@ -98,9 +82,6 @@ namespace Stubs.Http
             WriteBytes(context, status, "application/json", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value)));
         }
 
-        /// <summary>
-        /// Sends the bytes, or only their length for a HEAD request.
-        /// </summary>
         protected static void WriteBytes(HttpListenerContext context, int status, string contentType, byte[] body)
         {
             context.Response.StatusCode = status;
@@ -110,9 +91,6 @@ namespace Stubs.Http
                 context.Response.OutputStream.Write(body, 0, body.Length);
         }
 
-        /// <summary>
-        /// The file below root that path names, or null when there is none or path leaves root.
-        /// </summary>
         protected static string FileBelow(string root, string path)
         {
             string full = Path.GetFullPath(Path.Combine(root, path));

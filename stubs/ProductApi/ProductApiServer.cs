@@ -51,9 +51,6 @@ namespace Stubs.ProductApi
             WriteJson(context, 401, new { message = "not signed in: this server has no accounts" });
         }
 
-        /// <summary>
-        /// stream: {version, url} for each stream folder that holds a release.
-        /// </summary>
         private Dictionary<string, object> Releases()
         {
             var releases = new Dictionary<string, object>();

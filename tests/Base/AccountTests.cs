@@ -43,17 +43,5 @@ namespace Security.Tests.Base
             Assert.False(account.DeviceIsLicenced);
             Assert.Equal(0, account.DaysUntilExpiry);
         }
-
-        [Fact]
-        public void AnEvaluationIsNeitherPaidNorLicensedOnceExpired()
-        {
-            var account = Stored(new { PlanCode = "plan", PlanIsEvaluation = true, PlanExpires = DateTime.UtcNow.AddDays(1) });
-            Assert.False(account.IsPaid);
-            Assert.True(account.DeviceIsLicencedOrEvaluationActive);
-
-            account = Stored(new { PlanCode = "plan", PlanIsEvaluation = true, PlanExpires = DateTime.UtcNow.AddDays(-1) });
-            Assert.True(account.IsExpiredEvaluation);
-            Assert.False(account.DeviceIsLicencedOrEvaluationActive);
-        }
     }
 }

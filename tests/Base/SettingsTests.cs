@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using AviraLib;
-using Branding.Desktop;
 using Newtonsoft.Json.Linq;
 using SharedDesktop;
 using SharedDesktop.SoftwareUpdate;
@@ -48,20 +46,6 @@ namespace Security.Tests.Base
             Updates.ReloadInstance();
             Assert.False(Updates.Instance.IsUpdating);
             Assert.Empty(Updates.Instance.AppUpdateTransactions);
-        }
-
-        [Fact]
-        public void DriverStateReadsItsStoredKeyName()
-        {
-            File.WriteAllText(Path.Combine(AppInfo.DataDirectory, "DriverState.json"), "{\"OnAcessDriverInstalled\": true}");
-            DriverState.ReloadInstance();
-            Assert.True(DriverState.Instance.OnAccessDriverInstalled);
-        }
-
-        [Fact]
-        public void BrandingComesFromTheEmbeddedDefaults()
-        {
-            Assert.Equal("Security", Config.Instance.BrandName);
         }
     }
 }

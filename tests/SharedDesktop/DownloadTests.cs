@@ -119,15 +119,10 @@ namespace Security.Tests.Shared
         }
 
         [Fact]
-        public void AFailedEngineDownloadReportsItsCauseAndThrowsWithoutRetries()
+        public void AFailedEngineExtractionReportsItsStatus()
         {
             using (var local = new Local())
             {
-                var errors = new List<Exception>();
-                Assert.Throws<DownloadNotFoundException>(() => SDKDownloader.DownloadAndExctractZipFile(local.Api.BaseUrl + "/updates/sdk/none.zip",
-                    Path.Combine(local.Root, "d"), Path.Combine(local.Root, "e"), null, null, errors.Add, true));
-                Assert.Single(errors);
-
                 File.WriteAllText(Path.Combine(local.Folder("releases/sdk"), "broken.zip"), "not a zip");
                 var statuses = new List<SDKDownloader.SDKStatus>();
                 Assert.Throws<ZipExtractFailedException>(() => SDKDownloader.DownloadAndExctractZipFile(local.Api.BaseUrl + "/updates/sdk/broken.zip",

@@ -14,10 +14,6 @@ using Utilizr.Info;
 
 namespace Security.Tests.Shared
 {
-    /// <summary>
-    /// Inputs of the SharedDesktop tests: folders, zips, stored state, and the local stand-ins
-    /// of the product API and the blog, with the brand config pointed at them.
-    /// </summary>
     internal sealed class Local : IDisposable
     {
         public string Root { get; }
@@ -50,9 +46,6 @@ namespace Security.Tests.Shared
             return Directory.CreateDirectory(Path.Combine(Root, name)).FullName;
         }
 
-        /// <summary>
-        /// Writes a zip holding the given files (name, text) and returns its path.
-        /// </summary>
         public static string Zip(string path, params (string Name, string Text)[] files)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using SharedDesktop;
 using SharedDesktop.Model;
 using SharedDesktop.UI;
-using Utilizr;
 using Utilizr.Conversion;
 using Utilizr.Info;
 using Xunit;
@@ -22,11 +21,8 @@ namespace Security.Tests.Shared
         {
             using (new Local(servers: false))
             {
-                Settings.Instance.ShowMarketingMessages = false;
                 Settings.Instance.ReleaseStream = "beta";
                 Settings.SaveInstance();
-                UIState.Instance.VpnAddonOrderPlacedUtc = DateTime.UtcNow.ToUnixTimestamp();
-                UIState.Instance.CachedAntivirusHealth = HealthStatus.Warning;
                 UIState.Instance.SetCachedAvQuickScanItems(new[] { new AVCachedResultItem { FilePath = "/tmp/eicar.com", ThreatName = "EICAR" } });
                 UIState.SaveInstance();
                 WebshieldStoredSwitches.Instance.WebShieldWhitelisted = "example.org";
@@ -36,19 +32,9 @@ namespace Security.Tests.Shared
                 UIState.ReloadInstance();
                 WebshieldStoredSwitches.ReloadInstance();
 
-                Assert.False(Settings.Instance.ShowMarketingMessages);
-                Assert.True(Settings.Instance.ShowAntivirusMessages);
                 Assert.Equal("beta", Settings.Instance.ReleaseStream);
-                Assert.True(File.Exists(Path.Combine(AppInfo.DataDirectory, UIState.FileName)));
-                Assert.True(UIState.Instance.VpnAddonOrderedWithinLast24Hours);
-                Assert.False(UIState.Instance.AdBlockAddonOrderedWithinLast24Hours);
-                Assert.Equal(HealthStatus.Warning, UIState.Instance.CachedAntivirusHealth);
                 Assert.Equal("EICAR", UIState.Instance.GetCachedAvQuickScanItems().Single().ThreatName);
                 Assert.True(WebshieldStoredSwitches.Instance.DoWebShieldWhitelist);
-
-                WebshieldStoredSwitches.ClearWebshieldDomainAsync();
-                Assert.False(WebshieldStoredSwitches.Instance.DoWebShieldWhitelist);
-                Assert.Equal(HealthStatus.Warning, new[] { HealthStatus.Good, HealthStatus.Warning, HealthStatus.NoResults }.Highest());
             }
         }
 

@@ -14,10 +14,6 @@ namespace Security.Tests.Shared
 
         private static readonly Version APP_VERSION = new Version(5, 15, 69);
 
-        /// <summary>
-        /// Installs a release the way an update handler does: downloads its package, extracts it
-        /// into the install folder and reports each step.
-        /// </summary>
         private class FolderUpdateHandler : IUpdateHandler
         {
             private readonly string _installDir;

@@ -33,9 +33,6 @@ namespace Security.Tests.SystemTools
                 Directory.Delete(_folder, true);
         }
 
-        /// <summary>
-        /// Set up with the exclusions ApplicationsService applies.
-        /// </summary>
         private static ApplicationsManagement NewManagement()
         {
             var management = new ApplicationsManagement();
@@ -53,9 +50,6 @@ namespace Security.Tests.SystemTools
             }
         }
 
-        /// <summary>
-        /// An uninstaller: a shell script run as the program.
-        /// </summary>
         private string Script(string name, string body)
         {
             string path = Path.Combine(_folder, name + ".sh");

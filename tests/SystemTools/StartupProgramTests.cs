@@ -44,9 +44,6 @@ namespace Security.Tests.SystemTools
                 Directory.Delete(_startupFolder, true);
         }
 
-        /// <summary>
-        /// Set up as StartupProgramsService sets it up, with short delays.
-        /// </summary>
         private static StartupProgramManagement NewManagement()
         {
             return new StartupProgramManagement

@@ -11,11 +11,6 @@ using Xunit;
 
 namespace Security.Tests.SystemTools
 {
-    /// <summary>
-    /// The browser data of a user made up by the test: folders named in the user's Shell Folders
-    /// key, program files, profiles, cookie files and registry keys. The Shell Folders and
-    /// UserChoice key paths are hidden strings, so the keys sit where the stand-in names them.
-    /// </summary>
     public class WebDataTests : IDisposable
     {
         private const string Sid = "S-1-5-21-777-sysB";

@@ -1,9 +1,5 @@
 namespace HO
 {
-    /// <summary>
-    /// Stand-in for a table of hidden strings: the real values are not known here and are not
-    /// decoded, so every member returns its own name.
-    /// </summary>
     public static class ContextMenu
     {
         public const string Command = nameof(Command);

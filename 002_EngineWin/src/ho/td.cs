@@ -1,9 +1,5 @@
 namespace ho
 {
-    /// <summary>
-    /// Stand-in for a table of hidden strings: the real values are not known here and are not
-    /// decoded, so every member returns its own name.
-    /// </summary>
     public static class td
     {
         public static string F() => nameof(F);

@@ -8,34 +8,19 @@ using Utilizr.Info;
 
 namespace GetText
 {
-    /// <summary>
-    /// Gettext-style translation. A message id is its English text. SetLanguage loads the
-    /// catalogue locale/&lt;language&gt;/LC_MESSAGES/messages.mo from the program's folder when there
-    /// is one; without a catalogue every message id translates to itself.
-    /// </summary>
     public static class L
     {
         private const string DOMAIN = "messages";
         private const string LOCALE_FOLDER = "locale";
 
-        /// <summary>
-        /// Matches a printf-style placeholder: %s or %d, with an optional 1-based position (%2$s).
-        /// </summary>
         private static readonly Regex PRINTF_PLACEHOLDER = new Regex(@"%(?:(\d+)\$)?[sd]");
 
         private static volatile ICatalog _catalog = new Catalog();
 
         public static event EventHandler LocaleChanged;
 
-        /// <summary>
-        /// The locale last given to SetLanguage; "en" until then, the language of the message ids.
-        /// </summary>
         public static string CurrentLanguage { get; private set; } = "en";
 
-        /// <summary>
-        /// Switches to the catalogue of the given locale ("de", "pt-BR" or "pt_BR") and raises
-        /// LocaleChanged. With no catalogue for it, texts stay in English.
-        /// </summary>
         public static void SetLanguage(string locale)
         {
             var culture = new CultureInfo(locale.Replace('_', '-'));
@@ -44,10 +29,6 @@ namespace GetText
             LocaleChanged?.Invoke(null, EventArgs.Empty);
         }
 
-        /// <summary>
-        /// Translates and formats at once. The result converts to a string where one is expected,
-        /// and to an ITranslatable that follows later language changes.
-        /// </summary>
         public static Translatable _(string format, params object[] args)
         {
             return new Translatable(() => Format(format, args), () => Format(_catalog.GetString(format), args));
@@ -58,18 +39,11 @@ namespace GetText
             return _i(msgId, null);
         }
 
-        /// <summary>
-        /// A translatable message whose arguments are read again each time the text is read.
-        /// </summary>
         public static ITranslatable _i(string msgId, Func<LArgsInfo> args)
         {
             return new Translatable(() => Format(msgId, args), () => Format(_catalog.GetString(msgId), args));
         }
 
-        /// <summary>
-        /// The selector form: the message id is what the selector returns. Its parameter is a
-        /// key object on which every member read gives the member's own name.
-        /// </summary>
         public static ITranslatable _i(Func<dynamic, string> msgId)
         {
             return _i(msgId, null);
@@ -80,10 +54,6 @@ namespace GetText
             return _i(msgId(MessageKeys.Instance), args);
         }
 
-        /// <summary>
-        /// A plural message: count picks the form, following the catalogue's plural rule (English:
-        /// the singular for 1, otherwise the plural).
-        /// </summary>
         public static ITranslatable _ip(string singular, string plural, Func<long> count, Func<LArgsInfo> args)
         {
             return new Translatable(
@@ -96,18 +66,11 @@ namespace GetText
             return _ip(singular(MessageKeys.Instance), plural(MessageKeys.Instance), count, args);
         }
 
-        /// <summary>
-        /// Marks a message id for extraction and returns it untranslated.
-        /// </summary>
         public static string _m(string msgId)
         {
             return msgId;
         }
 
-        /// <summary>
-        /// Marks a plural pair for extraction and returns it untranslated: singular first, then
-        /// plural, ready for _ip.
-        /// </summary>
         public static string[] _m(string singular, string plural)
         {
             return new[] { singular, plural };
@@ -123,11 +86,6 @@ namespace GetText
             return Format(text, args?.Invoke()?.Args);
         }
 
-        /// <summary>
-        /// Fills in the arguments: printf-style placeholders (%s, %d, %1$s) when the text has any,
-        /// otherwise string.Format placeholders ({0}). A position with no argument is left as it
-        /// stands. A text given no arguments is returned unchanged.
-        /// </summary>
         private static string Format(string text, object[] values)
         {
             if (text == null || values == null || values.Length == 0)

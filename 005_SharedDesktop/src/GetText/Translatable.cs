@@ -2,10 +2,6 @@ using System;
 
 namespace GetText
 {
-    /// <summary>
-    /// The ITranslatable that L hands out. It can also be used where a string is expected, and
-    /// then gives its translation as it stands at that moment.
-    /// </summary>
     public class Translatable : ITranslatable
     {
         private readonly Func<string> _english;
@@ -34,10 +30,6 @@ namespace GetText
 
     public static class TranslatableExtensions
     {
-        /// <summary>
-        /// Wraps a text that needs no translation: its English and its Translation are the text
-        /// itself.
-        /// </summary>
         public static ITranslatable WrapAsTranslatable(this string text)
         {
             return new Translatable(() => text, () => text);

@@ -1,8 +1,5 @@
 namespace SharedDesktop.Model
 {
-    /// <summary>
-    /// Category the URL classification gives a site; None for an unclassified one.
-    /// </summary>
     public enum UrlCategory
     {
         None,

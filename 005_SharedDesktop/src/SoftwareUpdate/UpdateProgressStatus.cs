@@ -1,9 +1,5 @@
 namespace SharedDesktop.SoftwareUpdate
 {
-    /// <summary>
-    /// Step of an update in progress. The names the Windows update handler raises are aliases of
-    /// the steps they are, so ToTranslatable names them all.
-    /// </summary>
     public enum UpdateProgressStatus
     {
         ConnectingToServer,

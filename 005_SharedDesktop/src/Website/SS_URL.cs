@@ -1,9 +1,5 @@
 namespace SharedDesktop.Website
 {
-    /// <summary>
-    /// A page of the brand's website that Links can build. Pages that Links.GetUrl has no case
-    /// for lead to the home page.
-    /// </summary>
     public enum SS_URL
     {
         HOME,

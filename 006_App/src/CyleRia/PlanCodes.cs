@@ -1,9 +1,5 @@
 namespace CyleRia
 {
-    /// <summary>
-    /// Codes of the plans and add-ons an account can hold. Account keeps its add-ons under these
-    /// codes, and links name the product to buy with them.
-    /// </summary>
     public static class PlanCodes
     {
         public const string AdBlock = "adblock";

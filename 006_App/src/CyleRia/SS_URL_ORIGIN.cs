@@ -1,10 +1,5 @@
 namespace CyleRia
 {
-    /// <summary>
-    /// Where in the app a website link was opened from. The name is written into the link's
-    /// query, so members are spelled as the site expects them. UNKNOWN is 0, the default: a link
-    /// with it gets no origin parameters.
-    /// </summary>
     public enum SS_URL_ORIGIN
     {
         UNKNOWN = 0,

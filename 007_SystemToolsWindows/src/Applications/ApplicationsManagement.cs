@@ -10,11 +10,6 @@ using Utilizr.Windows;
 
 namespace SystemToolsWindows.Applications
 {
-    /// <summary>
-    /// Lists the installed programs from the uninstall registry keys and runs the uninstallers of
-    /// the programs chosen, one at a time. Programs on the whitelist are never listed; programs on
-    /// the pseudo-whitelist are listed as whitelisted. Neither is ever uninstalled.
-    /// </summary>
     public class ApplicationsManagement
     {
         public static string LogCat => nameof(ApplicationsManagement);
@@ -37,36 +32,22 @@ namespace SystemToolsWindows.Applications
 
         public bool IsBusy => _isBusy;
 
-        /// <summary>
-        /// Set to end a running scan; each new scan clears it.
-        /// </summary>
         public bool StopWork
         {
             get { return _stopWork; }
             set { _stopWork = value; }
         }
 
-        /// <summary>
-        /// Programs whose name holds one of these (ignoring case) are left out of scans.
-        /// </summary>
         public void WhitelistApp(IEnumerable<string> names)
         {
             _whitelist.AddRange(names);
         }
 
-        /// <summary>
-        /// Programs whose name holds one of these (ignoring case) are listed with IsWhitelisted set.
-        /// </summary>
         public void PsuedoWhitelistApp(IEnumerable<string> names)
         {
             _pseudoWhitelist.AddRange(names);
         }
 
-        /// <summary>
-        /// Reads the machine's uninstall keys (both views on a 64-bit system) and the user's (the
-        /// user's hive when a SID is given), raising ItemFound once for each program name and
-        /// version.
-        /// </summary>
         public void StartScanning(string userSID, AsyncCallback callback)
         {
             _stopWork = false;
@@ -84,11 +65,6 @@ namespace SystemToolsWindows.Applications
             }, callback);
         }
 
-        /// <summary>
-        /// Keeps the list and runs the uninstallers in its order: UninstallWorkerStarting, then
-        /// ItemStartingUninstall and ItemUninstalled (with HasUninstalledSuccessfully and the step
-        /// counts) for each program, then UninstallWorkerCompleting.
-        /// </summary>
         public void SetProgramsToUninstall(List<ApplicationsEventArgs> applications, AsyncCallback callback)
         {
             var programs = applications?.ToList() ?? new List<ApplicationsEventArgs>();
@@ -96,9 +72,6 @@ namespace SystemToolsWindows.Applications
             AsyncHelper.BeginExecute(() => Uninstall(programs), callback);
         }
 
-        /// <summary>
-        /// The programs last handed over, with the outcome of those already run.
-        /// </summary>
         public IEnumerable<ApplicationsEventArgs> GetProgramsToUninstall()
         {
             return _programsToUninstall;
@@ -163,9 +136,6 @@ namespace SystemToolsWindows.Applications
             }
         }
 
-        /// <summary>
-        /// Null for an entry without a name or uninstall command, or marked as a system component.
-        /// </summary>
         private static ApplicationsEventArgs ReadApplication(RegistryKey uninstallKey, string subKeyName, string path, bool use32BitView)
         {
             using (RegistryKey key = uninstallKey.OpenSubKey(subKeyName, false))
@@ -228,10 +198,6 @@ namespace SystemToolsWindows.Applications
             OnUninstallWorkerCompleting();
         }
 
-        /// <summary>
-        /// True when the uninstaller ran and exited with 0. A command that the pattern does not
-        /// split into program and arguments is run whole, as the program.
-        /// </summary>
         private static bool RunUninstaller(ApplicationsEventArgs application)
         {
             try

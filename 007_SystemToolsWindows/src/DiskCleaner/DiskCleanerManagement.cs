@@ -8,11 +8,6 @@ using Utilizr.Logging;
 
 namespace SystemToolsWindows.DiskCleaner
 {
-    /// <summary>
-    /// Runs the cleaners one after another for a scan, and deletes the items queued for a clean
-    /// through the cleaner that found each; both run in the background and end with the caller's
-    /// callback. The cleaners' events come out of here.
-    /// </summary>
     public class DiskCleanerManagement
     {
         public static string LogCat => nameof(DiskCleanerManagement);
@@ -43,9 +38,6 @@ namespace SystemToolsWindows.DiskCleaner
 
         public bool IsBusy => _isBusy;
 
-        /// <summary>
-        /// Set to end the running scan or clean; each new one clears it.
-        /// </summary>
         public bool StopWork
         {
             get { return _stopWork; }
@@ -57,10 +49,6 @@ namespace SystemToolsWindows.DiskCleaner
             }
         }
 
-        /// <summary>
-        /// Scans with every cleaner. There is no downloads cleaner here, so includeDownloads adds
-        /// nothing.
-        /// </summary>
         public void StartDiskScan(DiskCleanerInfo info, bool includeDownloads, AsyncCallback callback)
         {
             Begin(() =>
@@ -76,17 +64,11 @@ namespace SystemToolsWindows.DiskCleaner
             }, callback);
         }
 
-        /// <summary>
-        /// Adds items for the next clean.
-        /// </summary>
         public void QueueDiskCleanChunk(IEnumerable<DiskItem> items)
         {
             _cleanQueue.Enqueue(items);
         }
 
-        /// <summary>
-        /// Deletes the queued items in order; a stopped clean drops what is left in the queue.
-        /// </summary>
         public void StartDiskClean(DiskCleanerInfo info, AsyncCallback callback)
         {
             Begin(() =>

@@ -1,8 +1,5 @@
 namespace SystemToolsWindows.DiskCleaner
 {
-    /// <summary>
-    /// Running totals of one scan or clean, shared by every cleaner taking part in it.
-    /// </summary>
     public class DiskCleanerTotals
     {
         public long Scanned { get; set; }

@@ -3,10 +3,6 @@ using System.Runtime.Serialization;
 
 namespace SystemToolsWindows.DiskCleaner
 {
-    /// <summary>
-    /// One file a cleaner scanned or found: its path, size in bytes, the number of files it stands
-    /// for, and the cleaner that deletes it.
-    /// </summary>
     [DataContract]
     [DebuggerDisplay("Path = {Path}, Size = {Size}")]
     public class DiskItem

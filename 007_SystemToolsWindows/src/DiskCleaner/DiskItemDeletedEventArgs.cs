@@ -3,10 +3,6 @@ using System.Runtime.Serialization;
 
 namespace SystemToolsWindows.DiskCleaner
 {
-    /// <summary>
-    /// A queued item after its deletion: whether it is gone, and the clean's running totals of
-    /// deleted files and bytes.
-    /// </summary>
     [DataContract]
     public class DiskItemDeletedEventArgs : EventArgs
     {

@@ -3,9 +3,6 @@ using System.Runtime.Serialization;
 
 namespace SystemToolsWindows.DiskCleaner
 {
-    /// <summary>
-    /// A junk file found, with the scan's running totals of found files and bytes.
-    /// </summary>
     [DataContract]
     public class DiskItemFoundEventArgs : EventArgs
     {

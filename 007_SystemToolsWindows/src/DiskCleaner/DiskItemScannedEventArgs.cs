@@ -3,9 +3,6 @@ using System.Runtime.Serialization;
 
 namespace SystemToolsWindows.DiskCleaner
 {
-    /// <summary>
-    /// A file looked at, with the scan's running totals of scanned files and bytes.
-    /// </summary>
     [DataContract]
     public class DiskItemScannedEventArgs : EventArgs
     {

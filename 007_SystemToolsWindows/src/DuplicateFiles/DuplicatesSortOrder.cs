@@ -1,8 +1,5 @@
 namespace SystemToolsWindows.DuplicateFiles
 {
-    /// <summary>
-    /// The orders the duplicate groups can be listed in; the first is the default.
-    /// </summary>
     public enum DuplicatesSortOrder
     {
         SizeDescending,

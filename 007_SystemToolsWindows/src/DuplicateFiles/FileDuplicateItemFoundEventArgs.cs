@@ -2,9 +2,6 @@ using System;
 
 namespace SystemToolsWindows.DuplicateFiles
 {
-    /// <summary>
-    /// A file has been found to have the same content as another.
-    /// </summary>
     public class FileDuplicateItemFoundEventArgs : EventArgs
     {
         public IFileDuplicateItem Item { get; }

@@ -6,9 +6,6 @@ using System.Linq;
 
 namespace SystemToolsWindows.DuplicateFiles
 {
-    /// <summary>
-    /// A file on disk, with its size and times as they were when it was scanned.
-    /// </summary>
     [DebuggerDisplay("{" + nameof(FilePath) + "}")]
     public class WinFileDuplicateItem : IFileDuplicateItem, IFileDuplicateListViewItem, INotifyPropertyChanged
     {
@@ -28,9 +25,6 @@ namespace SystemToolsWindows.DuplicateFiles
 
         public DateTime ModifiedTimestampUtc { get; }
 
-        /// <summary>
-        /// The group the file belongs to.
-        /// </summary>
         public WinFileDuplicateGroup OwnerGroup { get; set; }
 
         public bool IsDeletePending

@@ -10,11 +10,6 @@ using Utilizr.Logging;
 
 namespace SystemToolsWindows.DuplicateFiles
 {
-    /// <summary>
-    /// Finds files of equal content under folders, groups them, and deletes the copies the user
-    /// chose. Scans and cleans run in the background and report through the events, which are
-    /// raised on background threads.
-    /// </summary>
     public class WinFileDuplicatesManagement
     {
         #region Fields
@@ -32,13 +27,7 @@ namespace SystemToolsWindows.DuplicateFiles
         public event EventHandler<FileDuplicateItemScannedEventArgs> ItemScanned;
         public event EventHandler<FileDuplicateItemFoundEventArgs> ItemFound;
         public event EventHandler<FileDuplicateItemDeletedEventArgs> ItemDeleted;
-        /// <summary>
-        /// Raised at the end of every scan, also one that was stopped or failed.
-        /// </summary>
         public event EventHandler ScanCompleted;
-        /// <summary>
-        /// Raised at the end of every clean, also one that was stopped or failed.
-        /// </summary>
         public event EventHandler CleanCompleted;
 
         #endregion
@@ -47,14 +36,8 @@ namespace SystemToolsWindows.DuplicateFiles
 
         public static string LogCat => "DuplicateFiles";
 
-        /// <summary>
-        /// Set to stop the running scan or clean; starting the next one clears it.
-        /// </summary>
         public bool StopWork { get; set; }
 
-        /// <summary>
-        /// The user's own folders that exist.
-        /// </summary>
         public IList<string> DefaultSearchDirectories => GetExistingFolders(
             Environment.SpecialFolder.MyDocuments,
             Environment.SpecialFolder.MyPictures,
@@ -62,9 +45,6 @@ namespace SystemToolsWindows.DuplicateFiles
             Environment.SpecialFolder.MyVideos,
             Environment.SpecialFolder.DesktopDirectory);
 
-        /// <summary>
-        /// Folders of Windows and of programs, whose copies of a file are not the user's to delete.
-        /// </summary>
         public IList<string> DefaultBlacklistedFolders => GetExistingFolders(
             Environment.SpecialFolder.Windows,
             Environment.SpecialFolder.ProgramFiles,
@@ -73,24 +53,16 @@ namespace SystemToolsWindows.DuplicateFiles
             Environment.SpecialFolder.ApplicationData,
             Environment.SpecialFolder.LocalApplicationData);
 
-        /// <summary>
-        /// The files of the last scan found to have a copy, and their bytes.
-        /// </summary>
         public long TotalFoundCount => Interlocked.Read(ref _totalFoundCount);
 
         public long TotalFoundByteCount => Interlocked.Read(ref _totalFoundByteCount);
 
-        /// <summary>
-        /// The groups found by the last scan.
-        /// </summary>
         public IEnumerable<IFileDuplicateGroup> DuplicateGroups => _duplicateGroups;
 
         #endregion
 
         #region Constructors
 
-        /// <param name="searchSubFolders">Also search the folders inside the folders given to a scan.</param>
-        /// <param name="threadCount">How many files are read at once.</param>
         public WinFileDuplicatesManagement(bool searchSubFolders, int threadCount)
         {
             _searchSubFolders = searchSubFolders;
@@ -101,10 +73,6 @@ namespace SystemToolsWindows.DuplicateFiles
 
         #region Methods
 
-        /// <summary>
-        /// Starts a scan of the files in <paramref name="directories"/> and of <paramref name="files"/>,
-        /// leaving out the folders and files of the two blacklists (and what is inside those folders).
-        /// </summary>
         public void StartScanAsync(IEnumerable<string> directories, IEnumerable<string> files, IEnumerable<string> blacklistedDirectories, IEnumerable<string> blacklistedFiles)
         {
             StopWork = false;
@@ -127,9 +95,6 @@ namespace SystemToolsWindows.DuplicateFiles
             });
         }
 
-        /// <summary>
-        /// Starts deleting the given files, one at a time.
-        /// </summary>
         public void StartCleanAsync(IEnumerable<IFileDuplicateItem> items)
         {
             StopWork = false;
@@ -219,10 +184,6 @@ namespace SystemToolsWindows.DuplicateFiles
             }
         }
 
-        /// <summary>
-        /// Walks the folder, and its sub-folders when searching them, without following links; a
-        /// folder that can't be listed is logged and left out.
-        /// </summary>
         private void CollectFiles(string directory, List<string> excludedDirectories, Action<FileInfo> addCandidate)
         {
             var pending = new Stack<DirectoryInfo>();

@@ -5,9 +5,6 @@ using System.Text;
 
 namespace EDCommon
 {
-	/// <summary>
-	/// Reads Windows shortcut (.lnk) files through the shell's ShellLink COM object.
-	/// </summary>
 	public static class ShortcutHelper
 	{
 		private const int STGM_READ = 0;
@@ -19,10 +16,6 @@ namespace EDCommon
 		{
 		}
 
-		/// <summary>
-		/// Only the first method of the interface is declared: the vtable order up to it is all COM
-		/// needs.
-		/// </summary>
 		[ComImport]
 		[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 		[Guid("000214F9-0000-0000-C000-000000000046")]
@@ -31,9 +24,6 @@ namespace EDCommon
 			void GetPath([Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder pszFile, int cch, IntPtr pfd, uint fFlags);
 		}
 
-		/// <summary>
-		/// The path the shortcut points at; the shortcut's own path when it cannot be read.
-		/// </summary>
 		public static string GetTargetPath(string lnkPath)
 		{
 			object link = null;

@@ -14,12 +14,6 @@ using Utilizr.Windows;
 
 namespace SystemToolsWindows.StartupItems
 {
-	/// <summary>
-	/// Finds a user's startup programs (registry Run values, startup-folder files, and the ones
-	/// disabled here before), and disables, enables or de-duplicates them through
-	/// RegistryStartupProgram, FileStartupProgram and StartupProgramsState. The work runs in the
-	/// background and ends with the caller's callback.
-	/// </summary>
 	public class StartupProgramManagement
 	{
 		public static string LogCat => nameof(StartupProgramManagement);
@@ -40,44 +34,22 @@ namespace SystemToolsWindows.StartupItems
 		public event EventHandler<StartupProgramEventArgs> StartupItemFound;
 		public event EventHandler<StartupProgramEventArgs> StartupItemStateChanged;
 
-		/// <summary>
-		/// When set, a state change does not make the manager busy, so several can run at once
-		/// (they still take turns on the state file).
-		/// </summary>
 		public bool AllowMultipleStateChange { get; set; }
 
-		/// <summary>
-		/// Pause after each item found, in milliseconds.
-		/// </summary>
 		public int ItemFoundDelayMs { get; set; }
 
-		/// <summary>
-		/// Pause after each location is announced, in milliseconds.
-		/// </summary>
 		public int ItemLocationScanningDelayMs { get; set; }
 
-		/// <summary>
-		/// Programs left out of the scan: an entry whose name or command holds one of these
-		/// (ignoring case) is not reported.
-		/// </summary>
 		public List<string> WhitelistAppsExtra { get; set; } = new List<string>();
 
 		public bool IsBusy => _isBusy;
 
-		/// <summary>
-		/// Set to end a running scan; each new scan clears it.
-		/// </summary>
 		public bool StopWork
 		{
 			get { return _stopWork; }
 			set { _stopWork = value; }
 		}
 
-		/// <summary>
-		/// Scans the user's Run keys (the user's hive when a SID is given, else the current user's),
-		/// the machine's Run keys in both views on a 64-bit system, the user's and the common
-		/// startup folders, then the programs disabled here.
-		/// </summary>
 		public void StartScanning(string userSID, AsyncCallback callback)
 		{
 			_stopWork = false;
@@ -95,11 +67,6 @@ namespace SystemToolsWindows.StartupItems
 			}, callback);
 		}
 
-		/// <summary>
-		/// Disables or enables every registration of the item, then records it in (or drops it
-		/// from) the state file; StartupItemStateChanged reports the item with StateChangeSuccessful
-		/// and IsEnabled set to the outcome.
-		/// </summary>
 		public void ApplyStateChange(StartupProgramEventArgs item, bool newStateIsEnabled, string userSID, AsyncCallback callback)
 		{
 			bool markBusy = !AllowMultipleStateChange;
@@ -120,9 +87,6 @@ namespace SystemToolsWindows.StartupItems
 			}, callback);
 		}
 
-		/// <summary>
-		/// Drops every record of the item's name from the state file.
-		/// </summary>
 		public void RemoveDuplicate(StartupProgramEventArgs duplicate, AsyncCallback callback)
 		{
 			_isBusy = true;
@@ -206,10 +170,6 @@ namespace SystemToolsWindows.StartupItems
 			}
 		}
 
-		/// <summary>
-		/// A program already found under the same name gets this registration added and is
-		/// reported again; a registration that differs only in registry view is not added twice.
-		/// </summary>
 		private void AddFound(List<StartupProgramEventArgs> found, StartupProgramEventArgs item)
 		{
 			if (_stopWork || IsWhitelisted(item))
@@ -313,9 +273,6 @@ namespace SystemToolsWindows.StartupItems
 			};
 		}
 
-		/// <summary>
-		/// Registry data as the text RegistryHelper.ConvertToCorrectType turns back into the value.
-		/// </summary>
 		private static string ValueToString(object value)
 		{
 			switch (value)
@@ -333,10 +290,6 @@ namespace SystemToolsWindows.StartupItems
 			}
 		}
 
-		/// <summary>
-		/// The folder named in the hive's Shell Folders key (the user's hive when a SID is given),
-		/// else the special folder of the account this runs under.
-		/// </summary>
 		private static string GetStartupFolder(string hive, string valueName, string userSID, Environment.SpecialFolder fallback)
 		{
 			try

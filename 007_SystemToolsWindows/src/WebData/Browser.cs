@@ -1,8 +1,5 @@
 namespace SystemToolsWindows.WebData
 {
-    /// <summary>
-    /// The web browsers whose data can be read and cleaned.
-    /// </summary>
     public enum Browser
     {
         InternetExplorer,

@@ -4,9 +4,6 @@ namespace SystemToolsWindows.WebData
 {
     public static class BrowserEx
     {
-        /// <summary>
-        /// The browser's name as shown to the user.
-        /// </summary>
         public static ITranslatable ToFriendlyName(this Browser browser)
         {
             switch (browser)

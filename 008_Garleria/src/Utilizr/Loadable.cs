@@ -7,11 +7,6 @@ using Utilizr.Logging;
 
 namespace Utilizr
 {
-    /// <summary>
-    /// A settings object kept as a JSON file at the path its subclass gives. One shared instance
-    /// per type is loaded on first use; a missing file falls back to the embedded resource named by
-    /// EmbeddedResourceName, then to the defaults of a new object.
-    /// </summary>
     public abstract class Loadable<T> where T : Loadable<T>, new()
     {
         private static readonly object INSTANCE_LOCK = new object();
@@ -39,9 +34,6 @@ namespace Utilizr
         [JsonIgnore]
         public virtual string EmbeddedResourceName => null;
 
-        /// <summary>
-        /// A read-only object is loaded but never written back.
-        /// </summary>
         [JsonIgnore]
         public virtual bool ReadOnly => false;
 
@@ -51,10 +43,6 @@ namespace Utilizr
 
         protected abstract string getLoadPath();
 
-        /// <summary>
-        /// Fills the given instance from the file at path, or from the embedded resource when the
-        /// file is missing. loadFailed tells that a source was there but could not be read.
-        /// </summary>
         public static T Load(T instance, out bool loadFailed, string path)
         {
             loadFailed = false;

@@ -4,14 +4,8 @@ using System.Security;
 
 namespace Utilizr
 {
-    /// <summary>
-    /// Reads a SecureString back into a plain string.
-    /// </summary>
     public static class SecureStringEx
     {
-        /// <summary>
-        /// Null gives null.
-        /// </summary>
         public static string ToUnsecureString(this SecureString secure)
         {
             if (secure == null)

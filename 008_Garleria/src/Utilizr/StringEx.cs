@@ -2,10 +2,6 @@ using System;
 
 namespace Utilizr
 {
-    /// <summary>
-    /// String helpers. The checks are extension methods too, so both StringEx.IsNullOrEmpty(s) and
-    /// s.IsNullOrEmpty() work.
-    /// </summary>
     public static class StringEx
     {
         public static bool IsNullOrEmpty(this string s) => string.IsNullOrEmpty(s);
@@ -14,10 +10,6 @@ namespace Utilizr
 
         public static bool IsNullOrWhitespace(this string s) => string.IsNullOrWhiteSpace(s);
 
-        /// <summary>
-        /// True when a surrogate half stands alone, which UTF-8 and JSON cannot carry. Null is
-        /// valid.
-        /// </summary>
         public static bool HasInvalidSurrogatePair(this string s)
         {
             if (s == null)
@@ -39,15 +31,8 @@ namespace Utilizr
             return false;
         }
 
-        /// <summary>
-        /// Replaces %NAME% environment variables with their values.
-        /// </summary>
         public static string ExpandVars(string s) => Environment.ExpandEnvironmentVariables(s);
 
-        /// <summary>
-        /// Removes every repeat of suffix from the end of source, as string.TrimEnd does with
-        /// characters.
-        /// </summary>
         public static string TrimEnd(string source, string suffix)
         {
             if (source == null || string.IsNullOrEmpty(suffix))

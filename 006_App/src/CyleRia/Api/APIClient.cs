@@ -6,11 +6,6 @@ using Utilizr.Rest;
 
 namespace CyleRia.Api
 {
-    /// <summary>
-    /// Client of the product API at serviceUrl. Calls name the app's version; an authenticated
-    /// client also sends the stored API token. A call refused as unauthorised (401) or forbidden
-    /// (403) raises AuthenticationError before it is thrown.
-    /// </summary>
     public class APIClient : RestClient
     {
         private readonly Version _appVersion;
@@ -42,9 +37,6 @@ namespace CyleRia.Api
             }
         }
 
-        /// <summary>
-        /// Runs the call in the background; EndExecute on the result rethrows its failure.
-        /// </summary>
         public IAsyncResult BeginExecuteRequest<T>(ApiRequest<T> request, AsyncCallback callback = null)
         {
             return AsyncHelper.BeginExecute(() => ExecuteRequest(request), callback);

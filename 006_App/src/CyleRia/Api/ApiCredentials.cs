@@ -6,11 +6,6 @@ using Utilizr.Info;
 
 namespace CyleRia.Api
 {
-    /// <summary>
-    /// What signs this install in to the account service, kept in credentials.json: the API token
-    /// sent with authenticated calls, and the single sign-on token that website links carry.
-    /// With nothing stored the app is signed out.
-    /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
     public class ApiCredentials : Loadable<ApiCredentials>
     {
@@ -20,15 +15,9 @@ namespace CyleRia.Api
         [JsonProperty("SSOToken")]
         private string _ssoToken;
 
-        /// <summary>
-        /// Unix seconds (UTC) after which the SSO token is no longer accepted.
-        /// </summary>
         [JsonProperty]
         public int SSOExpiryTimestamp { get; set; }
 
-        /// <summary>
-        /// Name of the query parameter the SSO token goes in; empty for the site's default.
-        /// </summary>
         [JsonProperty]
         public string SSOQueryParam { get; set; }
 
@@ -50,9 +39,6 @@ namespace CyleRia.Api
             SSOQueryParam = queryParam;
         }
 
-        /// <summary>
-        /// Forgets every token, as on logout.
-        /// </summary>
         public void Clear()
         {
             ApiToken = null;

@@ -2,9 +2,6 @@ using Newtonsoft.Json;
 
 namespace CyleRia.Api
 {
-    /// <summary>
-    /// The envelope every answer of the product API comes in.
-    /// </summary>
     public class ApiResponse<T>
     {
         [JsonProperty("result")]

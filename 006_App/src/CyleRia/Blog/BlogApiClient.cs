@@ -3,9 +3,6 @@ using Utilizr.Rest;
 
 namespace CyleRia.Blog
 {
-    /// <summary>
-    /// Client of the news blog at blogUrl.
-    /// </summary>
     public class BlogApiClient : RestClient
     {
         public BlogApiClient(string blogUrl)

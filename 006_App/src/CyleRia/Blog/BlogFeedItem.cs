@@ -2,9 +2,6 @@ using Newtonsoft.Json;
 
 namespace CyleRia.Blog
 {
-    /// <summary>
-    /// One article of the news feed.
-    /// </summary>
     public class BlogFeedItem
     {
         [JsonProperty("title")]
@@ -13,9 +10,6 @@ namespace CyleRia.Blog
         [JsonProperty("url")]
         public string Url { get; set; }
 
-        /// <summary>
-        /// Publication time, Unix seconds (UTC).
-        /// </summary>
         [JsonProperty("created")]
         public int CreatedTimestamp { get; set; }
     }

@@ -3,9 +3,6 @@ using Utilizr.Rest;
 
 namespace CyleRia.Blog
 {
-    /// <summary>
-    /// Asks the blog for its news feed; an empty answer is an empty feed.
-    /// </summary>
     public class BlogFeedRequest : AbstractRequest<List<BlogFeedItem>>
     {
         public override string Endpoint => "feed";

@@ -7,17 +7,10 @@ using Utilizr.Logging;
 
 namespace SystemToolsWindows.DiskCleaner.Cleaners
 {
-    /// <summary>
-    /// Base of the cleaners: runs a subclass's scan on a set of worker threads, keeps its counts and
-    /// the shared running totals, raises ItemScanned/ItemFound, and deletes the items it is given.
-    /// </summary>
     public abstract class AbstractCleaner
     {
         private static readonly int WORKER_COUNT = Math.Max(1, Math.Min(Environment.ProcessorCount, 4));
 
-        /// <summary>
-        /// Shared by every worker of every cleaner, as the running totals are.
-        /// </summary>
         protected static readonly object ITEM_SCANNED_LOCK = new object();
         protected static readonly object ITEM_FOUND_LOCK = new object();
         private static readonly object ITEM_DELETED_LOCK = new object();
@@ -39,9 +32,6 @@ namespace SystemToolsWindows.DiskCleaner.Cleaners
             set { _stopWork = value; }
         }
 
-        /// <summary>
-        /// While set, workers wait before their next file or folder.
-        /// </summary>
         public bool IsPaused { get; set; }
 
         public long ItemScannedCount { get; protected set; }
@@ -51,10 +41,6 @@ namespace SystemToolsWindows.DiskCleaner.Cleaners
 
         protected DiskCleanerTotals RunningTotals { get; private set; } = new DiskCleanerTotals();
 
-        /// <summary>
-        /// Scans with this cleaner's counts reset, adding to the given running totals; returns when
-        /// the scan has ended.
-        /// </summary>
         public void StartScan(DiskCleanerInfo info, DiskCleanerTotals runningTotals)
         {
             RunningTotals = runningTotals;
@@ -68,10 +54,6 @@ namespace SystemToolsWindows.DiskCleaner.Cleaners
 
         protected abstract void StartScanWork(DiskCleanerInfo info);
 
-        /// <summary>
-        /// Deletes the item's file and raises ItemDeleted; a file that is already gone counts as
-        /// deleted.
-        /// </summary>
         public void DeleteItem(DiskItem item, DiskCleanerTotals runningTotals)
         {
             bool deleted = false;
@@ -107,10 +89,6 @@ namespace SystemToolsWindows.DiskCleaner.Cleaners
             }
         }
 
-        /// <summary>
-        /// Runs the worker on each worker thread with its index, every worker starting as not
-        /// finished, and returns when all of them have returned.
-        /// </summary>
         protected void StartAndWaitOnWorkers(DiskCleanerInfo info, Action<int> worker)
         {
             lock (this)
@@ -145,9 +123,6 @@ namespace SystemToolsWindows.DiskCleaner.Cleaners
                 thread.Join();
         }
 
-        /// <summary>
-        /// Marks a worker finished (it found no work) or busy again.
-        /// </summary>
         protected void SetWorkerState(int index, bool finished)
         {
             lock (this)
@@ -156,9 +131,6 @@ namespace SystemToolsWindows.DiskCleaner.Cleaners
             }
         }
 
-        /// <summary>
-        /// True once every worker has found no work left.
-        /// </summary>
         protected bool GetIsAllWorkersStateFinished()
         {
             lock (this)
@@ -173,9 +145,6 @@ namespace SystemToolsWindows.DiskCleaner.Cleaners
                 Sleeper.Sleep(100);
         }
 
-        /// <summary>
-        /// Called under ITEM_SCANNED_LOCK once the counts include the file.
-        /// </summary>
         protected void OnItemScanned(string path, long size, long count)
         {
             ItemScanned?.Invoke(this, new DiskItemScannedEventArgs
@@ -186,9 +155,6 @@ namespace SystemToolsWindows.DiskCleaner.Cleaners
             });
         }
 
-        /// <summary>
-        /// Called under ITEM_FOUND_LOCK once the counts include the file.
-        /// </summary>
         protected void OnItemFound(string path, long size, long count)
         {
             ItemFound?.Invoke(this, new DiskItemFoundEventArgs

@@ -21,14 +21,8 @@ namespace SystemToolsWindows.WebData.Implementation
 
         protected override string UserChoiceRegistryValue => "ChromeHTML";
 
-        /// <summary>
-        /// The folder of the default profile.
-        /// </summary>
         protected virtual string ProfilePath => PathHelper.Combine(GetExplorerShellFolder("Local AppData"), "Google", "Chrome", "User Data", "Default");
 
-        /// <summary>
-        /// Newer versions keep the cookies in the profile's Network folder, older ones in the profile itself.
-        /// </summary>
         protected string CookieSQLiteFile
         {
             get
@@ -156,10 +150,6 @@ namespace SystemToolsWindows.WebData.Implementation
             return null;
         }
 
-        /// <summary>
-        /// The entries of extensions.settings, keyed by extension ID, from both preference files:
-        /// newer versions keep them in Secure Preferences, older ones in Preferences.
-        /// </summary>
         IEnumerable<JProperty> GetExtensionSettingsFromFiles()
         {
             string[] extensionFiles = new[]
@@ -180,11 +170,6 @@ namespace SystemToolsWindows.WebData.Implementation
             return settings.SelectMany(p => p.Properties());
         }
 
-        /// <summary>
-        /// Registers the extension for the user, the way the browser takes installs from other
-        /// programs: it offers the extension at its next start. Throws
-        /// <see cref="ChromeKeyAlreadyExists"/> when the extension is registered already.
-        /// </summary>
         public override void InstallExtensionLegit(string extensionID)
         {
             if (string.IsNullOrEmpty(extensionID) || extensionID.Contains('\\'))

@@ -6,17 +6,11 @@ using Utilizr.Logging;
 
 namespace SystemToolsWindows.WebData.Implementation
 {
-    /// <summary>
-    /// One cookie of a browser: its host, name and path, and the file that holds it.
-    /// </summary>
     [DebuggerDisplay("Host={" + nameof(Host) + "}, " + nameof(Name) + "={" + nameof(Name) + "}")]
     public class CookieInfo
     {
         public Browser Browser { get; }
 
-        /// <summary>
-        /// The database or text file the cookie was read from.
-        /// </summary>
         public string StorageFile { get; }
 
         public string Host { get; }
@@ -34,10 +28,6 @@ namespace SystemToolsWindows.WebData.Implementation
             Path = path;
         }
 
-        /// <summary>
-        /// Builds the cookies from rows of host, name and path, joined with the separator that
-        /// GetColumnEntriesInSQLite3Table puts between columns. The path keeps any separator it holds.
-        /// </summary>
         internal static List<CookieInfo> FromSqlString(Browser browser, string dbFile, List<string> entries)
         {
             var cookies = new List<CookieInfo>();
@@ -55,18 +45,11 @@ namespace SystemToolsWindows.WebData.Implementation
             return cookies;
         }
 
-        /// <summary>
-        /// The statement that deletes this cookie from the given table. Its values are parameters,
-        /// bound from <see cref="SqlParameters"/>.
-        /// </summary>
         public string GenerateRemoveSql(string tableName, string hostColumn, string nameColumn, string pathColumn)
         {
             return $"DELETE FROM {tableName} WHERE {hostColumn}=@host AND {nameColumn}=@name AND {pathColumn}=@path";
         }
 
-        /// <summary>
-        /// The values for the statement of <see cref="GenerateRemoveSql"/>.
-        /// </summary>
         public SQLiteParameter[] SqlParameters()
         {
             return new[]

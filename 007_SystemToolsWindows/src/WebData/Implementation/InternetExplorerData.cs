@@ -9,11 +9,6 @@ using Utilizr.Windows;
 
 namespace SystemToolsWindows.WebData.Implementation
 {
-    /// <summary>
-    /// Internet Explorer keeps its cookies as text files in the user's Cookies folder and its
-    /// history in the History folder. The history is in a database of Windows itself, so it is
-    /// cleaned but not read.
-    /// </summary>
     public class InternetExplorerData : AbstractWebData
     {
         public override string ProcessName => "iexplore";
@@ -102,10 +97,6 @@ namespace SystemToolsWindows.WebData.Implementation
             return 0;
         }
 
-        /// <summary>
-        /// The cookies of one file. Each takes nine lines: name, value, host and path, flags, two
-        /// expiry and two creation numbers, then a line holding "*".
-        /// </summary>
         static List<string[]> ReadCookieRecords(string file)
         {
             var records = new List<string[]>();

@@ -5,9 +5,6 @@ using Utilizr.Windows;
 
 namespace SystemToolsWindows.WebData.Implementation
 {
-    /// <summary>
-    /// Opera is built on Chromium and keeps its data in the same files as Chrome, in its own profile folder.
-    /// </summary>
     public class OperaData : ChromeData
     {
         public override string ProcessName => "opera";

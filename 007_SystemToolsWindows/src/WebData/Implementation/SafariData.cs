@@ -7,10 +7,6 @@ using Utilizr.Windows;
 
 namespace SystemToolsWindows.WebData.Implementation
 {
-    /// <summary>
-    /// Safari for Windows keeps its history and cookies in property-list and binary cookie files,
-    /// which are cleaned but not read.
-    /// </summary>
     public class SafariData : AbstractWebData
     {
         public override string ProcessName => "Safari";

@@ -3,10 +3,6 @@ using System.Threading;
 
 namespace Utilizr.Collections
 {
-    /// <summary>
-    /// A first-in first-out queue for producer and consumer threads: Dequeue waits until an item
-    /// is there.
-    /// </summary>
     public class BlockingQueue<T>
     {
         private readonly Queue<T> _queue = new Queue<T>();

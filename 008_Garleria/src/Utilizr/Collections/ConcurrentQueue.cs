@@ -2,10 +2,6 @@ using System.Collections.Generic;
 
 namespace Utilizr.Collections
 {
-    /// <summary>
-    /// A thread-safe first-in first-out queue that takes whole sequences at once and can be
-    /// emptied.
-    /// </summary>
     public class ConcurrentQueue<T>
     {
         private readonly Queue<T> _queue = new Queue<T>();

@@ -8,11 +8,6 @@ using Utilizr.Logging;
 
 namespace Utilizr.Collections
 {
-    /// <summary>
-    /// A string-keyed dictionary kept in the file "name.jsonl" under AppInfo.DataDirectory. Each
-    /// Add appends one JSON line, and loading replays the lines, a later line winning over an
-    /// earlier one with the same key; a line that cannot be read (a write cut short) is skipped.
-    /// </summary>
     public class PersistentDictionary<TValue> : IEnumerable<KeyValuePair<string, TValue>>
     {
         private readonly Dictionary<string, TValue> _items;
@@ -23,9 +18,6 @@ namespace Utilizr.Collections
         {
         }
 
-        /// <summary>
-        /// Keys that are Windows file names should not be case-sensitive.
-        /// </summary>
         public PersistentDictionary(string name, bool caseSensitiveKeys)
         {
             _items = new Dictionary<string, TValue>(caseSensitiveKeys ? StringComparer.Ordinal : StringComparer.OrdinalIgnoreCase);
@@ -48,9 +40,6 @@ namespace Utilizr.Collections
             }
         }
 
-        /// <summary>
-        /// Adds the key, or replaces its value, and writes it to the file.
-        /// </summary>
         public void Add(string key, TValue value)
         {
             var line = JsonConvert.SerializeObject(new KeyValuePair<string, TValue>(key, value)) + Environment.NewLine;
@@ -69,9 +58,6 @@ namespace Utilizr.Collections
             }
         }
 
-        /// <summary>
-        /// Enumerates a copy, so Add may be called meanwhile.
-        /// </summary>
         public IEnumerator<KeyValuePair<string, TValue>> GetEnumerator()
         {
             lock (_items)

@@ -5,11 +5,6 @@ using System.Text;
 
 namespace Utilizr.Crypto
 {
-    /// <summary>
-    /// Encrypts text with AES-256 (CBC, PKCS7) under a key derived from a passphrase with PBKDF2.
-    /// The base64 result holds a fresh random salt and IV ahead of the cipher text, so the same
-    /// text encrypts differently each time and DecryptString needs only the passphrase.
-    /// </summary>
     public static class StringEncrypter
     {
         private const int SALT_SIZE = 16;
@@ -41,10 +36,6 @@ namespace Utilizr.Crypto
             }
         }
 
-        /// <summary>
-        /// A wrong passphrase or altered text most often fails with CryptographicException (bad
-        /// padding); there is no separate integrity check.
-        /// </summary>
         public static string DecryptString(string cipherText, string passPhrase)
         {
             byte[] data = Convert.FromBase64String(cipherText);

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 
 namespace Utilizr.FileSystem
 {
-    /// <summary>
-    /// Common extensions by kind of file, lower case and without the dot ("jpg"). Lookups ignore
-    /// case.
-    /// </summary>
     public static class FileExtensions
     {
         public static readonly HashSet<string> Photos = new HashSet<string>(StringComparer.OrdinalIgnoreCase)

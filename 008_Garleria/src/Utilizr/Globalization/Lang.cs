@@ -1,9 +1,5 @@
 namespace Utilizr.Globalization
 {
-    /// <summary>
-    /// Stand-in for a table of hidden strings: the real values are not known here and are not
-    /// decoded, so every member returns its own name.
-    /// </summary>
     public static class Lang
     {
         public const string _0i = nameof(_0i);

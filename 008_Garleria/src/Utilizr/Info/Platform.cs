@@ -3,9 +3,6 @@ using System.Management;
 
 namespace Utilizr.Info
 {
-    /// <summary>
-    /// Facts about the operating system the program runs on.
-    /// </summary>
     public static class Platform
     {
         public static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
@@ -32,9 +29,6 @@ namespace Utilizr.Info
 
         public static bool IsRS5OrHigher => WindowsVersion != null && WindowsVersion >= new Version(10, 0, 17763);
 
-        /// <summary>
-        /// Installed memory in bytes, read from Win32_ComputerSystem through WMI.
-        /// </summary>
         public static ulong? Ram
         {
             get

@@ -5,10 +5,6 @@ using Utilizr.Logging.Loggers;
 
 namespace Utilizr.Logging
 {
-    /// <summary>
-    /// The logging facade: each line carries the time, the level, the category and the message, and
-    /// goes to the file that BasicConfigure or LogC.FileName set.
-    /// </summary>
     public static class Log
     {
         private static string _appName;

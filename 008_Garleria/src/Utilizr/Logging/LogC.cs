@@ -4,18 +4,12 @@ using System.Text;
 
 namespace Utilizr.Logging
 {
-    /// <summary>
-    /// Control of the log file that Log writes to.
-    /// </summary>
     public static class LogC
     {
         private static readonly object LOCK = new object();
         private static StreamWriter _writer;
         private static string _fileName;
 
-        /// <summary>
-        /// The log file; a bare name is placed in AppInfo.LogDirectory.
-        /// </summary>
         public static string FileName
         {
             get => _fileName;

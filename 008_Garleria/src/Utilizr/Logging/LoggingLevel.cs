@@ -1,8 +1,5 @@
 namespace Utilizr.Logging
 {
-    /// <summary>
-    /// Ordered from the most detailed to the most important; a logger writes its level and above.
-    /// </summary>
     public enum LoggingLevel
     {
         Verbose,

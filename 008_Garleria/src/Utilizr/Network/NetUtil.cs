@@ -4,18 +4,11 @@ using System.Net;
 
 namespace Utilizr.Network
 {
-    /// <summary>
-    /// Plain HTTP helpers. Failures are thrown as WebException (a 404 as a ProtocolError whose
-    /// Response is set), except in UrlReachable.
-    /// </summary>
     public static class NetUtil
     {
         private const int BUFFER_SIZE = 81920;
         private const int REACHABLE_TIMEOUT_MS = 10000;
 
-        /// <summary>
-        /// The Content-Length of a HEAD request, or -1 if the server does not say.
-        /// </summary>
         public static long GetDownloadSize(string url)
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
@@ -26,12 +19,6 @@ namespace Utilizr.Network
             }
         }
 
-        /// <summary>
-        /// Downloads url to path. A file already at path is taken as the start of the download and
-        /// only the rest is asked for; if the server ignores the range, the file is written anew.
-        /// progress gets the fraction done (0 to 1), the bytes in the file and the full size (-1
-        /// if unknown).
-        /// </summary>
         public static void DownloadFile(string url, string path, Action<double, long, long> progress)
         {
             long existing = File.Exists(path) ? new FileInfo(path).Length : 0;
@@ -74,10 +61,6 @@ namespace Utilizr.Network
             }
         }
 
-        /// <summary>
-        /// True when the server answers at all, even with an error status; false when it cannot be
-        /// reached (no network, unknown host, timeout).
-        /// </summary>
         public static bool UrlReachable(string url)
         {
             try

@@ -1,8 +1,5 @@
 namespace Utilizr.Rest
 {
-    /// <summary>
-    /// Turns a request into the body sent and a response body into its object.
-    /// </summary>
     public interface IRestSerializer
     {
         string ContentType { get; }

@@ -2,9 +2,6 @@ using Newtonsoft.Json;
 
 namespace Utilizr.Rest
 {
-    /// <summary>
-    /// JSON bodies through Newtonsoft.Json.
-    /// </summary>
     public class JsonRestSerializer : IRestSerializer
     {
         public string ContentType => "application/json";

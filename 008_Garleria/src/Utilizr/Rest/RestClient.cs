@@ -7,11 +7,6 @@ using Utilizr.Logging;
 
 namespace Utilizr.Rest
 {
-    /// <summary>
-    /// Sends requests to the service at ServiceUrl and reads the answers through the serializer.
-    /// An error status raises AnyHttpError and is thrown as a RestException; a failure to reach
-    /// the service is thrown as the WebException it is.
-    /// </summary>
     public class RestClient
     {
         private const string LOG_CAT = "rest-client";
@@ -24,10 +19,7 @@ namespace Utilizr.Rest
 
         public string ServiceUrl { get; set; }
 
-        /// <summary>
-        /// A request that takes longer than this, in milliseconds, raises AnySlowRequest.
-        /// </summary>
-        public long SlowRequestThreshold { get; set; } = 4000;
+        const long SlowRequestThreshold = 4000;
 
         public RestClient(IRestSerializer serializer)
         {
@@ -82,9 +74,6 @@ namespace Utilizr.Rest
             }
         }
 
-        /// <summary>
-        /// Lets a client add its own headers before a request is sent.
-        /// </summary>
         protected virtual void PrepareRequest(HttpWebRequest request)
         {
         }

@@ -3,9 +3,6 @@ using System.Net;
 
 namespace Utilizr.Rest
 {
-    /// <summary>
-    /// A call that the service answered with an error status.
-    /// </summary>
     public class RestException : Exception
     {
         public HttpStatusCode StatusCode { get; }

@@ -6,9 +6,6 @@ namespace Utilizr.Rest
     {
         public string RequestEndpoint { get; }
 
-        /// <summary>
-        /// In milliseconds.
-        /// </summary>
         public long RequestTime { get; }
 
         public SlowRequestEventArgs(string requestEndpoint, long requestTime)

@@ -6,12 +6,6 @@ using Utilizr.Logging;
 
 namespace Utilizr.Threading
 {
-    /// <summary>
-    /// A named system-wide event, so the service and the app can signal each other. It is created
-    /// open to every user, since the service and the app run under different accounts. Where the
-    /// platform cannot make a named event (Mono supports them only in limited ways), it falls back
-    /// to an unnamed one, which signals within this process only.
-    /// </summary>
     public class GlobalEventWaitHandle
     {
         private readonly EventWaitHandle _handle;
@@ -41,10 +35,6 @@ namespace Utilizr.Threading
 
         public bool Reset() => _handle.Reset();
 
-        /// <summary>
-        /// Waits for the event (by default without end) and tells whether it came; a closed handle
-        /// gives false instead of throwing.
-        /// </summary>
         public bool SafeWaitOne(int millisecondsTimeout = Timeout.Infinite, bool exitContext = false)
         {
             try

@@ -3,11 +3,6 @@ using System.Runtime.InteropServices;
 
 namespace Utilizr.Windows
 {
-    /// <summary>
-    /// Turns off WOW64 file system redirection for the current thread until disposed, so a 32-bit
-    /// process on 64-bit Windows sees the real System32. Other processes have no redirection and
-    /// nothing is called.
-    /// </summary>
     public class DisableRedirectionFS : IDisposable
     {
         private IntPtr _oldValue;

@@ -5,14 +5,8 @@ using System.Management;
 
 namespace Utilizr.Windows
 {
-    /// <summary>
-    /// Finds running processes and their executable paths through WMI's Win32_Process.
-    /// </summary>
     public static class ProcessHelper
     {
-        /// <summary>
-        /// The process with this id; null when it is not running.
-        /// </summary>
         public static WMIProcessInfo GetRunningProcess(int pid)
         {
             foreach (WMIProcessInfo info in Query("ProcessId = " + pid))
@@ -21,10 +15,6 @@ namespace Utilizr.Windows
             return null;
         }
 
-        /// <summary>
-        /// Every running process started from this executable (WQL compares paths
-        /// case-insensitively).
-        /// </summary>
         public static IEnumerable<WMIProcessInfo> GetRunningProcessesForFile(string path)
         {
             string literal = path.Replace("\\", "\\\\").Replace("'", "\\'");

@@ -3,9 +3,6 @@ using System.Runtime.InteropServices;
 
 namespace Utilizr.Windows
 {
-    /// <summary>
-    /// Starts processes in a user's session from a service, with that user's token and environment.
-    /// </summary>
     public static class Processes
     {
         private const uint CREATE_UNICODE_ENVIRONMENT = 0x00000400;
@@ -60,18 +57,11 @@ namespace Utilizr.Windows
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern bool CloseHandle(IntPtr hObject);
 
-        /// <summary>
-        /// The environment block of the token's user; IntPtr.Zero when it cannot be made.
-        /// </summary>
         public static IntPtr GetEnvironmentBlock(IntPtr userToken)
         {
             return CreateEnvironmentBlock(out IntPtr block, userToken, false) ? block : IntPtr.Zero;
         }
 
-        /// <summary>
-        /// Runs the command line on the user's interactive desktop as the token's user, optionally
-        /// waiting for it to end. False when the process could not be created.
-        /// </summary>
         public static bool LaunchProcessAsUser(string cmd, IntPtr userToken, IntPtr envBlock, bool waitForExit)
         {
             var startupInfo = new STARTUPINFO
@@ -93,9 +83,6 @@ namespace Utilizr.Windows
             return true;
         }
 
-        /// <summary>
-        /// Runs the command line as the user who owns the process with this id.
-        /// </summary>
         public static bool LaunchAndWaitAsUser(string file, uint pid, bool waitForExit)
         {
             IntPtr userToken = Security.DuplicateProcessToken(pid);

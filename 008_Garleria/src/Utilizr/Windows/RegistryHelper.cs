@@ -6,19 +6,10 @@ using Utilizr.Logging;
 
 namespace Utilizr.Windows
 {
-    /// <summary>
-    /// Opens registry keys from full paths such as "HKEY_CURRENT_USER\Software\X" or "HKCU\Software\X",
-    /// and converts values stored as text back to their registry kind.
-    /// </summary>
     public static class RegistryHelper
     {
         private const string LogCat = "registry";
 
-        /// <summary>
-        /// Opens the key in the default registry view. A user SID sends HKEY_CURRENT_USER to
-        /// HKEY_USERS\&lt;sid&gt;. Writable opens create the key when it is missing; null when the key
-        /// is missing (read-only) or cannot be opened.
-        /// </summary>
         public static RegistryKey GetKeyFromPath(string path, string userSid = null, bool writable = false)
         {
             return GetKey(path, RegistryView.Default, userSid, writable);
@@ -29,18 +20,11 @@ namespace Utilizr.Windows
             return GetKey(path, RegistryView.Default, userSid, writable);
         }
 
-        /// <summary>
-        /// As above, in the 32-bit view when use32BitView is set, otherwise in the 64-bit view.
-        /// </summary>
         public static RegistryKey GetKeyFromPath(string path, bool use32BitView, string userSid, bool writable)
         {
             return GetKey(path, use32BitView ? RegistryView.Registry32 : RegistryView.Registry64, userSid, writable);
         }
 
-        /// <summary>
-        /// Turns a value kept as text (numbers in decimal, binary as hex bytes, multi-strings one per
-        /// line) into the object that RegistryKey.SetValue expects for that kind; bad numbers throw.
-        /// </summary>
         public static object ConvertToCorrectType(string value, RegistryValueKind kind)
         {
             switch (kind)
@@ -61,9 +45,6 @@ namespace Utilizr.Windows
             }
         }
 
-        /// <summary>
-        /// Parses a kind name as written by RegistryValueKind.ToString(); Unknown when it is not one.
-        /// </summary>
         public static RegistryValueKind GetRegistryValueKind(string kind)
         {
             return Enum.TryParse(kind, true, out RegistryValueKind result) ? result : RegistryValueKind.Unknown;
@@ -91,10 +72,6 @@ namespace Utilizr.Windows
             }
         }
 
-        /// <summary>
-        /// Opens the hive that the path starts with and gives back the rest of the path. A path
-        /// without a hive is taken as under HKEY_LOCAL_MACHINE.
-        /// </summary>
         internal static RegistryKey OpenBaseKey(string path, string userSid, RegistryView view, out string subPath)
         {
             string trimmed = (path ?? string.Empty).Trim('\\');

@@ -3,9 +3,6 @@ using System.Runtime.InteropServices;
 
 namespace Utilizr.Windows
 {
-    /// <summary>
-    /// Access tokens of other processes, so a service can act as the user who owns a process.
-    /// </summary>
     public static class Security
     {
         private const uint PROCESS_QUERY_INFORMATION = 0x0400;
@@ -27,10 +24,6 @@ namespace Utilizr.Windows
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern bool CloseHandle(IntPtr hObject);
 
-        /// <summary>
-        /// A primary token copied from the process's token, for CreateProcessAsUser; the caller closes
-        /// it. IntPtr.Zero when the process or its token cannot be opened.
-        /// </summary>
         public static IntPtr DuplicateProcessToken(uint pid)
         {
             IntPtr process = OpenProcess(PROCESS_QUERY_INFORMATION, false, pid);

@@ -4,18 +4,10 @@ using System.ServiceProcess;
 
 namespace Utilizr.Windows
 {
-    /// <summary>
-    /// Checks, starts and stops Windows services and drivers by name through the service control
-    /// manager.
-    /// </summary>
     public static class ServiceUtil
     {
         private static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(120);
 
-        /// <summary>
-        /// True when a service or a driver with this name is registered (names compare
-        /// case-insensitively, as in the service control manager).
-        /// </summary>
         public static bool IsInstalled(string serviceName)
         {
             return ServiceController.GetServices()
@@ -34,10 +26,6 @@ namespace Utilizr.Windows
             }
         }
 
-        /// <summary>
-        /// Starts the service unless it already runs, and waits up to two minutes for it to run;
-        /// throws when it does not.
-        /// </summary>
         public static void StartWindowsService(string serviceName)
         {
             using (var sc = new ServiceController(serviceName))
@@ -52,18 +40,11 @@ namespace Utilizr.Windows
             }
         }
 
-        /// <summary>
-        /// Stops the service if it is installed and not stopped, and waits up to the timeout for it to
-        /// stop; throws System.ServiceProcess.TimeoutException when it does not.
-        /// </summary>
         public static void StopWindowsService(string serviceName, TimeSpan timeout)
         {
             Stop(serviceName, timeout);
         }
 
-        /// <summary>
-        /// Stops the service and waits, with no time limit, until it has stopped.
-        /// </summary>
         public static void StopServiceWait(string serviceName)
         {
             Stop(serviceName, null);

@@ -3,24 +3,13 @@ using System.Threading.Tasks;
 
 namespace Utilizr.Windows
 {
-    /// <summary>
-    /// Runs a program without a window, waits for it to end and returns its exit code and output.
-    /// </summary>
     public static class Shell
     {
-        /// <summary>
-        /// The arguments are joined with spaces as they are, so an argument may hold several words
-        /// and does its own quoting.
-        /// </summary>
         public static ShellResult Exec(string file, params string[] args)
         {
             return Exec(file, null, false, args);
         }
 
-        /// <summary>
-        /// A null working directory keeps the current one. Elevated runs go through the shell with
-        /// the "runas" verb (a UAC prompt for a non-admin user), so their output is not captured.
-        /// </summary>
         public static ShellResult Exec(string file, string workingDirectory, bool elevate, params string[] args)
         {
             var startInfo = new ProcessStartInfo

@@ -2,9 +2,6 @@ using System.Diagnostics;
 
 namespace Utilizr.Windows
 {
-    /// <summary>
-    /// A running process together with the executable path that WMI reports for it.
-    /// </summary>
     public class WMIProcessInfo
     {
         public Process Process { get; }

@@ -9,9 +9,6 @@ using FILETIME = System.Runtime.InteropServices.ComTypes.FILETIME;
 
 namespace Utilizr.Windows
 {
-    /// <summary>
-    /// Calls into kernel32 and advapi32: file moves, find-file data, process resume and ownership.
-    /// </summary>
     public static class Win32
     {
         private static readonly IntPtr INVALID_HANDLE_VALUE = new IntPtr(-1);
@@ -21,9 +18,6 @@ namespace Utilizr.Windows
         private const uint TOKEN_QUERY = 0x0008;
         private const int ERROR_FILE_NOT_FOUND = 2;
 
-        /// <summary>
-        /// The data FindFirstFileW gives for one file.
-        /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         public struct WIN32_FIND_DATAW
         {
@@ -40,17 +34,11 @@ namespace Utilizr.Windows
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]
             public string cAlternateFileName;
 
-            /// <summary>
-            /// The file size in bytes.
-            /// </summary>
             public long GetSize()
             {
                 return ((long)nFileSizeHigh << 32) | nFileSizeLow;
             }
 
-            /// <summary>
-            /// The extension of the file name, with its dot (".dmp"), or empty.
-            /// </summary>
             public string GetExtension()
             {
                 return Path.GetExtension(cFileName ?? string.Empty);
@@ -81,9 +69,6 @@ namespace Utilizr.Windows
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern bool CloseHandle(IntPtr hObject);
 
-        /// <summary>
-        /// Resumes every thread of the process once.
-        /// </summary>
         public static void ResumeProcess(Process process)
         {
             foreach (ProcessThread thread in process.Threads)
@@ -97,10 +82,6 @@ namespace Utilizr.Windows
             }
         }
 
-        /// <summary>
-        /// True when the process runs under the account with this SID; false when it does not, or
-        /// its token cannot be read.
-        /// </summary>
         public static bool ProcessOwnedByUser(int pid, string userSid)
         {
             IntPtr process = OpenProcess(PROCESS_QUERY_LIMITED_INFORMATION, false, pid);
@@ -130,12 +111,6 @@ namespace Utilizr.Windows
             }
         }
 
-        /// <summary>
-        /// Reads the find-file data of the path; the handle must go back through OpenPathFinished.
-        /// Throws a Win32Exception when the path cannot be found or read. Off Windows, where
-        /// FindFirstFileW does not exist, the attributes, size and name come from the file system and
-        /// no handle is open.
-        /// </summary>
         public static WIN32_FIND_DATAW OpenPath(this string path, out IntPtr handle)
         {
             if (!Platform.IsWindows)
@@ -167,10 +142,6 @@ namespace Utilizr.Windows
             };
         }
 
-        /// <summary>
-        /// Closes a handle from OpenPath; an invalid handle (-1, as when OpenPath failed) is left
-        /// alone.
-        /// </summary>
         public static void OpenPathFinished(this string path, IntPtr handle)
         {
             if (handle != INVALID_HANDLE_VALUE && handle != IntPtr.Zero)

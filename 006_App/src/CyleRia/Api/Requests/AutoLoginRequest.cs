@@ -2,10 +2,6 @@ using Utilizr;
 
 namespace CyleRia.Api.Requests
 {
-    /// <summary>
-    /// Asks the signed-in account for a fresh single sign-on token for website links, and stores
-    /// it in ApiCredentials.
-    /// </summary>
     public class AutoLoginRequest : ApiRequest<AutoLoginResponse>
     {
         public override string Endpoint => "autologin";

@@ -7,9 +7,6 @@ namespace CyleRia.Api.Requests
         [JsonProperty("token")]
         public string Token { get; set; }
 
-        /// <summary>
-        /// Unix seconds (UTC).
-        /// </summary>
         [JsonProperty("expires")]
         public int Expires { get; set; }
 

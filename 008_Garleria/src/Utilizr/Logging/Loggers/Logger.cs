@@ -1,8 +1,5 @@
 namespace Utilizr.Logging.Loggers
 {
-    /// <summary>
-    /// A logger that writes under one fixed category.
-    /// </summary>
     public class Logger
     {
         private readonly string _name;
