@@ -1,3 +1,5 @@
+// Stand-in for a table of hidden strings: the real values are not known here and are not
+// decoded, so every member returns its own name.
 namespace StringTables
 {
     public static class StringTable
