@@ -1,0 +1,8 @@
+namespace Utilizr.IPC
+{
+    public enum AuthResult
+    {
+        Success,
+        Failure,
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Utilizr.IPC
+{
+    public class IPCException : Exception
+    {
+        public IPCException(string message)
+            : base(message)
+        {
+        }
+    }
+}
