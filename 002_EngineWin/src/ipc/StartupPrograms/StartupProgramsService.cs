@@ -7,7 +7,6 @@ using Utilizr.IPC;
 using Utilizr.Logging;
 using SystemToolsWindows.StartupItems;
 using UiPath.CoreIpc;
-using ho = Utilizr.Logging.HugeOptimizer;
 
 namespace Engine.Win.ipc.StartupPrograms
 {

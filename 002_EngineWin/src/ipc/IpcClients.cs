@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using Engine.Win.ipc.Applications;
+using Engine.Win.ipc.JunkShredder;
+using Engine.Win.ipc.StartupPrograms;
+using UiPath.CoreIpc;
+using Utilizr.Async;
+using Utilizr.IPC;
+using Utilizr.Logging;
+
+namespace Engine.Win.ipc
+{
+    /// <summary>
+    /// The app's way to the service's endpoints. The connection to a contract's endpoint opens on
+    /// first use, authenticates with the key its service checks and registers the contract's
+    /// receiver for callbacks; when it drops, the receiver's Disconnected is raised and the next
+    /// call opens it again.
+    /// </summary>
+    public static class IpcClients
+    {
+        public const string LogCat = "IpcClients";
+        private const int CONNECT_TIMEOUT_MS = 5000;
+
+        private class Endpoint
+        {
+            public string Key;
+            public object Receiver;
+            public Type Callbacks;
+            public IpcConnection Connection;
+            public object Proxy;
+        }
+
+        private static readonly Dictionary<Type, Endpoint> _endpoints = new Dictionary<Type, Endpoint>();
+
+        static IpcClients()
+        {
+            Add<IStartupProgramService, IStartupProgramServiceCallbacks>(ho.td.Ge(), StartupProgramsServiceCallbacks.Instance);
+            Add<IApplicationsService, IApplicationsServiceCallbacks>(ho.td.Gn(), ApplicationsServiceCallbacks.Instance);
+            Add<IJunkShredderService, IJunkShredderServiceCallbacks>(ho.td.Gm(), JunkShredderServiceCallbacks.Instance);
+        }
+
+        private static void Add<TService, TCallbacks>(string key, TCallbacks receiver)
+        {
+            _endpoints[typeof(TService)] = new Endpoint { Key = key, Receiver = receiver, Callbacks = typeof(TCallbacks) };
+        }
+
+        /// <summary>
+        /// Runs the action on a worker thread with the contract's endpoint. Its failure reaches
+        /// EndInvoke, or is only logged without throwOnError.
+        /// </summary>
+        public static IAsyncResult Invoke<T>(Action<T> action, AsyncCallback callback = null, bool throwOnError = true, bool wait = false)
+            where T : class
+        {
+            return AsyncHelper.BeginExecute(() =>
+            {
+                try
+                {
+                    action(Connect<T>());
+                }
+                catch (Exception ex) when (!throwOnError)
+                {
+                    Log.Exception(LogCat, ex, typeof(T).Name);
+                }
+            }, callback, wait);
+        }
+
+        public static void EndInvoke(IAsyncResult ar)
+        {
+            AsyncHelper.EndExecute(ar);
+        }
+
+        public static void StopStartupProgramsScan()
+        {
+            Invoke<IStartupProgramService>(s => s.Wrapper().AbortScan(), null, false);
+        }
+
+        private static T Connect<T>() where T : class
+        {
+            if (!_endpoints.TryGetValue(typeof(T), out var endpoint))
+                throw new IPCException("No endpoint is known for " + typeof(T).Name);
+
+            lock (endpoint)
+            {
+                if (endpoint.Connection == null || endpoint.Connection.IsClosed)
+                {
+                    var connection = IpcConnection.Connect(typeof(T), endpoint.Receiver, endpoint.Callbacks, CONNECT_TIMEOUT_MS);
+                    var proxy = connection.CreateProxy<T>();
+                    try
+                    {
+                        if (((IAuthenticatedService)proxy).Authenticate(endpoint.Key, new Message()).Result != AuthResult.Success)
+                            throw new IPCException(typeof(T).Name + " refused the authentication");
+                        ((IDuplexService)proxy).RegisterForCallbacks(new Message()).Wait();
+                    }
+                    catch
+                    {
+                        connection.Dispose();
+                        throw;
+                    }
+                    connection.Closed += (s, e) => (endpoint.Receiver as ICallbackContext)?.RaiseDisconnectEvent();
+                    endpoint.Connection = connection;
+                    endpoint.Proxy = proxy;
+                }
+                return (T)endpoint.Proxy;
+            }
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Engine.Win.ipc;
+using Engine.Win.ipc.StartupPrograms;
+using Microsoft.Win32;
+using SystemToolsWindows.StartupItems;
+using Utilizr.IPC;
+using Xunit;
+
+namespace Security.Tests.Ipc
+{
+    public class StartupProgramsServiceTests : IDisposable
+    {
+        private const string Sid = "S-1-5-21-7003-ipc";
+        private const string RunKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
+
+        private readonly string _stateFolder = new StartupProgramsState().FileOutputDirectory;
+
+        public StartupProgramsServiceTests()
+        {
+            TestEnvironment.Use();
+            SingletonServiceHelper<StartupProgramsService, IStartupProgramService, IStartupProgramServiceCallbacks>.StartServer(nameof(StartupProgramsServiceTests));
+        }
+
+        public void Dispose()
+        {
+            using (var disconnected = new ManualResetEventSlim())
+            {
+                EventHandler onDisconnected = (s, e) => disconnected.Set();
+                StartupProgramsServiceCallbacks.Instance.Disconnected += onDisconnected;
+                SingletonServiceHelper<StartupProgramsService, IStartupProgramService, IStartupProgramServiceCallbacks>.StopServer();
+                disconnected.Wait(TimeSpan.FromSeconds(5));
+                StartupProgramsServiceCallbacks.Instance.Disconnected -= onDisconnected;
+            }
+            Registry.Users.DeleteSubKeyTree(Sid, false);
+            if (Directory.Exists(_stateFolder))
+                Directory.Delete(_stateFolder, true);
+        }
+
+        [Fact]
+        public void AStartupEntryScannedOverThePipeIsDisabled()
+        {
+            using (var run = Registry.Users.CreateSubKey(Sid + @"\" + RunKey))
+                run.SetValue("SysA Ipc Tool", "/opt/sysa/ipc.exe");
+            var callbacks = StartupProgramsServiceCallbacks.Instance;
+            var found = new List<StartupProgramEventArgs>();
+            StartupProgramEventArgs changed = null;
+            bool started = false, changing = false;
+            using (var scanned = new ManualResetEventSlim())
+            using (var changedEvent = new ManualResetEventSlim())
+            {
+                EventHandler<StartupProgramEventArgs> onFound = (s, e) => found.Add(e);
+                EventHandler onComplete = (s, e) => scanned.Set();
+                EventHandler<StartupProgramEventArgs> onChanged = (s, e) => { changed = e; changedEvent.Set(); };
+                callbacks.StartupProgramsItemFound += onFound;
+                callbacks.StartupProgramsScanComplete += onComplete;
+                callbacks.StartupProgramsStateChanged += onChanged;
+                try
+                {
+                    IpcClients.EndInvoke(IpcClients.Invoke<IStartupProgramService>(s => started = s.Wrapper().Scan(Sid)));
+                    Assert.True(started);
+                    Assert.True(scanned.Wait(TimeSpan.FromSeconds(30)));
+
+                    var tool = found.Single(i => i.Name == "SysA Ipc Tool");
+                    Assert.True(tool.IsEnabled);
+                    IpcClients.EndInvoke(IpcClients.Invoke<IStartupProgramService>(s => changing = s.Wrapper().ApplyStateChange(tool, false, Sid)));
+                    Assert.True(changing);
+                    Assert.True(changedEvent.Wait(TimeSpan.FromSeconds(10)));
+                }
+                finally
+                {
+                    callbacks.StartupProgramsItemFound -= onFound;
+                    callbacks.StartupProgramsScanComplete -= onComplete;
+                    callbacks.StartupProgramsStateChanged -= onChanged;
+                }
+            }
+
+            Assert.True(changed.StateChangeSuccessful);
+            Assert.False(changed.IsEnabled);
+            using (var run = Registry.Users.CreateSubKey(Sid + @"\" + RunKey))
+                Assert.Null(run.GetValue("SysA Ipc Tool"));
+        }
+    }
+}
