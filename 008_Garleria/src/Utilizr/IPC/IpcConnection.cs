@@ -139,7 +139,7 @@ namespace Utilizr.IPC
                     }
                 }
             }
-            catch (Exception ex) when (!(ex is OutOfMemoryException))
+            catch (Exception ex)
             {
                 if (!IsClosed)
                     Log.Exception(LogCat, ex);

@@ -56,13 +56,18 @@ namespace Utilizr.IPC
                         return;
                     }
 
-                    Listen();
                     lock (_connections)
                     {
+                        if (_stopped)
+                        {
+                            pipe.Dispose();
+                            return;
+                        }
                         var connection = IpcConnection.Serve(pipe, _service, _contract);
                         _connections.Add(connection);
                         connection.Closed += (s, e) => { lock (_connections) _connections.Remove(connection); };
                     }
+                    Listen();
                 }, null);
             }
         }
