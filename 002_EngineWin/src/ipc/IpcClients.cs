@@ -10,12 +10,6 @@ using Utilizr.Logging;
 
 namespace Engine.Win.ipc
 {
-    /// <summary>
-    /// The app's way to the service's endpoints. The connection to a contract's endpoint opens on
-    /// first use, authenticates with the key its service checks and registers the contract's
-    /// receiver for callbacks; when it drops, the receiver's Disconnected is raised and the next
-    /// call opens it again.
-    /// </summary>
     public static class IpcClients
     {
         public const string LogCat = "IpcClients";
@@ -44,10 +38,6 @@ namespace Engine.Win.ipc
             _endpoints[typeof(TService)] = new Endpoint { Key = key, Receiver = receiver, Callbacks = typeof(TCallbacks) };
         }
 
-        /// <summary>
-        /// Runs the action on a worker thread with the contract's endpoint. Its failure reaches
-        /// EndInvoke, or is only logged without throwOnError.
-        /// </summary>
         public static IAsyncResult Invoke<T>(Action<T> action, AsyncCallback callback = null, bool throwOnError = true, bool wait = false)
             where T : class
         {

@@ -4,11 +4,6 @@ using Utilizr.Logging;
 
 namespace Utilizr.IPC
 {
-    /// <summary>
-    /// Checks a service's callers: a client's connection is authenticated once it has given the
-    /// service's key, until it closes. The service's own calls (a Message naming no connection)
-    /// always pass; with enforceCaller off, every call passes.
-    /// </summary>
     public class Authenticator<T>
     {
         private readonly string _key;

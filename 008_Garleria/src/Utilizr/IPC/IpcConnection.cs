@@ -15,13 +15,6 @@ using Utilizr.Logging;
 
 namespace Utilizr.IPC
 {
-    /// <summary>
-    /// One end of a connection over a named pipe; the pipe is named after the contract interface
-    /// that the serving end implements. Calls go both ways as lines of JSON: a request names a
-    /// method of the contract the other end serves and carries the arguments, the reply carries
-    /// the result or the error. Arguments of type Message are not sent: the end that runs the call
-    /// passes a Message naming this connection instead.
-    /// </summary>
     public class IpcConnection : IDisposable
     {
         public const string LogCat = "IPC";
@@ -54,10 +47,6 @@ namespace Utilizr.IPC
 
         public static string PipeName(Type contract) => contract.FullName;
 
-        /// <summary>
-        /// Connects to the endpoint serving the contract; the callbacks it sends run on
-        /// callbackTarget, through the methods of callbackContract.
-        /// </summary>
         public static IpcConnection Connect(Type contract, object callbackTarget, Type callbackContract, int timeoutMs)
         {
             var pipe = new NamedPipeClientStream(".", PipeName(contract), PipeDirection.InOut, PipeOptions.Asynchronous);
@@ -77,10 +66,6 @@ namespace Utilizr.IPC
             return connection;
         }
 
-        /// <summary>
-        /// The serving end's connection named by a Message's ClientKey, or null for a Message that
-        /// names none (the service's own call) or a closed connection.
-        /// </summary>
         internal static IpcConnection Find(Message message)
         {
             IpcConnection connection = null;
@@ -97,9 +82,6 @@ namespace Utilizr.IPC
             return connection;
         }
 
-        /// <summary>
-        /// An object of the contract whose calls run at the other end.
-        /// </summary>
         public T CreateProxy<T>() where T : class
         {
             return (T)new CallProxy(typeof(T), this).GetTransparentProxy();

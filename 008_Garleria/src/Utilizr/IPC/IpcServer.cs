@@ -8,9 +8,6 @@ using Utilizr.Logging;
 
 namespace Utilizr.IPC
 {
-    /// <summary>
-    /// Serves one object on the named pipe of its contract, to any number of clients at once.
-    /// </summary>
     internal class IpcServer
     {
         private readonly object _service;
@@ -72,10 +69,6 @@ namespace Utilizr.IPC
             }
         }
 
-        /// <summary>
-        /// The service runs as the system while the app runs as the user: on Windows every
-        /// signed-in user may read and write the pipe.
-        /// </summary>
         private NamedPipeServerStream NewPipe()
         {
             string name = IpcConnection.PipeName(_contract);

@@ -6,10 +6,6 @@ using Utilizr.Logging;
 
 namespace Utilizr.IPC
 {
-    /// <summary>
-    /// The clients subscribed to a service's callbacks, in the order they subscribed. A client's
-    /// subscription ends when its connection closes.
-    /// </summary>
     public class ServiceCallbackManager<T> where T : class
     {
         private readonly List<KeyValuePair<IpcConnection, T>> _subscribers = new List<KeyValuePair<IpcConnection, T>>();
@@ -47,9 +43,6 @@ namespace Utilizr.IPC
             }
         }
 
-        /// <summary>
-        /// Calls every subscriber in turn; one that fails is logged and does not stop the others.
-        /// </summary>
         public void InvokeAll(Action<T> action)
         {
             foreach (var invoker in Invokers)
