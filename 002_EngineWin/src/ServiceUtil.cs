@@ -12,6 +12,7 @@ using System.Diagnostics;
 using Branding.Desktop;
 using Utilizr.Async;
 using ho;
+using Action = System.Action;
 
 namespace Engine.Win
 {

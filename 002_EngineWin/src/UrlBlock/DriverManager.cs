@@ -25,7 +25,7 @@ namespace Engine.Win.UrlBlock
 
 		public static string DriverName
 		{
-			get { return ServiceUtil.URL_BLOCK_SERVICE; }
+			get { return Utilizr.Windows.ServiceUtil.URL_BLOCK_SERVICE; }
 		}
 
 		/// <summary>
@@ -60,7 +60,7 @@ namespace Engine.Win.UrlBlock
 					return false;
 			}
 
-			if (!ServiceUtil.IsInstalled(DriverName))
+			if (!Utilizr.Windows.ServiceUtil.IsInstalled(DriverName))
 				return false;
 
 			return true;
@@ -169,7 +169,7 @@ namespace Engine.Win.UrlBlock
 			// still go ahead.
 			try
 			{
-				ServiceUtil.StopServiceWait(DriverName);
+				Utilizr.Windows.ServiceUtil.StopServiceWait(DriverName);
 			}
 			catch (Exception ex)
 			{

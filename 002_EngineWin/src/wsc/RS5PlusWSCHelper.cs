@@ -110,7 +110,7 @@ namespace Engine.Win.wsc
 				// This also has a hook on the watcher, but this extra call is required because
 				// this is what can trigger a service start in some circumstances. Basically the hook is
 				// a failsafe, but it's not good enough alone!
-				if (!ServiceUtil.IsRunning(AMS_SERVICE_NAME))
+				if (!Utilizr.Windows.ServiceUtil.IsRunning(AMS_SERVICE_NAME))
 				{
 					_amsInitialised = false;
 				}
@@ -152,7 +152,7 @@ namespace Engine.Win.wsc
 					File.Copy(_amsDriverSource, _amsDriver);
 				}
 
-				if (!ServiceUtil.IsInstalled(AMS_SERVICE_NAME))
+				if (!Utilizr.Windows.ServiceUtil.IsInstalled(AMS_SERVICE_NAME))
 				{
 					Log.Info(LOGCAT, "Running AMS installer");
 
@@ -219,13 +219,13 @@ namespace Engine.Win.wsc
 				return;
             }
 
-			if (!ServiceUtil.IsRunning(AMS_SERVICE_NAME))
+			if (!Utilizr.Windows.ServiceUtil.IsRunning(AMS_SERVICE_NAME))
 			{
 				// reset initialised state since it'll need to be reinitialised from new process start:
 				_amsInitialised = false;
 
 				Log.Info(LOGCAT, "Service not running, starting it now");
-				ServiceUtil.StartWindowsService(AMS_SERVICE_NAME);
+				Utilizr.Windows.ServiceUtil.StartWindowsService(AMS_SERVICE_NAME);
 				Log.Info(LOGCAT, "Started");
 			}
 		}
@@ -327,7 +327,7 @@ namespace Engine.Win.wsc
 		{
 			_lockedForUpdates = true;
 
-			if (!ServiceUtil.IsRunning(AMS_SERVICE_NAME))
+			if (!Utilizr.Windows.ServiceUtil.IsRunning(AMS_SERVICE_NAME))
 			{
 				return;
 			}

@@ -2,6 +2,8 @@ using System.IO;
 using System.Security;
 using Newtonsoft.Json;
 using Utilizr;
+using Utilizr.Crypto;
+using Utilizr.Hardware;
 using Utilizr.Info;
 
 namespace CyleRia.Api
@@ -32,7 +34,31 @@ namespace CyleRia.Api
         [JsonProperty]
         public string SSOQueryParam { get; set; }
 
+        /// <summary>
+        /// The VPN passwords, encrypted with a key of this machine.
+        /// </summary>
+        [JsonProperty]
+        public string EncryptedVpnPassword { get; set; }
+
+        [JsonProperty]
+        public string EncryptedVpnIkevPassword { get; set; }
+
         public bool IsLoggedIn => !string.IsNullOrEmpty(ApiToken);
+
+        public string VpnPassword() => Decrypt(EncryptedVpnPassword);
+
+        public string VpnIkevPassword() => Decrypt(EncryptedVpnIkevPassword);
+
+        public void SetVpnPasswords(string password, string ikevPassword)
+        {
+            EncryptedVpnPassword = password == null ? null : StringEncrypter.EncryptString(password, UniqueID.GenerateUniqueHardwareID());
+            EncryptedVpnIkevPassword = ikevPassword == null ? null : StringEncrypter.EncryptString(ikevPassword, UniqueID.GenerateUniqueHardwareID());
+        }
+
+        private static string Decrypt(string encrypted)
+        {
+            return string.IsNullOrEmpty(encrypted) ? null : StringEncrypter.DecryptString(encrypted, UniqueID.GenerateUniqueHardwareID());
+        }
 
         public SecureString SSOToken()
         {
@@ -57,6 +83,7 @@ namespace CyleRia.Api
         {
             ApiToken = null;
             SetSSOToken(null, 0);
+            SetVpnPasswords(null, null);
         }
 
         protected override string CustomDeserializeStep(string source)

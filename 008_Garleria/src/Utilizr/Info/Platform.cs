@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Management;
+using Microsoft.Win32;
 
 namespace Utilizr.Info
 {
@@ -31,6 +34,41 @@ namespace Utilizr.Info
         public static bool IsWin8AndHigher => WindowsVersion != null && WindowsVersion >= new Version(6, 2);
 
         public static bool IsRS5OrHigher => WindowsVersion != null && WindowsVersion >= new Version(10, 0, 17763);
+
+        public static OperatingSystem OSVersion
+        {
+            get
+            {
+                var v = WindowsVersion;
+                if (v == null || v < new Version(5, 0))
+                    return OperatingSystem.Unknown;
+                if (v < new Version(5, 1))
+                    return OperatingSystem.Windows2000;
+                if (v < new Version(6, 0))
+                    return OperatingSystem.WindowsXP_Vista;
+                if (v < new Version(6, 1))
+                    return OperatingSystem.WindowsVista_7;
+                if (v < new Version(6, 2))
+                    return OperatingSystem.Windows7_8;
+                if (v < new Version(10, 0))
+                    return OperatingSystem.Windows8_10;
+                return OperatingSystem.Windows10;
+            }
+        }
+
+        public static string OSVersionHuman => $"{OSVersion} ({Environment.OSVersion.VersionString}, {(Is64BitOS ? 64 : 32)}-bit)";
+
+        /// <summary>
+        /// The .NET Framework versions registered under NET Framework Setup\NDP, such as "v4".
+        /// </summary>
+        public static IEnumerable<string> DotNetFrameworksInstalled
+        {
+            get
+            {
+                using (var ndp = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP"))
+                    return ndp?.GetSubKeyNames().Where(n => n.StartsWith("v")).ToList() ?? new List<string>();
+            }
+        }
 
         /// <summary>
         /// Installed memory in bytes, read from Win32_ComputerSystem through WMI.

@@ -26,6 +26,12 @@ namespace Utilizr.Logging
 
         public static void Info(string message) => Write(LoggingLevel.Info, null, message);
 
+        /// <summary>
+        /// A message with values and no category; the values go into its {0}-style places, or
+        /// after it when it has none.
+        /// </summary>
+        public static void Info(string message, params object[] args) => Write(LoggingLevel.Info, null, message, args);
+
         public static void Info(string category, string message, params object[] args) => Write(LoggingLevel.Info, category, message, args);
 
         public static void Debug(string category, string message, params object[] args) => Write(LoggingLevel.DEBUG, category, message, args);

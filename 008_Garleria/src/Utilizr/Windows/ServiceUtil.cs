@@ -13,6 +13,11 @@ namespace Utilizr.Windows
         private static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(120);
 
         /// <summary>
+        /// The service of the web shield's network filter driver (webshieldfilter.sys).
+        /// </summary>
+        public const string URL_BLOCK_SERVICE = "webshieldfilter";
+
+        /// <summary>
         /// True when a service or a driver with this name is registered (names compare
         /// case-insensitively, as in the service control manager).
         /// </summary>

@@ -1,0 +1,13 @@
+// Namespaces that files import but that hold nothing this build needs yet.
+
+namespace Engine.Win.ipc.Antivirus
+{
+}
+
+namespace Engine.Win.ipc.VPN
+{
+}
+
+namespace Engine.Win.wsc.Products
+{
+}

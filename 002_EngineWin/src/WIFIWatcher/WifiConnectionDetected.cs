@@ -1,0 +1,4 @@
+namespace Engine.Win.WIFIWatcher
+{
+    public delegate void WifiConnectionDetected(object sender, NetworkItem item);
+}

@@ -1,0 +1,28 @@
+using Newtonsoft.Json;
+using Utilizr;
+
+namespace CyleRia.Api.Requests
+{
+    /// <summary>
+    /// Fetches the OpenVPN client configuration of the account and stores it in VpnSecrets.
+    /// </summary>
+    public class GetConfigRequest : ApiRequest<VpnConfigResponse>
+    {
+        public override string Endpoint => "vpn/config";
+
+        protected internal override void OnResult(VpnConfigResponse result)
+        {
+            if (string.IsNullOrEmpty(result?.OpenVpnConfig))
+                return;
+
+            Loadable<VpnSecrets>.Instance.OpenVpnConfig = result.OpenVpnConfig;
+            Loadable<VpnSecrets>.SaveInstance();
+        }
+    }
+
+    public class VpnConfigResponse
+    {
+        [JsonProperty("openvpn_config")]
+        public string OpenVpnConfig { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using System.IO;
+using Utilizr;
+using Utilizr.Crypto;
+using Utilizr.Hardware;
+using Utilizr.Info;
+
+namespace CyleRia.Api
+{
+    /// <summary>
+    /// The account's OpenVPN client configuration, kept in vpnSecrets.dat encrypted with a key of
+    /// this machine.
+    /// </summary>
+    public class VpnSecrets : Loadable<VpnSecrets>
+    {
+        public string OpenVpnConfig { get; set; }
+
+        protected override string CustomDeserializeStep(string source)
+        {
+            return StringEncrypter.DecryptString(source, UniqueID.GenerateUniqueHardwareID());
+        }
+
+        protected override string CustomSerializeStep(string source)
+        {
+            return StringEncrypter.EncryptString(source, UniqueID.GenerateUniqueHardwareID());
+        }
+
+        protected override string getLoadPath()
+        {
+            return Path.Combine(AppInfo.DataDirectory, "vpnSecrets.dat");
+        }
+    }
+}

@@ -1,0 +1,22 @@
+namespace Utilizr.Info
+{
+    /// <summary>
+    /// Windows versions in release order, each named for the span up to the next one; Unknown is any
+    /// other system.
+    /// </summary>
+    public enum OperatingSystem
+    {
+        Unknown,
+        Windows2000,
+        WindowsXP_Vista,
+        WindowsVista_7,
+        Windows7_8,
+        Windows8_10,
+        Windows10,
+    }
+
+    public static class OSVersion
+    {
+        public const OperatingSystem XP = OperatingSystem.WindowsXP_Vista;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Utilizr.VPN
+{
+    public enum ConnectionType
+    {
+        OPENVPN,
+        RAS_IKEV2,
+    }
+}
