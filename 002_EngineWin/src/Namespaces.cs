@@ -4,10 +4,6 @@ namespace Engine.Win.ipc.Antivirus
 {
 }
 
-namespace Engine.Win.ipc.VPN
-{
-}
-
 namespace Engine.Win.wsc.Products
 {
 }
