@@ -15,7 +15,7 @@ namespace Engine.Win
     public class AnalyticsState : Loadable<AnalyticsState>
     {
         [JsonProperty]
-        Dictionary<string, bool> CompletedOneTimeAnalytics { get; set; }
+        Dictionary<string, bool> CompletedOneTimeAnalytics { get; set; } = new Dictionary<string, bool>();
 
         public void SetOneTimeAnalyticDone(string name)
         {

@@ -62,9 +62,9 @@ namespace Engine.Win.UrlBlock
         {
             lock (DICT_LOCK)
             {
-                // Where collects the expired entries before any removal, because a dictionary
+                // ToList collects the expired entries before any removal, because a dictionary
                 // can't be changed while it is still being enumerated.
-                foreach (var i in _recentNotifications.Where(i => i.Value < DateTime.UtcNow))
+                foreach (var i in _recentNotifications.Where(i => i.Value < DateTime.UtcNow).ToList())
                 {
                     _recentNotifications.Remove(i.Key);
                 }

@@ -193,7 +193,7 @@ namespace Engine.Win.UrlBlock
 
             foreach (var wildcard in _wildcards)
             {
-                if (domain == wildcard || domain.EndsWith("." + wildcard))
+                if (domain == wildcard.TrimStart('.') || domain.EndsWith("." + wildcard.TrimStart('.')))
                 {
                     return true;
                 }

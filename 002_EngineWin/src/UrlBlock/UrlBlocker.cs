@@ -213,7 +213,7 @@ namespace Engine.Win.UrlBlock
 
         public static bool IsBadCategory(UrlCategory category)
         {
-            return category != UrlCategory.None;
+            return category != UrlCategory.None && category != UrlCategory.Default;
         }
 
         public List<string> GetBlacklist()

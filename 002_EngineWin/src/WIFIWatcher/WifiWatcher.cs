@@ -66,11 +66,9 @@ namespace Engine.Win.WIFIWatcher
                         log("Found network = " + GetSSID(nw.dot11Ssid));
                         OnConnectionDetected(item);
                     }
-
-                    // Only replaced when something new appeared; if the list just shrank, old
-                    // SSIDs stay, and reconnecting to them is not reported.
-                    _connections = current;
                 }
+
+                _connections = current;
             }
             catch (Win32Exception ex)
             {
@@ -152,9 +150,6 @@ namespace Engine.Win.WIFIWatcher
         }
 
         public bool IsWifiAdapterInstalled => WirelessAdapters.Count > 0;
-        /// <summary>
-        /// Reflects the last stored list, which can still hold networks since left.
-        /// </summary>
         public bool IsWifiSecure => _connections.Any(a => a.securityEnabled);
 
         public bool IsWifiEnabledMachine
