@@ -8,7 +8,9 @@ namespace AviraLib {
         None,
         Delete,
         Repair,
-        Whitelist
+        Whitelist,
+        Report = None,
+        Skip = None
     }
 
     public enum CommitResult {
@@ -26,6 +28,7 @@ namespace AviraLib {
         FourHourly = 4,
         EightHourly = 8,
         TwelveHourly = 12,
+        Every12Hours = TwelveHourly,
         Daily = 24,
         Weekly = 168
     }

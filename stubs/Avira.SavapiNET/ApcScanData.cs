@@ -1,9 +1,8 @@
-// Stand-in for Avira.SavapiNET (see Savapi.cs): the result of a cloud (APC) lookup of a file.
+// Stand-in for Avira.SavapiNET (see Savapi.cs): the result of a cloud (APC) lookup, which this
+// stand-in never makes.
 namespace Avira.SavapiNET
 {
     public class ApcScanData
     {
-        public string FilePath { get; set; }
-        public string ThreatName { get; set; }
     }
 }

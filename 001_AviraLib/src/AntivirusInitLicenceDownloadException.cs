@@ -1,0 +1,11 @@
+using System;
+
+namespace AviraLib
+{
+    public class AntivirusInitLicenceDownloadException : Exception
+    {
+        public AntivirusInitLicenceDownloadException(string message) : base(message)
+        {
+        }
+    }
+}
