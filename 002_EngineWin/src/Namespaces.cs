@@ -1,9 +1,5 @@
 // Namespaces that files import but that hold nothing this build needs yet.
 
-namespace Engine.Win.ipc.Antivirus
-{
-}
-
 namespace Engine.Win.wsc.Products
 {
 }
