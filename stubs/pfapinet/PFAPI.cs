@@ -111,6 +111,15 @@ namespace pfapinet
         {
             return (MemoryStream)GCHandle.FromIntPtr(stream.getNativeObject()).Target;
         }
+
+        internal static void Write(PFStream stream, string text, bool clearStream)
+        {
+            var data = Data(stream);
+            if (clearStream)
+                data.SetLength(0);
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            data.Write(bytes, 0, bytes.Length);
+        }
     }
 
     public abstract class PFEventsDefault
@@ -140,11 +149,7 @@ namespace pfapinet
 
         public bool saveString(PFStream stream, string text, bool clearStream)
         {
-            var data = PFObject.Data(stream);
-            if (clearStream)
-                data.SetLength(0);
-            byte[] bytes = Encoding.UTF8.GetBytes(text);
-            data.Write(bytes, 0, bytes.Length);
+            PFObject.Write(stream, text, clearStream);
             return true;
         }
     }
@@ -227,10 +232,7 @@ namespace pfapinet
 
         public static bool pf_writeHeader(PFStream stream, PFHeader header)
         {
-            var data = PFObject.Data(stream);
-            data.SetLength(0);
-            byte[] bytes = Encoding.UTF8.GetBytes(string.Concat(header.Select(h => h.Key + ": " + h.Value + "\r\n")) + "\r\n");
-            data.Write(bytes, 0, bytes.Length);
+            PFObject.Write(stream, string.Concat(header.Select(h => h.Key + ": " + h.Value + "\r\n")) + "\r\n", true);
             return true;
         }
 
@@ -242,8 +244,7 @@ namespace pfapinet
         public static bool SendHttpRequest(ulong id, string requestLine, PFHeader header)
         {
             var request = PFObject.create(PF_ObjectType.OT_HTTP_REQUEST, 3);
-            var writer = new RequestWriter();
-            writer.saveString(request.getStream(0), requestLine + "\r\n", true);
+            PFObject.Write(request.getStream(0), requestLine + "\r\n", true);
             pf_writeHeader(request.getStream(1), header);
 
             if (!IsFiltered(id, PF_FilterType.FT_HTTP, PF_FilterFlags.FF_ACTIVE) || _handler == null)
@@ -264,7 +265,7 @@ namespace pfapinet
                 return true;
 
             var handshake = PFObject.create(PF_ObjectType.OT_SSL_HANDSHAKE_OUTGOING, 1);
-            new RequestWriter().saveString(handshake.getStream(0), serverName, true);
+            PFObject.Write(handshake.getStream(0), serverName, true);
             return _handler.dataPartAvailable(id, ref handshake) != PF_DATA_PART_CHECK_RESULT.DPCR_BLOCK;
         }
 
@@ -282,10 +283,6 @@ namespace pfapinet
             lock (NFAPI.Connections)
                 return NFAPI.Connections.TryGetValue(id, out var connection) && !connection.FilteringDisabled
                     && connection.Filters.TryGetValue((int)type, out int set) && ((PF_FilterFlags)set & flags) == flags;
-        }
-
-        private class RequestWriter : PFEventsDefault
-        {
         }
     }
 }
