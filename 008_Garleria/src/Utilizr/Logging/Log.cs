@@ -22,6 +22,8 @@ namespace Utilizr.Logging
 
         public static void Info(string message) => Write(LoggingLevel.Info, null, message);
 
+        public static void Info(string message, params object[] args) => Write(LoggingLevel.Info, null, message, args);
+
         public static void Info(string category, string message, params object[] args) => Write(LoggingLevel.Info, category, message, args);
 
         public static void Debug(string category, string message, params object[] args) => Write(LoggingLevel.DEBUG, category, message, args);

@@ -8,6 +8,8 @@ namespace Utilizr.Windows
     {
         private static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(120);
 
+        public const string URL_BLOCK_SERVICE = "webshieldfilter";
+
         public static bool IsInstalled(string serviceName)
         {
             return ServiceController.GetServices()

@@ -1,0 +1,11 @@
+namespace Engine.Win
+{
+    public enum AccountTypeFilter
+    {
+        ANY,
+        PAID,
+        FREE,
+        TRIAL,
+        FREE_OR_TRIAL,
+    }
+}

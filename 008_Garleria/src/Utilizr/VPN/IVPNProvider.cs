@@ -1,0 +1,7 @@
+namespace Utilizr.VPN
+{
+    public interface IVPNProvider
+    {
+        ConnectionType ConnectionType { get; }
+    }
+}
