@@ -116,7 +116,6 @@ namespace AviraLib
             // -1 on errors (at least some anyway); the details are in avupdate.log next to the updater.
             if (updateProcess.ExitCode == -1)
             {
-                // The log contents gathered here are only written out when reading the log fails.
                 string message = "Updater failed with -1 exitcode." + Environment.NewLine;
                 try
                 {
@@ -136,6 +135,7 @@ namespace AviraLib
                     message += "Error getting avupdate log: " + ex.Message;
                     Log.Exception(_logCat, ex, message);
                 }
+                Log.Error(_logCat, message);
 
             }
 

@@ -51,7 +51,7 @@ namespace AviraLib
 
             if (ConflictingAntivirusCheck.HasAviraInstall(out string aviraInstallDir))
             {
-                Log.Info($"driver install failed due to detected avira install installed at path '{aviraInstallDir}', requesting user show intel rapid storage console and turn off fast boot setting.");
+                Log.Info($"driver install failed due to detected avira install installed at path '{aviraInstallDir}', requesting user uninstall it.");
                 throw new DriverConflictException(DriverNames.AVIRA);
             }
 

@@ -10,7 +10,7 @@ namespace Security.Tests.Antivirus
 {
     /// <summary>
     /// An engine set up as the service sets it up, on an sdk folder holding definitions and a
-    /// licence written by the test, with a folder of the test's files.
+    /// licence written by the test, with a folder of the test's files that is watched on access.
     /// </summary>
     internal sealed class LocalEngine : IDisposable
     {
@@ -24,6 +24,8 @@ namespace Security.Tests.Antivirus
             TestEnvironment.Use();
             Folder = Path.Combine(AppInfo.DirectoryRootPath, "av-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
+            OnAccessSession.WatchedFolders.Clear();
+            OnAccessSession.WatchedFolders.Add(Folder);
             Directory.CreateDirectory(Savapi.SavapiSdkBinPath);
             File.WriteAllText(Path.Combine(Savapi.SavapiSdkBinPath, "defs.vdf"), "definitions");
             File.WriteAllText(Path.Combine(Savapi.SavapiSdkBinPath, "licence.key"), "test licence");

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Avira.SavapiNET;
 using AviraLib;
 using Utilizr;
 using Xunit;
@@ -10,18 +9,10 @@ namespace Security.Tests.Antivirus
 {
     public class RealtimeTests
     {
-        private static LocalEngine Watched()
-        {
-            var local = new LocalEngine();
-            OnAccessSession.WatchedFolders.Clear();
-            OnAccessSession.WatchedFolders.Add(local.Folder);
-            return local;
-        }
-
         [Fact]
         public void AFileDroppedIntoAWatchedFolderIsDetectedAndHandledAsTheCallerChooses()
         {
-            using (var local = Watched())
+            using (var local = new LocalEngine())
             {
                 ScanItemFoundArgs asked = null;
                 var handled = new ManualResetEvent(false);
@@ -31,7 +22,6 @@ namespace Security.Tests.Antivirus
                     return PELSAREXScanAction.Quarantine;
                 };
                 local.Engine.RealtimeVirusFoundAutoHandled = (args, action) => handled.Set();
-                local.Engine.Quarantine.GetQuarantimeItems();
                 local.Engine.EnableRealtimeScanningUnsafe = true;
 
                 string file = local.Write("dropped.exe", LocalEngine.Eicar);
@@ -71,7 +61,7 @@ namespace Security.Tests.Antivirus
         [Fact]
         public void TestModeAndWhitelistedFilesChangeWhatADetectionDoes()
         {
-            using (var local = Watched())
+            using (var local = new LocalEngine())
             {
                 var engine = new AviraLib.Antivirus(1, false, false, false, testModeDetectionThreshold: 2);
                 engine.Initialize();
