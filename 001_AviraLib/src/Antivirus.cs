@@ -21,7 +21,7 @@ namespace AviraLib
         /// <summary>
         /// How long the engine waits for the detection handler to choose an action.
         /// </summary>
-        public const int RealtimeActionTimeLimit = 30000;
+        private const int RealtimeActionTimeLimit = 30000;
 
         private readonly object _lock = new object();
         private readonly bool _setWhitelist;
@@ -68,7 +68,7 @@ namespace AviraLib
 
         public Quarantine Quarantine { get; } = new Quarantine();
 
-        public bool IsInitialised { get; private set; }
+        private bool IsInitialised { get; set; }
 
         public bool InitialisedWithRealtimeSupport { get; private set; }
 
@@ -81,9 +81,9 @@ namespace AviraLib
 
         public WaitHandle UpdatingDone => _updater.UpdatingDone;
 
-        public bool IsTestMode => _testModeDetectionThreshold > 0 && _detections >= _testModeDetectionThreshold;
+        private bool IsTestMode => _testModeDetectionThreshold > 0 && _detections >= _testModeDetectionThreshold;
 
-        public bool ApcIsAllowed { get; private set; }
+        private bool ApcIsAllowed { get; set; }
         public bool EnableApcScanning { get; set; }
         public bool LimitedApcScans { get; set; }
         public bool EnableVerboseLogging { get; set; }

@@ -18,7 +18,7 @@ namespace AviraLib
         /// <summary>
         /// The extensions of files that can run code or carry it.
         /// </summary>
-        public static readonly string[] SmartExtensions =
+        private static readonly string[] SmartExtensions =
         {
             "exe", "dll", "sys", "com", "scr", "pif", "cpl", "ocx", "drv", "bat", "cmd", "ps1", "vbs", "vbe", "js", "jse",
             "wsf", "wsh", "hta", "msi", "msp", "jar", "lnk", "doc", "docm", "xls", "xlsm", "ppt", "pptm", "rtf", "pdf",

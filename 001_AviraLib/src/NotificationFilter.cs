@@ -19,7 +19,7 @@ namespace AviraLib
             _extensions = (extensions ?? new string[0]).Select(e => e.TrimStart('.')).ToArray();
         }
 
-        public bool Matches(string file)
+        internal bool Matches(string file)
         {
             string extension = Path.GetExtension(file).TrimStart('.');
             return (_paths.Length == 0 || _paths.Any(p => Filter.IsUnder(file, p)))

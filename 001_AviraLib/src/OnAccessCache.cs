@@ -36,7 +36,7 @@ namespace AviraLib
             }
         }
 
-        public static void Whitelist(string path)
+        internal static void Whitelist(string path)
         {
             lock (LOCK)
             {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -9,6 +10,10 @@ namespace Security.Tests.Antivirus
 {
     public class RealtimeTests
     {
+        /// <summary>
+        /// The caller is asked for the action; a clean file the notification filter names is told
+        /// as safe.
+        /// </summary>
         [Fact]
         public void AFileDroppedIntoAWatchedFolderIsDetectedAndHandledAsTheCallerChooses()
         {
@@ -22,15 +27,21 @@ namespace Security.Tests.Antivirus
                     return PELSAREXScanAction.Quarantine;
                 };
                 local.Engine.RealtimeVirusFoundAutoHandled = (args, action) => handled.Set();
+                var safe = new List<string>();
+                local.Engine.SafeFileScanCompleteHandler = args => { lock (safe) safe.Add(args.FileName); };
+                local.Engine.NotificationFilter = new NotificationFilter(new[] { local.Folder }, new[] { "exe" });
                 local.Engine.EnableRealtimeScanningUnsafe = true;
 
+                local.Write("notes.txt", "clean");
+                string clean = local.Write("setup.exe", "clean");
                 string file = local.Write("dropped.exe", LocalEngine.Eicar);
-                SpinWait.SpinUntil(() => !File.Exists(file), 10000);
+                SpinWait.SpinUntil(() => !File.Exists(file) && safe.Count > 0, 10000);
                 local.Engine.EnableRealtimeScanningUnsafe = false;
 
                 Assert.Equal(file, asked.FilePath);
                 Assert.Equal(file, Assert.Single(local.Engine.Quarantine.GetQuarantimeItems()).OriginalPath);
                 Assert.False(handled.WaitOne(0));
+                Assert.Equal(clean, Assert.Single(safe));
             }
         }
 
