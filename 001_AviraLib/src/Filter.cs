@@ -11,7 +11,7 @@ namespace AviraLib
     {
         private static readonly object LOCK = new object();
 
-        public static readonly string[] SmartExtensions =
+        private static readonly string[] SmartExtensions =
         {
             "exe", "dll", "sys", "com", "scr", "pif", "cpl", "ocx", "drv", "bat", "cmd", "ps1", "vbs", "vbe", "js", "jse",
             "wsf", "wsh", "hta", "msi", "msp", "jar", "lnk", "doc", "docm", "xls", "xlsm", "ppt", "pptm", "rtf", "pdf",

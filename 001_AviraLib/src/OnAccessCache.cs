@@ -32,7 +32,7 @@ namespace AviraLib
             }
         }
 
-        public static void Whitelist(string path)
+        internal static void Whitelist(string path)
         {
             lock (LOCK)
             {
