@@ -8,6 +8,10 @@ using Newtonsoft.Json;
 
 namespace Engine.Win
 {
+    /// <summary>
+    /// Persisted record of which one-time analytics events have already been sent, keyed by event
+    /// name; only presence of a key is checked, never its value.
+    /// </summary>
     public class AnalyticsState : Loadable<AnalyticsState>
     {
         [JsonProperty]

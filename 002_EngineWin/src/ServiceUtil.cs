@@ -19,6 +19,10 @@ namespace Engine.Win
     public static class ServiceUtil
     {
         internal static readonly string ServiceName = Strings.PROCESS_NAME;
+        /// <summary>
+        /// Starts signaled; RestartService resets it so StartWindowsService callers block until the
+        /// stop and the action have finished.
+        /// </summary>
         public static ManualResetEvent ServiceRestarting = new ManualResetEvent(true);
 
 

@@ -11,6 +11,11 @@ using OperatingSystem = Utilizr.Info.OperatingSystem;
 
 namespace Engine.Win.UrlBlock
 {
+	/// <summary>
+	/// Installs, checks and removes the filter driver; the public entry points turn off file-system
+	/// redirection so the System32\drivers path resolves to the native directory from a 32-bit
+	/// process.
+	/// </summary>
 	public static class DriverManager
 	{
 		private static readonly string _baseDir = PathHelper.Combine(AppInfo.AppDirectory, "driver");
@@ -23,6 +28,11 @@ namespace Engine.Win.UrlBlock
 			get { return Utilizr.Windows.ServiceUtil.URL_BLOCK_SERVICE; }
 		}
 
+		/// <summary>
+		/// Installed only when the driver file exists and matches the bundled copy, the driver is
+		/// listed in the WMI NFDriver_UInfo class, and the service is registered; any failing check
+		/// returns false so the caller reinstalls.
+		/// </summary>
 		public static bool IsDriverInstalled()
 		{
 			using (new DisableRedirectionFS())
@@ -56,6 +66,10 @@ namespace Engine.Win.UrlBlock
 			return true;
 		}
 
+		/// <summary>
+		/// Picks the bundled driver for this OS and bitness, e.g. a 64-bit Windows 7_8 machine
+		/// gives driver\2000\w10\x64\webshieldfilter.sys.
+		/// </summary>
 		private static string DriverSourceFile()
 		{
 			string arch = Platform.Is64BitOS ? "x64" : "x86";
@@ -98,6 +112,10 @@ namespace Engine.Win.UrlBlock
 			return false;
 		}
 
+		/// <summary>
+		/// An outdated driver is fully uninstalled and recopied; a current one is only unregistered
+		/// and then registered again, so the file is not copied over.
+		/// </summary>
 		private static void _install()
 		{
 			string src = DriverSourceFile();

@@ -8,6 +8,9 @@ using Utilizr.Logging;
 
 namespace Engine.Win.UrlBlock
 {
+    /// <summary>
+    /// Lets one notification through per address and process every 30 seconds.
+    /// </summary>
     class NotificationLimiter
     {
         Dictionary<string, DateTime> _recentNotifications;

@@ -147,6 +147,12 @@ namespace Engine.Win.UrlBlock
             return UserDomains.Instance.RemoveBlacklistUrl(url);
         }
 
+        /// <summary>
+        /// Parses url and makes test requests to the url-block service.
+        /// </summary>
+        /// <param name="url"></param>
+        /// <param name="cachedItem"></param>
+        /// <returns></returns>
         public bool UrlIsSafe(string url, out UrlCacheItem cachedItem)
         {
             cachedItem = null;

@@ -10,6 +10,10 @@ using Utilizr.Logging.Loggers;
 
 namespace Engine.Win.WIFIWatcher
 {
+    /// <summary>
+    /// Raises ConnectionDetected once for each newly connected SSID, rechecking whenever a network
+    /// address changes.
+    /// </summary>
     public class WifiWatcher
     {
         public const int MAX_UPDATE_CALL_DEPTH = 10;

@@ -13,6 +13,10 @@ using SCAPISharp;
 
 namespace Engine.Win.wsc
 {
+	/// <summary>
+	/// Security Center registration through the AMS protected service. Calls are ignored while
+	/// locked for updates, and _amsInitialised is cleared whenever the service is found stopped.
+	/// </summary>
 	public class RS5PlusWSCHelper : IWSCHelper
 	{
 		private static string _amsDir = PathHelper.Combine(AppInfo.AppDirectory, SSDefaults.AMS_SUBDIRECTORY, SSDefaults.AMS_DIRECTORY);
@@ -95,6 +99,10 @@ namespace Engine.Win.wsc
 			Log.Info(LOGCAT, args.Message);
 		}
 
+		/// <summary>
+		/// Throws InvalidOperationException when initialisation cannot be reached, so callers never
+		/// talk to an uninitialised interface.
+		/// </summary>
 		private void AssertInitialised(bool autoStartService = false)
 		{
 			if (_amsInitialised)
@@ -118,6 +126,10 @@ namespace Engine.Win.wsc
 			}
 		}
 
+		/// <summary>
+		/// Installs the driver and service if absent, starts the service, registers remediation and
+		/// sets the initial status.
+		/// </summary>
 		public void Install(WscHelperState initialState = WscHelperState.Off)
 		{
             if (_lockedForUpdates)
@@ -195,6 +207,10 @@ namespace Engine.Win.wsc
 			_scapi.AmsWscRegisterRemediation(path, Loadable<Config>.Instance.BrandDisplayName, _amsDir);
 		}
 
+		/// <summary>
+		/// A fresh service process needs a new AmsWscInit, hence clearing the flag when the service
+		/// has to be started.
+		/// </summary>
 		private void StartAmsService()
 		{
             if (_lockedForUpdates)
@@ -227,6 +243,10 @@ namespace Engine.Win.wsc
 			}
 		}
 
+		/// <summary>
+		/// Order matters: clear status, unregister, prepare, shut the service down, then remove it
+		/// with the installer.
+		/// </summary>
 		public void Uninstall()
 		{
             if (_lockedForUpdates)
@@ -299,6 +319,10 @@ namespace Engine.Win.wsc
 			_scapi.AmsWscUpdateSubStatus(WSC_SECURITY_PRODUCT_SUBSTATUS.WSC_SECURITY_PRODUCT_SUBSTATUS_NO_ACTION, WSC_SECURITY_PRODUCT_SUBSTATUS.WSC_SECURITY_PRODUCT_SUBSTATUS_NO_ACTION, WSC_SECURITY_PRODUCT_SUBSTATUS.WSC_SECURITY_PRODUCT_SUBSTATUS_NO_ACTION);
 		}
 
+		/// <summary>
+		/// The lock flag is set before shutdown so other calls stop acting while update files are
+		/// open.
+		/// </summary>
 		public void SuspendForUpdates()
 		{
 			_lockedForUpdates = true;
