@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Timers;
-using Utilizr.WinApi;
 using System.Threading;
 using System.Runtime.CompilerServices;
 using Utilizr;
@@ -13,13 +12,10 @@ using Utilizr.Windows;
 using Utilizr.Conversion;
 using Utilizr.Threading;
 using Utilizr.Async;
-using Utilizr.Checks;
-using Utilizr.Reflection;
 using Utilizr.IPC;
 using SharedDesktop;
 using Branding.Desktop;
 using AviraLib;
-using SSApp;
 using GetText;
 using Engine.Win.ipc;
 using Engine.Win.ipc.Antivirus;
@@ -30,10 +26,7 @@ using System.Windows.Threading;
 using CyleRia.Api.Requests;
 using CyleRia.Api.Responses;
 using CyleRia.User;
-using UiPath.IPC;
-using UiPath.IPC.Exceptions;
 using Utilizr.Analytics;
-using Utilizr.Logging.Raygun;
 using static GetText.L;
 
 namespace Engine.Win
@@ -423,7 +416,7 @@ namespace Engine.Win
                     {
                         Log.Info(LogCat, $"DOWNLOADING: key == null: {key == null} notExpired: {fetch} lastExpired: {key?.Expires.ToDateTime(DateTimeKind.Utc)} checkLimit: {checkLimit}");
 
-                        var response = new APIClient(AppState.Config.ApiServiceUrl, new Version(SSApp.AppState.VERSION_STRING), true).ExecuteRequest(new GetAvLicenseRequest());
+                        var response = new APIClient(AppState.Config.ApiServiceUrl, new Version(SSApp.VERSION_STRING), true).ExecuteRequest(new GetAvLicenseRequest());
                         Console.WriteLine(response.Result.License);
                         var kc = response.Result.Desererialise();
 

@@ -5,6 +5,7 @@ using SharedDesktop.Notifications;
 using SharedDesktop.UI;
 using SharedDesktop.Website;
 using Utilizr;
+using Utilizr.Analytics;
 using Utilizr.VPN;
 
 namespace SharedDesktop
@@ -17,6 +18,8 @@ namespace SharedDesktop
         public event EventHandler AccountDataUpdated;
 
         public static Config Config => Loadable<Config>.Instance;
+
+        public static UsageTracker Analytics { get; } = new UsageTracker();
 
         public Version ApplicationVersion { get; }
 

@@ -81,7 +81,7 @@ namespace Engine.Win.Update
 				}
 				try
 				{
-					AviraSDK.UpdateAviraLicenceFile(forceUpdate: true, ignoreErrors: true);
+					AviraSDK.UpdateAviraLicenceFile(apc: true, readOnly: false);
 					Engine.Win.wsc.WSCHelper.StopForUpdates();
 				}
 				catch (Exception ex)
@@ -185,7 +185,7 @@ namespace Engine.Win.Update
 				return;
 			}
 			Log.Info("win-update-handler", "Downloading SDK version " + appConfig.SDKVersion);
-			AviraSDK.DownloadSDK(appConfig.SDKVersion, retry: true, out sdkPath, delegate(double percent, SDKDownloader.SDKStatus status)
+			AviraSDK.DownloadSDK(appConfig.SDKVersion, downloadOnly: true, out sdkPath, delegate(double percent, SDKDownloader.SDKStatus status)
 			{
 				UpdateProgressStatus progressStatus = ((status == SDKDownloader.SDKStatus.ExtractionFailed) ? UpdateProgressStatus.SdkExtractionFailed : UpdateProgressStatus.SdkDownload);
 				OnUpdateStatusChanged(isUserInitiated, percent, progressStatus);

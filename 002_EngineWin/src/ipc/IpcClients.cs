@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Engine.Win.ipc.Antivirus;
 using Engine.Win.ipc.Applications;
 using Engine.Win.ipc.JunkShredder;
 using Engine.Win.ipc.StartupPrograms;
@@ -31,6 +32,7 @@ namespace Engine.Win.ipc
             Add<IStartupProgramService, IStartupProgramServiceCallbacks>(ho.td.Ge(), StartupProgramsServiceCallbacks.Instance);
             Add<IApplicationsService, IApplicationsServiceCallbacks>(ho.td.Gn(), ApplicationsServiceCallbacks.Instance);
             Add<IJunkShredderService, IJunkShredderServiceCallbacks>(ho.td.Gm(), JunkShredderServiceCallbacks.Instance);
+            Add<IAntivirusService, IAntivirusServiceCallbacks>(AntivirusService.KEY, AntivirusServiceCallbacks.Instance);
         }
 
         private static void Add<TService, TCallbacks>(string key, TCallbacks receiver)

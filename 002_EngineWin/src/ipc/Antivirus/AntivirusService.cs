@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Avira.SavapiNET;
 using AviraLib;
 using CyleRia.User;
-using CyleRia.Vpn;
 using SharedDesktop;
 using SharedDesktop.UI;
 using CyleRia;
@@ -27,7 +26,7 @@ namespace Engine.Win.ipc.Antivirus
     public class AntivirusService : IAntivirusService, IDuplexService, IAuthenticatedService
     {
         public const string ADDRESS = "net.pipe://localhost/jdiss/jdiantivirusservice";
-        const string KEY = "<ipc-authentication-key-placeholder>";
+        internal const string KEY = "<ipc-authentication-key-placeholder>";
         static string _logCat = "**** AVSERVICE";
         static object _realtimeEnablePauseLock = new object();
         static object INSTALL_LOCK = new object();
@@ -120,7 +119,7 @@ namespace Engine.Win.ipc.Antivirus
                         {
                             try
                             {
-                                AviraSDK.UpdateAviraLicenceFile(performConversion: true, disableNoHostMode: false);
+                                AviraSDK.UpdateAviraLicenceFile(apc: true, readOnly: false);
                             }
                             catch (Exception e)
                             {
@@ -1922,7 +1921,7 @@ namespace Engine.Win.ipc.Antivirus
                 if (state == Engine.Win.wsc.WscHelperState.On)
                 {
                     AntivirusService.InstallMonitorService();
-                    ServiceUtil.StartWindowsService(Constants.MONITOR_SERVICE_NAME);
+                    Utilizr.Windows.ServiceUtil.StartWindowsService(Constants.MONITOR_SERVICE_NAME);
                 }
             }
             catch (Exception e)
@@ -1940,7 +1939,7 @@ namespace Engine.Win.ipc.Antivirus
         {
             try
             {
-                if (ServiceUtil.IsInstalled(Constants.MONITOR_SERVICE_NAME))
+                if (Utilizr.Windows.ServiceUtil.IsInstalled(Constants.MONITOR_SERVICE_NAME))
                 {
                     return;
                 }
@@ -2307,7 +2306,7 @@ namespace Engine.Win.ipc.Antivirus
                             continue;
                         }
 
-                        ServiceSideAppLauncher.LaunchAppAsync(forceShow: true);
+                        ServiceSideAppLauncher.LaunchAppAsync(forStartup: false, hideForPaid: false);
                     }
 
                     int maxWaitTime = 120000;

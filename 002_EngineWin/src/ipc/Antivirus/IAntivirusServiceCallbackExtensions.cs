@@ -1,7 +1,6 @@
 using AviraLib;
 using Utilizr.Logging;
 using SharedDesktop;
-using CyleRia.Model;
 using System;
 using Branding.Desktop;
 

@@ -2,8 +2,6 @@ using System;
 using AviraLib;
 using System.Collections.Generic;
 using Branding.Desktop;
-using Engine.Win.Antivirus.Util;
-using CyleRia.Model;
 using Utilizr;
 using Utilizr.Info;
 using Utilizr.IPC;
