@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using CyleRia.Api.Requests;
+using Engine.Win.Update;
+using Microsoft.Win32;
 using SharedDesktop;
 using SharedDesktop.SoftwareUpdate;
+using Utilizr.Info;
 using Xunit;
 
 namespace Security.Tests.Shared
@@ -14,22 +16,7 @@ namespace Security.Tests.Shared
 
         private static readonly Version APP_VERSION = new Version(5, 15, 69);
 
-        private class FolderUpdateHandler : IUpdateHandler
-        {
-            private readonly string _installDir;
-            public event UpdateStatusHandler UpdateStatusChanged;
-            public VersionItem Installed { get; private set; }
-
-            public FolderUpdateHandler(string installDir) => _installDir = installDir;
-
-            public void Update(VersionItem newVersion, bool isUserInitiated)
-            {
-                string zip = FileDownloader.DownloadFile(newVersion.url, Path.Combine(_installDir + ".download", "update.zip"),
-                    p => UpdateStatusChanged?.Invoke(isUserInitiated, p, UpdateProgressStatus.Download));
-                FileDownloader.ExtractFile(_installDir, zip, (p, done, total) => UpdateStatusChanged?.Invoke(isUserInitiated, p, UpdateProgressStatus.UpdateExtraction), false);
-                Installed = newVersion;
-            }
-        }
+        private static readonly string Probe = Path.Combine(AppInfo.AppDirectory, "update-probe.txt");
 
         private static List<string> Record(UpdateManager manager)
         {
@@ -50,21 +37,29 @@ namespace Security.Tests.Shared
             {
                 // The stored stream is not one the updater knows, so it checks its default one.
                 string stream = Path.Combine(local.Root, "releases", fo.gk.Eb());
-                Local.Zip(Path.Combine(stream, "5.15.70.zip"), ("app.txt", "5.15.70"));
-                Local.Zip(Path.Combine(stream, "5.16.0.zip"), ("app.txt", "5.16.0"));
-                var handler = new FolderUpdateHandler(Path.Combine(local.Root, "install"));
-                var manager = new UpdateManager(handler, APP_VERSION, false);
+                Local.Zip(Path.Combine(stream, "5.15.70.zip"), ("update-probe.txt", "5.15.70"));
+                Local.Zip(Path.Combine(stream, "5.16.0.zip"), ("update-probe.txt", "5.16.0"));
+                var manager = new UpdateManager(new WinUpdateHandler(), APP_VERSION, false);
                 var events = Record(manager);
                 var statusTexts = new List<string>();
                 manager.UpdateStatusChanged += (u, p, status) => statusTexts.Add(status.ToTranslatable().English);
 
-                manager.CheckForUpdates(Settings.Instance.ReleaseStream, true);
+                try
+                {
+                    manager.CheckForUpdates(Settings.Instance.ReleaseStream, true);
 
-                Assert.Equal(new[] { "checking", "found", "applying", "updated" }, events);
-                Assert.Equal("5.16.0", handler.Installed.version);
-                Assert.Equal("5.16.0", File.ReadAllText(Path.Combine(local.Root, "install", "app.txt")));
-                Assert.Contains(fo.gk.Fe(), statusTexts);
-                Assert.Contains(fo.gk.FF(), statusTexts);
+                    Assert.Equal(new[] { "checking", "found", "applying", "updated" }, events);
+                    Assert.Equal("5.16.0", File.ReadAllText(Probe));
+                    using (var key = Registry.LocalMachine.OpenSubKey(@"Software\" + Branding.Desktop.Config.Instance.BrandName))
+                        Assert.Equal("5.16.0", key.GetValue("Data"));
+                    Assert.Contains(fo.gk.Fe(), statusTexts);
+                    Assert.Contains(fo.gk.FF(), statusTexts);
+                    Assert.False(Directory.Exists(Updates.Instance.WorkingDirectory));
+                }
+                finally
+                {
+                    File.Delete(Probe);
+                }
             }
         }
 
@@ -74,9 +69,8 @@ namespace Security.Tests.Shared
             using (var local = new Local())
             {
                 string stream = Path.Combine(local.Root, "releases", fo.gk.Eb());
-                Local.Zip(Path.Combine(stream, "5.15.69.zip"), ("app.txt", "same"));
-                var handler = new FolderUpdateHandler(Path.Combine(local.Root, "install"));
-                var manager = new UpdateManager(handler, APP_VERSION, false);
+                Local.Zip(Path.Combine(stream, "5.15.69.zip"), ("update-probe.txt", "same"));
+                var manager = new UpdateManager(new WinUpdateHandler(), APP_VERSION, false);
                 var events = Record(manager);
 
                 manager.CheckForUpdates(fo.gk.Eb(), false);
@@ -87,7 +81,7 @@ namespace Security.Tests.Shared
                 manager.AllowUpdate += u => false;
                 manager.CheckForUpdates(fo.gk.Eb(), false, allowSameVersionForRepair: true);
                 Assert.Equal(new[] { "checking", "found" }, events);
-                Assert.Null(handler.Installed);
+                Assert.False(File.Exists(Probe));
                 Assert.False(Updates.Instance.LastRepairUpdateAtLeast24HoursOld);
 
                 // A stream the manifest lacks, an unreachable server and a refused check.

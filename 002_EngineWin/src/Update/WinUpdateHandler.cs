@@ -460,6 +460,7 @@ namespace Engine.Win.Update
 
 		private void RemoveUpdateFiles(string workingDirectory, bool isUserInitiated)
 		{
+			RemoveUpdateFiles(workingDirectory);
 		}
 
 		public static void RemoveUpdateFiles(string workingDirectory)

@@ -423,7 +423,7 @@ namespace Engine.Win.ipc.Antivirus
 
             try
             {
-                await this.InitializeAntivirusSDK(false, true, message);
+                var initResult = await this.InitializeAntivirusSDK(false, true, message);
                 if (_cachedDriverInstallError != null)
                 {
                     Log.Info(_logCat, $"EnableRealtimeScanner, error: {this._cachedDriverInstallError.ErrorFlags}");
@@ -432,7 +432,7 @@ namespace Engine.Win.ipc.Antivirus
 
                 if (!_initialized)
                 {
-                    return AvOperationResult.Failed(error: Constants.SCANNER_FAILED_TO_INITIALIZE_KEY, errorType: ErrorTypeFlag.AntivirusEngineNotInitialised);
+                    return initResult.HasError ? initResult : AvOperationResult.Failed(error: Constants.SCANNER_FAILED_TO_INITIALIZE_KEY, errorType: ErrorTypeFlag.AntivirusEngineNotInitialised);
                 }
 
                 lock (_realtimeEnablePauseLock)
@@ -667,19 +667,20 @@ namespace Engine.Win.ipc.Antivirus
                 var l = items.Count;
                 foreach (var item in items)
                 {
+                    bool restored = true;
                     try
                     {
                         item.Restore(userDesktop);
                     }
                     catch (Exception e)
                     {
-                        success = false;
+                        success = restored = false;
                         Log.Exception(WinConstants.QUARANTINE_OPERATION_FAILURE, e, WinConstants.QUARANTINE_OPERATION_RESTORE_FAILURE + item.OriginalPath);
                     }
                     finally
                     {
                         i++;
-                        QuarantineProgressEventArgs e = new QuarantineProgressEventArgs(item, QuarantineProgressMode.Restore, (double)i / (double)l, success);
+                        QuarantineProgressEventArgs e = new QuarantineProgressEventArgs(item, QuarantineProgressMode.Restore, (double)i / (double)l, restored);
                         this._callbackManager.InvokeAll(p => p.Wrapper().QuarantineRestoreProgressCallback(e));
                     }
                 }
