@@ -7,9 +7,6 @@ namespace Utilizr.Analytics
         AntivirusInstall,
     }
 
-    /// <summary>
-    /// Records usage: the end of an action the app times, and named values it reports.
-    /// </summary>
     public class UsageTracker
     {
         private const string LogCat = "usage";

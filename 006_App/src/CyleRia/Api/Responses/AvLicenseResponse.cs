@@ -6,9 +6,6 @@ namespace CyleRia.Api.Responses
 {
     public class AvLicenseResponse
     {
-        /// <summary>
-        /// The account's engine licence keys, as a JSON list.
-        /// </summary>
         [JsonProperty("license")]
         public string License { get; set; }
 
