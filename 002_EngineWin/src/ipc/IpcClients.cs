@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Engine.Win.ipc.Applications;
 using Engine.Win.ipc.JunkShredder;
 using Engine.Win.ipc.StartupPrograms;
+using Engine.Win.ipc.UrlBlock;
+using Engine.Win.ipc.VPN;
 using UiPath.CoreIpc;
 using Utilizr.Async;
 using Utilizr.IPC;
@@ -31,6 +33,8 @@ namespace Engine.Win.ipc
             Add<IStartupProgramService, IStartupProgramServiceCallbacks>(ho.td.Ge(), StartupProgramsServiceCallbacks.Instance);
             Add<IApplicationsService, IApplicationsServiceCallbacks>(ho.td.Gn(), ApplicationsServiceCallbacks.Instance);
             Add<IJunkShredderService, IJunkShredderServiceCallbacks>(ho.td.Gm(), JunkShredderServiceCallbacks.Instance);
+            Add<IUrlBlockerService, IUrlBlockerServiceCallbacks>(UrlBlockerService.KEY, UrlBlockerServiceCallbacks.Instance);
+            Add<IVpnService, IVpnServiceCallbacks>(VpnService.KEY, VpnServiceCallbacks.Instance);
         }
 
         private static void Add<TService, TCallbacks>(string key, TCallbacks receiver)

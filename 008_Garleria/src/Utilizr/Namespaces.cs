@@ -3,3 +3,15 @@
 namespace Utilizr.Reporting
 {
 }
+
+namespace Utilizr.Diagnostics.Performance
+{
+}
+
+namespace Utilizr.Loader
+{
+}
+
+namespace Utilizr.Serialisation
+{
+}

@@ -19,7 +19,7 @@ namespace Engine.Win.ipc.UrlBlock
     {
         private static string _logCat = "urlblockerservice";
         public const string ADDRESS = "net.pipe://localhost/jdiss/jdiurlblockservice";
-        private const string KEY = "URLBLOCKER_SERVICE_AUTH_KEY_PLACEHOLDER";
+        internal const string KEY = "URLBLOCKER_SERVICE_AUTH_KEY_PLACEHOLDER";
         private ServiceCallbackManager<IUrlBlockerServiceCallbacks> _callbackManager;
         private UrlBlocker _urlBlocker;
         private NotificationLimiter _notificationLimiter;

@@ -17,7 +17,7 @@ namespace Engine.Win.ipc.VPN
     {
         public const string ADDRESS = "net.pipe://localhost/jdiss/vpnservice";
         private const string LOG_CAT = "openvpnservice";
-        private const string KEY = "VPN_SERVICE_AUTH_KEY_PLACEHOLDER";
+        internal const string KEY = "VPN_SERVICE_AUTH_KEY_PLACEHOLDER";
 
         private readonly ServiceCallbackManager<IVpnServiceCallbacks> _callbackManager;
         private bool _dnsPrioritySet;

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Engine.Win.ipc.VPN
+{
+    public interface IVpnServiceCallbacks
+    {
+        Task Hello();
+    }
+}
