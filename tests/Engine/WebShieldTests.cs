@@ -31,13 +31,18 @@ namespace Security.Tests.Engine
             Details.Instance.Id = "user-1";
         }
 
+        internal static void NoDriverInstalledYet()
+        {
+            File.Delete(Path.Combine(WindowsDir, "System32", "drivers", "webshieldfilter.sys"));
+        }
+
         /// <summary>
         /// Starts the web shield on a machine where the filter driver is not installed yet (past
         /// that point, checking an installed driver needs WMI).
         /// </summary>
         private static UrlBlocker Start(UrlBlocker blocker)
         {
-            File.Delete(Path.Combine(WindowsDir, "System32", "drivers", "webshieldfilter.sys"));
+            NoDriverInstalledYet();
             blocker.Enable();
             return blocker;
         }
@@ -45,7 +50,7 @@ namespace Security.Tests.Engine
         /// <summary>
         /// Opens an HTTPS connection from a filtered browser to host; true when it goes through.
         /// </summary>
-        private static bool Visit(string host)
+        internal static bool Visit(string host)
         {
             ulong id = NFAPI.Connect(4242, "SOLOBrowser.exe", new IPEndPoint(IPAddress.Parse("203.0.113.7"), 443), out _);
             return PFAPI.SendTlsHandshake(id, host);

@@ -174,7 +174,7 @@ namespace Engine.Win.ipc.UrlBlock
             }
             catch (Exception ex)
             {
-                Log.Exception(_logCat, ex, nameof(UrlBlockerOnUrlWarning));
+                Log.Exception(_logCat, ex, nameof(Enable));
                 return new UrlBlockerServiceExeption(ex.Message);
             }
         }
@@ -309,6 +309,8 @@ namespace Engine.Win.ipc.UrlBlock
             try
             {
                 retVal.ChangeApplied = _urlBlocker.BlacklistUrl(url, out var modifiedDomain, out var alreadyExists);
+                retVal.ModifiedDomain = modifiedDomain;
+                retVal.AlreadyExists = alreadyExists;
             }
             catch (Exception e)
             {
@@ -334,7 +336,7 @@ namespace Engine.Win.ipc.UrlBlock
             }
             catch (Exception e)
             {
-                Log.Exception(_logCat, e, nameof(RemoveWhitelistUrl));
+                Log.Exception(_logCat, e, nameof(RemoveBlacklistUrl));
                 retVal.Error = new UrlBlockerServiceExeption(e.Message);
             }
 
