@@ -17,7 +17,7 @@ namespace Engine.Win.ipc.VPN
     {
         public const string ADDRESS = "net.pipe://localhost/jdiss/vpnservice";
         private const string LOG_CAT = "openvpnservice";
-        private const string KEY = "VPN_SERVICE_AUTH_KEY_PLACEHOLDER";
+        internal const string KEY = "VPN_SERVICE_AUTH_KEY_PLACEHOLDER";
 
         private readonly ServiceCallbackManager<IVpnServiceCallbacks> _callbackManager;
         private bool _dnsPrioritySet;
@@ -121,7 +121,7 @@ namespace Engine.Win.ipc.VPN
             {
                 Log.Exception(LOG_CAT, e, nameof(EnableKillswitch));
                 var result = new VpnIpcResult { ErrorCode = -1, ErrorMessage = e.Message };
-                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.ErrorCode;
+                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.NativeErrorCode;
 
                 return result;
             }
@@ -141,7 +141,7 @@ namespace Engine.Win.ipc.VPN
             {
                 Log.Exception(LOG_CAT, e, nameof(DisableKillswitch));
                 var result = new VpnIpcResult { ErrorCode = -1, ErrorMessage = e.Message };
-                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.ErrorCode;
+                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.NativeErrorCode;
 
                 return result;
             }
@@ -161,7 +161,7 @@ namespace Engine.Win.ipc.VPN
             {
                 Log.Exception(LOG_CAT, e, nameof(IsKillswitchEnabled));
                 var result = new KillSwitchStatusResult { ErrorCode = -1, ErrorMessage = e.Message };
-                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.ErrorCode;
+                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.NativeErrorCode;
 
                 return result;
             }
