@@ -121,7 +121,7 @@ namespace Engine.Win.ipc.VPN
             {
                 Log.Exception(LOG_CAT, e, nameof(EnableKillswitch));
                 var result = new VpnIpcResult { ErrorCode = -1, ErrorMessage = e.Message };
-                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.NativeErrorCode;
+                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.ErrorCode;
 
                 return result;
             }
@@ -141,7 +141,7 @@ namespace Engine.Win.ipc.VPN
             {
                 Log.Exception(LOG_CAT, e, nameof(DisableKillswitch));
                 var result = new VpnIpcResult { ErrorCode = -1, ErrorMessage = e.Message };
-                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.NativeErrorCode;
+                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.ErrorCode;
 
                 return result;
             }
@@ -161,7 +161,7 @@ namespace Engine.Win.ipc.VPN
             {
                 Log.Exception(LOG_CAT, e, nameof(IsKillswitchEnabled));
                 var result = new KillSwitchStatusResult { ErrorCode = -1, ErrorMessage = e.Message };
-                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.NativeErrorCode;
+                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.ErrorCode;
 
                 return result;
             }
