@@ -21,6 +21,9 @@ namespace SharedDesktop
 
         public bool EnableSilentMode { get; set; }
 
+        public bool ClientWindowClosingDoNotShowAgain { get; set; }
+        public ClientWindowClosingAction ClientWindowClosingBehaviour { get; set; } = ClientWindowClosingAction.Hide;
+
         public WebshieldUserMode WebshieldUserMode { get; set; } = WebshieldUserMode.Default;
         public bool WebshieldBlockLowTrust { get; set; }
         public bool WebshieldBlockCrypto { get; set; }

@@ -32,7 +32,8 @@ using Utilizr.FileSystem;
 using Utilizr.Hardware;
 using Utilizr.Info;
 using Utilizr.Logging;
-using Utilizr.NotifyIcon.Shared;
+using H.NotifyIcon;
+using H.NotifyIcon.Core;
 using Utilizr.VPN;
 using Garleria.WPF;
 using Garleria.WPF.Model;
@@ -145,6 +146,8 @@ namespace GUI.Win.Util
 					MenuActivation = PopupActivationMode.DoubleClick,
 					Icon = icon
 				};
+				// Made in code, outside any window, so it is put in the notification area here.
+				_taskbarIcon.ForceCreate(false);
 
 				// Hidden entries depend on the keys held when the menu opens: left Shift shows
 				// troubleshooting, left Ctrl shows decompress, and both together show news.
@@ -337,7 +340,7 @@ namespace GUI.Win.Util
 
 					// The balloon and the "shown" event are skipped when the icon does not exist
 					// yet; only the event is still tracked.
-					_taskbarIcon?.ShowCustomBalloon(lightPopup, PopupAnimation.Slide, e.TimeoutMs, false);
+					_taskbarIcon?.ShowCustomBalloon(lightPopup, PopupAnimation.Slide, e.TimeoutMs);
 					AppCenterHelper.TrackEvent(Strings.NotificationEventPrefix + e.KeyName + Strings.NotificationShownSuffix, null, Engine.Win.AccountTypeFilter.All, true);
 				}
 				catch (Exception ex)

@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GetText;
+using SystemToolsWindows.WebData;
 using SystemToolsWindows.WebData.Implementation;
 using Utilizr.Extensions;
 

@@ -1,0 +1,56 @@
+using System.Threading;
+using System.Windows;
+using Branding.Desktop;
+using Engine.Win;
+using GetText;
+using GUI.Win.Util.Mutexes;
+using GUI.Win.ViewModel;
+using Utilizr.Logging;
+
+namespace GUI.Win
+{
+    /// <summary>
+    /// Starts the app: one instance per user, the main window's view model (navigation and tray
+    /// icon) and the main window, left hidden in the tray when the service launched the app at
+    /// startup or for a paid user.
+    /// </summary>
+    public partial class App : Application
+    {
+        private const string LOG_CAT = "App";
+
+        private static Mutex _singleInstance;
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            _singleInstance = new Mutex(true, Config.Instance.BrandName + "_" + nameof(App), out bool firstInstance);
+            if (!firstInstance)
+            {
+                // The running instance brings its window forward.
+                ShowApp.Set();
+                Shutdown();
+                return;
+            }
+
+            // The service glues its flags to the quoted path, so they are looked for in the whole
+            // command line.
+            var args = string.Join(" ", e.Args);
+            bool forStartup = args.Contains(ho.Strings.SERVICE_LAUNCH_ARGSTARTUP.Trim());
+            bool forPostUpdate = args.Contains(ho.Strings.SERVICE_LAUNCH_ARGPOSTUPDATE.Trim());
+            bool hideLaunch = args.Contains(ho.Strings.SERVICE_LAUNCH_ARGHIDELAUNCH.Trim());
+            Log.Info(LOG_CAT, $"Starting (startup: {forStartup}, post update: {forPostUpdate}, hidden: {hideLaunch})");
+
+            var viewModel = MainWindowViewModel.Instance;
+            MainWindow = new MainWindow { DataContext = viewModel };
+            if (!forStartup && !hideLaunch)
+                MainWindow.Show();
+
+            if (forPostUpdate)
+                SSApp.AppState.NotificationManager.ShowAdHocNotification(
+                    L._i("{0} has been updated to version {1}", () => L.args(Config.Instance.BrandDisplayName, SSApp.VERSION_STRING)), "post-update");
+
+            viewModel.SetAppReady();
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System.ComponentModel;
+using System.Windows;
+using Branding.Desktop;
+using Garleria.WPF.Model;
+using GUI.Win.Notifications.LightBox.App;
+using GUI.Win.ViewModel;
+
+namespace GUI.Win
+{
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+            Title = Config.Instance.BrandDisplayName;
+        }
+
+        /// <summary>
+        /// Closing the window hides it or exits the app, as the user chose before, or asks.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            var viewModel = MainWindowViewModel.Instance;
+            if (viewModel.TrayIcon.IsClosing)
+            {
+                base.OnClosing(e);
+                return;
+            }
+
+            e.Cancel = true;
+            var settings = SharedDesktop.Settings.Instance;
+            if (!settings.ClientWindowClosingDoNotShowAgain)
+                viewModel.CurrentLightBox = new LightBoxInfo(new CloseConfirm(true, viewModel.CloseCurrentLightBox));
+            else if (settings.ClientWindowClosingBehaviour == SharedDesktop.ClientWindowClosingAction.Exit)
+                viewModel.TrayIcon.CloseApp();
+            else
+                Hide();
+        }
+    }
+}

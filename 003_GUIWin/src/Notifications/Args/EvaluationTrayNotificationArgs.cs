@@ -1,0 +1,29 @@
+using SharedDesktop.Notifications.EventArgs;
+
+namespace GUI.Win.Notifications.Args
+{
+    /// <summary>
+    /// The trial-ending countdown toast; the mode picks the feature it speaks of.
+    /// </summary>
+    public class EvaluationTrayNotificationArgs : AbstractToastNotificationEventArgs
+    {
+        public Mode CountdownMode { get; }
+
+        public EvaluationTrayNotificationArgs(Mode countdownMode) : base("evaluation-ending-" + countdownMode)
+        {
+            NotificationType = NotificationType.Renwals;
+            CountdownMode = countdownMode;
+        }
+
+        public enum Mode
+        {
+            DefaultCountdown,
+            TotalAdblock,
+            DataBreach,
+            MobileDevices,
+            TrackingCookies,
+            JunkCleaner,
+            BrowserHistory
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace GUI.Win.Notifications.LightBox.App
+{
+    public enum ConfirmButtonColour
+    {
+        Blue,
+        Green
+    }
+}

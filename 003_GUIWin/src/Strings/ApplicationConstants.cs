@@ -1,0 +1,10 @@
+// Stand-in for a table of hidden strings: the real values are not known here and are not
+// decoded, so every member returns its own name.
+namespace GUI.Win
+{
+    public static class ApplicationConstants
+    {
+        public const string KeyStartupPrograms = nameof(KeyStartupPrograms);
+        public const string KeyTuneup = nameof(KeyTuneup);
+    }
+}

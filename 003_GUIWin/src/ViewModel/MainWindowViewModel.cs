@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using CyleRia;
+using Engine.Win;
+using GetText;
+using Garleria.WPF;
+using Garleria.WPF.Model;
+using GUI.Win.Notifications.LightBox.App;
+using GUI.Win.Notifications.LightBox.Marketing;
+using GUI.Win.Util;
+using SharedDesktop.Website;
+using Utilizr.Logging;
+
+namespace GUI.Win.ViewModel
+{
+    /// <summary>
+    /// The main window's state: the navigation, the page shown, the lightbox over it and the tray
+    /// icon.
+    /// </summary>
+    public class MainWindowViewModel : ParentViewModel
+    {
+        private static MainWindowViewModel _instance;
+        public static MainWindowViewModel Instance => _instance ?? (_instance = new MainWindowViewModel());
+
+        public static event EventHandler AppReady;
+
+        private NavigationItemViewModel _currentView;
+        private LightBoxInfo _currentLightBox = LightBoxInfo.Empty();
+        private readonly List<object> _navProviders;
+
+        public TrayIcon TrayIcon { get; }
+
+        public ObservableCollection<NavigationItemViewModel> NavItems { get; } = new ObservableCollection<NavigationItemViewModel>();
+
+        public bool IsAppReady { get; private set; }
+
+        public ICommand CloseLightBoxCommand { get; }
+
+        public NavigationItemViewModel CurrentView
+        {
+            get => _currentView;
+            set
+            {
+                if (_currentView == value)
+                    return;
+                _currentView?.PreNavItemUnshown?.Invoke();
+                value?.PreNavItemShown?.Invoke();
+                _currentView = value;
+                OnPropertyChanged(nameof(CurrentView));
+            }
+        }
+
+        public LightBoxInfo CurrentLightBox
+        {
+            get => _currentLightBox;
+            set
+            {
+                if (_currentLightBox == value)
+                    return;
+                if (_currentLightBox != null && value != null)
+                    _currentLightBox.Show = false;
+                _currentLightBox = value;
+                OnPropertyChanged(nameof(CurrentLightBox));
+            }
+        }
+
+        private MainWindowViewModel()
+        {
+            CloseLightBoxCommand = new RelayCommand(p => CloseCurrentLightBox());
+
+            _navProviders = new List<object>
+            {
+                QuarantineViewModel.Instance,
+                AdBlockViewModel.Instance,
+                IdentityViewModel.Instance,
+                PasswordVaultViewModel.Instance,
+                FriendsAndFamilyViewModel.Instance,
+                SystemTuneupViewModel.Instance
+            };
+            foreach (var group in _navProviders.OfType<IGroupNavigationProvider>())
+                group.NavGroupVm.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(NavigationGroupViewModel.IsHidden))
+                        SafeInvoker.SafeInvoke(Application.Current?.Dispatcher, BuildNavigation);
+                };
+            BuildNavigation();
+            CurrentView = NavItems.FirstOrDefault();
+
+            TrayIcon = new TrayIcon();
+        }
+
+        /// <summary>
+        /// Security pages first, then tune-up; a group's own page comes before the pages it
+        /// holds, and a hidden group is left out with them.
+        /// </summary>
+        private void BuildNavigation()
+        {
+            var items = new List<NavigationItemViewModel>();
+            foreach (var provider in _navProviders)
+            {
+                if (provider is INavigationProvider item)
+                {
+                    items.Add(item.NavItemVm);
+                }
+                else if (provider is IGroupNavigationProvider group && !group.NavGroupVm.IsHidden)
+                {
+                    items.Add(group.NavGroupVm.NavItemVm);
+                    items.AddRange(group.NavGroupVm.Items);
+                }
+            }
+
+            NavItems.Clear();
+            foreach (var navItem in items.OrderBy(p => p.Category))
+                NavItems.Add(navItem);
+
+            if (CurrentView != null && !NavItems.Contains(CurrentView))
+                CurrentView = NavItems.FirstOrDefault();
+        }
+
+        public void SetAppReady()
+        {
+            if (IsAppReady)
+                return;
+            IsAppReady = true;
+            AppReady?.Invoke(this, EventArgs.Empty);
+        }
+
+        public static void OpenMainWindowAndBringIntoFocus()
+        {
+            var window = Application.Current?.MainWindow;
+            if (window == null)
+                return;
+
+            window.Show();
+            if (window.WindowState == WindowState.Minimized)
+                window.WindowState = WindowState.Normal;
+            window.Activate();
+            window.Focus();
+        }
+
+        public void CloseCurrentLightBox()
+        {
+            if (CurrentLightBox != null)
+                CurrentLightBox.Show = false;
+        }
+
+        private void ShowLightBox(UIElement content, Action closedCallback)
+        {
+            CurrentLightBox = new LightBoxInfo(content, true, true, false, closedCallback);
+        }
+
+        public void ShowErrorLightgbox(ITranslatable message, string buttonText = null, Action closedCallback = null)
+        {
+            var warning = new Warning
+            {
+                Message = message,
+                ButtonMessage = buttonText != null ? L._i(buttonText) : L._i("OK"),
+                ButtonCommand = new RelayCommand(p => CloseCurrentLightBox())
+            };
+            ShowLightBox(warning, closedCallback);
+        }
+
+        /// <summary>
+        /// A confirm lightbox whose affirm button opens the website page given, logged in.
+        /// </summary>
+        private void ShowWebsiteOffer(ITranslatable title, ITranslatable message, ITranslatable buttonText, SS_URL url, SS_URL_ORIGIN origin, Action closedCallback)
+        {
+            var confirm = new Confirm(title, message, buttonText, L._i("Not now"),
+                () =>
+                {
+                    CloseCurrentLightBox();
+                    SSApp.AppState.WebsiteLinks.LoginToWebsiteAsync(url, origin);
+                },
+                CloseCurrentLightBox);
+            ShowLightBox(confirm, closedCallback);
+        }
+
+        public void ShowFreeUserPaywallLightBox(string key, ITranslatable title, ITranslatable header, ITranslatable message,
+            ITranslatable buttonText, SS_URL_ORIGIN origin, string image, Action closedCallback)
+        {
+            Log.Info(LogCat, $"Free user paywall for {key}");
+            var text = L._i("{0}{1}{2}", () => L.args(header.Translation, Environment.NewLine, message.Translation));
+            ShowWebsiteOffer(title, text, buttonText, SS_URL.UPGRADE, origin, closedCallback);
+        }
+
+        public void ShowFreeOrTrialUserNagLightBox(ITranslatable title, ITranslatable header, List<FreeAndTrialNagDataPoint> dataPoints,
+            ITranslatable message, SS_URL_ORIGIN origin, SS_URL_ORIGIN buttonOrigin, string key, string detail, string extraDetail = null)
+        {
+            Log.Info(LogCat, $"Free or trial user nag for {key}: {detail} {extraDetail}");
+            var text = L._i("{0}{1}{2}{1}{3}", () => L.args(header.Translation, Environment.NewLine,
+                string.Join(Environment.NewLine, dataPoints.Select(p => p.Label.Translation + ": " + p.Value.Translation)),
+                message.Translation));
+            ShowWebsiteOffer(title, text, L._i("Upgrade"), SS_URL.UPGRADE, buttonOrigin, null);
+        }
+
+        public void ShowPremiumFeatureUpgradeLightbox(string page, ITranslatable title, ITranslatable description, string buttonText,
+            SS_URL url, SS_URL_ORIGIN origin, bool isChildAccount, Action closedCallback)
+        {
+            ShowPremiumFeatureUpgradeLightbox(page, title, description,
+                L._i(buttonText, () => L.args(Branding.Desktop.Config.Instance.BrandDisplayName)), url, origin, isChildAccount, closedCallback);
+        }
+
+        /// <summary>
+        /// A child account cannot buy: it is only told, with no website button.
+        /// </summary>
+        public void ShowPremiumFeatureUpgradeLightbox(string page, ITranslatable title, ITranslatable description, ITranslatable buttonText,
+            SS_URL url, SS_URL_ORIGIN origin, bool isChildAccount, Action closedCallback)
+        {
+            Log.Info(LogCat, $"Premium feature upgrade for {page}");
+            if (isChildAccount)
+                ShowLightBox(new Warning
+                {
+                    Message = description,
+                    ButtonMessage = L._i("OK"),
+                    ButtonCommand = new RelayCommand(p => CloseCurrentLightBox())
+                }, closedCallback);
+            else
+                ShowWebsiteOffer(title, description, buttonText, url, origin, closedCallback);
+        }
+
+        public void ShowAddonExpiredLightbox(string page, ITranslatable title, ITranslatable message, ITranslatable buttonText,
+            string trackingKey, SS_URL url, SS_URL_ORIGIN origin, Action closeCallback)
+        {
+            Log.Info(LogCat, $"Add-on expired for {page} ({trackingKey})");
+            ShowWebsiteOffer(title, message, buttonText, url, origin, closeCallback);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SharedDesktop
+{
+    public enum ClientWindowClosingAction
+    {
+        Hide,
+        Exit
+    }
+}
