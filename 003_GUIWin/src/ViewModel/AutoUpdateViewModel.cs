@@ -132,7 +132,7 @@ namespace GUI.Win.ViewModel
         public ITranslatable Title { get; } = L._("Upgrade");
         public bool UserInitiated { get; }
         public bool IsButtonEnabled => !IsCheckingForUpdates && !IsDoingUpdate;
-        public string Stream => Loadable<Settings>.Instance.ReleaseStream;
+        public string Stream => Loadable<SharedDesktop.Settings>.Instance.ReleaseStream;
 
         private readonly Action _closeAction;
         private readonly SSProgressEstimator _progressEstimator;

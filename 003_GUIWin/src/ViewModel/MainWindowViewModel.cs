@@ -142,6 +142,19 @@ namespace GUI.Win.ViewModel
             window.Focus();
         }
 
+        public void ShowSettings()
+        {
+            ShowSettingsPage(Settings.GeneralSettingsViewModel.Instance);
+        }
+
+        /// <summary>
+        /// Settings pages are not in the navigation list; they are shown in place of the page.
+        /// </summary>
+        public void ShowSettingsPage(INavigationProvider settingsPage)
+        {
+            CurrentView = settingsPage.NavItemVm;
+        }
+
         public void CloseCurrentLightBox()
         {
             if (CurrentLightBox != null)

@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using Branding.Desktop;
 using GetText;
-using Engine.Win.SSApp;
+using static Engine.Win.SSApp;
 using GUI.Win.ViewModel;
 using GUI.Win.ViewModel.SmartScan;
 using SharedDesktop.Notifications.EventArgs;
@@ -16,7 +16,6 @@ using SharedDesktop.Notifications.EventArgs.Interface;
 using SharedDesktop.Website;
 using CyleRia;
 using CyleRia.User;
-using Utilizr.Analytics;
 using Utilizr.Logging;
 using Garleria.WPF;
 

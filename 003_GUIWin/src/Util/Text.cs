@@ -1,0 +1,20 @@
+using Branding.Desktop;
+using CyleRia.User;
+using GetText;
+
+namespace GUI.Win.Util
+{
+    /// <summary>
+    /// Branded texts shared by several views; each reads the account when it is shown.
+    /// </summary>
+    public static class Text
+    {
+        public static ITranslatable BrandDisplayNameEdition => L._i("{0} {1}",
+            () => L.args(Config.Instance.BrandDisplayName, Account.Instance.IsPaid ? Account.Instance.PlanName : L._("Free Edition").Translation));
+
+        public static ITranslatable ExpiresInDays => L._ip("Expires in %1$d day", "Expires in %1$d days",
+            () => Account.Instance.DaysUntilExpiry, () => L.args(Account.Instance.DaysUntilExpiry));
+
+        public static ITranslatable SafeBrandedEvaulationTrialMessage => L._i("{0} trial", () => L.args(Config.Instance.BrandDisplayName));
+    }
+}
