@@ -1,0 +1,25 @@
+using System;
+using CyleRia;
+
+namespace GUI.Win.ViewModel
+{
+    /// <summary>
+    /// A module sold as an add-on: whether the account has it, and the lightboxes that sell it.
+    /// </summary>
+    public interface IAddonViewModel
+    {
+        string AddonPlanCode { get; }
+        bool HasAddon { get; }
+        bool HasAddonExpired { get; }
+        bool HasOrderedAddonWithin24Hours { get; }
+        SS_URL_ORIGIN InAppPurchaseTrackingBought { get; }
+        SS_URL_ORIGIN InAppPurchaseTrackingFailed { get; }
+        SS_URL_ORIGIN InAppPurchaseTrackingStillProcessing { get; }
+
+        void ShowInAppUpgradeLightBox(Addon addon, Action closedCallback);
+        void ShowPremiumFeatureUpgradeLightBox(Action closedCallback);
+        void ShowAddonExpiredLightBox(Action closedCallback);
+        void SetAddonOrderedTimestamp();
+        void ShowOrderPendingLightbox(Action closedCallback);
+    }
+}
