@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using Utilizr.Async;
 using GetText;
+using Action = System.Action;
 
 namespace GUI.Win.ViewModel;
 

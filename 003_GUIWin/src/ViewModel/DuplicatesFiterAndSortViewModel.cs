@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Utilizr.Conversion;
 using Utilizr.Async;
 using GetText;
+using Action = System.Action;
 
 namespace GUI.Win.ViewModel;
 

@@ -8,19 +8,12 @@ using Microsoft.Win32;
 using SharedDesktop.UI;
 using SharedDesktop.Website;
 using Utilizr.Async;
-using Utilizr.Image;
 using Utilizr.Logging;
-using Utilizr.WPF.Model;
-using WpfAnimatedGif;
-using PasswordExtension.UserEnvironment;
+using Garleria.WPF.Model;
 using GUI.Win.Util;
-using GUI.Win.View.Util;
-using Utilizr.Cryptography;
 using Utilizr.Extensions;
-using Utilizr.Net.Http;
-using Utilizr.WPF;
+using Garleria.WPF;
 using CyleRia;
-using SharedDesktop.Translation.Web;
 using Utilizr.WPF.Util;
 using GUI.Win.Notifications.LightBox.Account;
 using STT;
@@ -31,6 +24,7 @@ using Branding.Desktop;
 using CyleRia.User;
 using GUI.Win.View;
 using Utilizr.Conversion;
+using Action = System.Action;
 
 
 namespace GUI.Win.ViewModel
@@ -334,8 +328,8 @@ namespace GUI.Win.ViewModel
 
             // Sent each time this lightbox is shown, not once per user.
             AppCenterHelper.TrackEvent("UpgradeAddonExpiredWindow_ShownTo_User",
-                accountTypeFilter: AccountTypeFilter.FreeAndPaid,
-                sentToAllAccounts: true);
+                filter: AccountTypeFilter.FreeAndPaid,
+                autoPrefix: true);
         }
 
         /// <summary>

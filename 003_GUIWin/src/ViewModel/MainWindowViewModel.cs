@@ -9,6 +9,7 @@ using Engine.Win;
 using GetText;
 using Garleria.WPF;
 using Garleria.WPF.Model;
+using GUI.Win.Notifications.LightBox.Account;
 using GUI.Win.Notifications.LightBox.App;
 using GUI.Win.Notifications.LightBox.Marketing;
 using GUI.Win.Util;
@@ -190,6 +191,12 @@ namespace GUI.Win.ViewModel
                 },
                 CloseCurrentLightBox);
             ShowLightBox(confirm, closedCallback);
+        }
+
+        public void ShowInAppPurchaseLightbox(InAppPurchaseViewModel viewModel, Action closedCallback)
+        {
+            viewModel.Close += (s, e) => CloseCurrentLightBox();
+            ShowLightBox(new InAppPurchase { DataContext = viewModel }, closedCallback);
         }
 
         public void ShowFreeUserPaywallLightBox(string key, ITranslatable title, ITranslatable header, ITranslatable message,

@@ -24,7 +24,7 @@ using CyleRia;
 using CyleRia.User;
 using Utilizr.Logging;
 using Utilizr.Util;
-using Utilizr.Wpf.Util;
+using Utilizr.WPF.Util;
 using Garleria.WPF;
 using Garleria.WPF.Util;
 

@@ -1,0 +1,26 @@
+using GetText;
+
+namespace STT
+{
+    /// <summary>
+    /// A translatable text of SsTranslations; args gives it with its placeholders filled.
+    /// </summary>
+    public class SsText : ITranslatable
+    {
+        private readonly string _msgId;
+
+        public SsText(string msgId)
+        {
+            _msgId = msgId;
+        }
+
+        public string English => L._i(_msgId).English;
+
+        public string Translation => L._i(_msgId).Translation;
+
+        public ITranslatable args(params object[] values)
+        {
+            return L._i(_msgId, () => L.args(values));
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for a table of hidden strings: the real values are not known here and are not
+// decoded, so every member returns its own name.
+namespace GUI.Win
+{
+    public static class AppFeatures
+    {
+        public static class IdentityProtection
+        {
+            public const string Name = nameof(Name);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for a table of hidden strings: the real values are not known here and are not
+// decoded, so every member returns its own name.
+namespace GUI.Win.View
+{
+    public static class NavigationItemPages
+    {
+        public const string AdBlock = nameof(AdBlock);
+    }
+}
