@@ -47,6 +47,7 @@ namespace GUI.Win.ViewModel
             {
                 if (_hasUpdateSucceeded == value) return;
                 _hasUpdateSucceeded = value;
+                OnPropertyChanged(nameof(HasUpdateSucceeded));
                 OnPropertyChanged(nameof(IsCheckingOrDoingUpdate));
                 OnPropertyChanged(nameof(Icon));
             }
@@ -61,6 +62,7 @@ namespace GUI.Win.ViewModel
                 _hasUpdateFailed = value;
                 OnPropertyChanged(nameof(IsCheckingOrDoingUpdate));
                 OnPropertyChanged(nameof(HasUpdateFailed));
+                OnPropertyChanged(nameof(Icon));
             }
         }
 

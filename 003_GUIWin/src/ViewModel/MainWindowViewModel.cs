@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using CyleRia;
 using Engine.Win;
+using Engine.Win.ipc.SSApp;
 using GetText;
 using Garleria.WPF;
 using Garleria.WPF.Model;
@@ -13,6 +14,7 @@ using GUI.Win.Notifications.LightBox.Account;
 using GUI.Win.Notifications.LightBox.App;
 using GUI.Win.Notifications.LightBox.Marketing;
 using GUI.Win.Util;
+using GUI.Win.View;
 using SharedDesktop.Website;
 using Utilizr.Logging;
 
@@ -92,6 +94,21 @@ namespace GUI.Win.ViewModel
             CurrentView = NavItems.FirstOrDefault();
 
             TrayIcon = new TrayIcon();
+
+            // A check the user asked for (tray menu) shows its progress in a lightbox.
+            SSAppServiceCallbacks.Instance.CheckingForUpdates += isUserInitiated =>
+            {
+                if (isUserInitiated)
+                    SafeInvoker.SafeInvoke(Application.Current?.Dispatcher, ShowAutoUpdateLightbox);
+            };
+        }
+
+        private void ShowAutoUpdateLightbox()
+        {
+            var viewModel = new AutoUpdateViewModel(true, CloseCurrentLightBox);
+            var lightBox = new LightBoxInfo(new AutoUpdate { DataContext = viewModel }, true, false, false, viewModel.Dispose);
+            viewModel.UpdateLightBoxCloseButton(lightBox);
+            CurrentLightBox = lightBox;
         }
 
         /// <summary>
