@@ -493,9 +493,7 @@ namespace GUI.Win.Util
 				{
 					continue;
 				}
-				// File.OpenWrite does not truncate. A shorter dump over an older file leaves its
-				// tail in place.
-				using(var fs = File.OpenWrite(System.IO.Path.Combine(AppInfo.LogDirectory, Strings.Reg_Backup + log2.Log + Strings.DOT_txt)))
+				using(var fs = File.Create(System.IO.Path.Combine(AppInfo.LogDirectory, Strings.Reg_Backup + log2.Log + Strings.DOT_txt)))
 				using(var sw = new StreamWriter(fs, Encoding.UTF8))
 				{
 					sw.WriteLine(Strings.At_the_beginning__this_is_not_a_json_object_but_it_makes_importing_this_file_easer);
@@ -693,11 +691,11 @@ namespace GUI.Win.Util
 			}
 			try
 			{
-				// Signalling ShowApp wakes the waiting thread. IsClosing is set only after this,
-				// so that thread may still try to open the window once before Exit.
-				Mutexes.ShowApp.Set();
-				_taskbarIcon.Dispose();
+				// IsClosing is set before ShowApp wakes the waiting thread, so that thread does not
+				// open the window again.
 				IsClosing = true;
+				Mutexes.ShowApp.Set();
+				_taskbarIcon?.Dispose();
 				Application.Current.MainWindow.Close();
 			}
 			catch (Exception ex)

@@ -184,6 +184,11 @@ namespace GUI.Win.ViewModel
             CurrentLightBox = new LightBoxInfo(content, true, true, false, closedCallback);
         }
 
+        public void ShowPostCleanLightbox()
+        {
+            ShowErrorLightgbox(L._i("Cleaning is complete."));
+        }
+
         public void ShowErrorLightgbox(ITranslatable message, string buttonText = null, Action closedCallback = null)
         {
             var warning = new Warning

@@ -41,9 +41,9 @@ namespace GUI.Win.Notifications.Tray
 
             _args = args;
 
-            LayoutRoot.DataContext = this;
             CloseCommand = new RelayCommand(Close);
             ClickCommand = new RelayCommand(DoClickAction);
+            LayoutRoot.DataContext = this;
 
             // Only the translatable texts need re-raising when the language changes.
             L.LocaleChanged += (s, e) => OnPropertyChanged(nameof(Title), nameof(Text));

@@ -43,9 +43,9 @@ namespace GUI.Win.Notifications.Tray
 
             _args = args;
 
-            LayoutRoot.DataContext = this;
             CloseCommand = new RelayCommand(Close);
             ButtonCommand = new RelayCommand(ButtonAction);
+            LayoutRoot.DataContext = this;
 
             // Icon and SubtitleForeground are not translatable, so they are not re-raised.
             L.LocaleChanged += (s, e) => OnPropertyChanged(

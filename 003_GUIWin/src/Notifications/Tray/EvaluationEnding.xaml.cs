@@ -184,7 +184,6 @@ namespace GUI.Win.Notifications.Tray
             _args = args;
 
             InitializeComponent();
-            LayoutRoot.DataContext = this;
             CloseCommand = new RelayCommand(Close);
             // Exceptions from ButtonAction are logged and dropped, so the panel still closes and
             // raises Actioned.
@@ -199,6 +198,7 @@ namespace GUI.Win.Notifications.Tray
                 Close();
                 OnActioned();
             });
+            LayoutRoot.DataContext = this;
 
             L.LocaleChanged += (s, b) => Update();
             // The account can change while the panel is open. This subscription is removed in

@@ -80,7 +80,6 @@ namespace GUI.Win.Notifications.LightBox.App
 			// LayoutRoot exists only after InitializeComponent, so the DataContext has to be set
 			// after it.
 			InitializeComponent();
-			LayoutRoot.DataContext = this;
 
 			Actions = new List<ConfirmDefaulsActionsWrapper>
 			{
@@ -103,6 +102,7 @@ namespace GUI.Win.Notifications.LightBox.App
 
 			ButtonCommand = new RelayCommand(HideOrExit);
 			CancelButtonCommand = new RelayCommand(Cancel);
+			LayoutRoot.DataContext = this;
 
 			// The ITranslatable instances stay the same, so re-raising their properties makes the
 			// bindings read Translation again in the new locale.

@@ -35,7 +35,6 @@ namespace GUI.Win.Notifications.LightBox.App
 			)
 		{
 			InitializeComponent();
-			LayoutRoot.DataContext = this;
 
 			Title = title;
 			Message = message;
@@ -46,6 +45,7 @@ namespace GUI.Win.Notifications.LightBox.App
 			NegativeButtonCommand = new RelayCommand(_ => negativeAction?.Invoke());
 			AffirmButtonColour = affirmButtonColour;
 			NegativeButtonColour = negativeButtonColour;
+			LayoutRoot.DataContext = this;
 
 			// The text properties are get-only, so a locale change only re-raises them and the
 			// bindings re-read Translation.

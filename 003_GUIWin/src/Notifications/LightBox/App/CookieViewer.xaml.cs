@@ -33,7 +33,6 @@ namespace GUI.Win.Notifications.LightBox.App
 		public CookieViewer(Browser webBrowser, IList<CookieInfo> cookieInfos, ICommand buttonCommand, ITranslatable descriptionText = null)
 		{
 			InitializeComponent();
-			LayoutRoot.DataContext = this;
 
 			_browser = webBrowser;
 			_cookies = cookieInfos;
@@ -56,6 +55,7 @@ namespace GUI.Win.Notifications.LightBox.App
 			// Only group items exist at this point, so the cast holds.
 			foreach (var cookie in Cookies)
 				((CookieViewerGroupItem)cookie).ToggledChanged += Cookie_ToggledChanged;
+			LayoutRoot.DataContext = this;
 		}
 
 		private void Cookie_ToggledChanged(object sender, EventArgs e)
