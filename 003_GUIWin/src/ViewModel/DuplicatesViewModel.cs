@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
 using Branding.Desktop;
-using Engine.Win.SSApp;
+using static Engine.Win.SSApp;
 using GetText;
 using GUI.Win.Controls;
 using GUI.Win.Model;
@@ -16,7 +16,6 @@ using GUI.Win.Notifications.LightBox.Marketing;
 using GUI.Win.Util;
 using GUI.Win.View;
 using GUI.Win.View.SmartScan;
-using SharedDesktop;
 using SharedDesktop.Website;
 using CyleRia;
 using CyleRia.User;
@@ -814,7 +813,7 @@ namespace GUI.Win.ViewModel
 			{
 				ProgressPercent = _progressEstimator.Percent;
 			};
-			_fileDuplicatesManagement = new WinFileDuplicatesManagement(true, SSEnvironment.ScanThreadCount);
+			_fileDuplicatesManagement = new WinFileDuplicatesManagement(true, SharedDesktop.SSEnvironment.ScanThreadCount);
 			_fileDuplicatesManagement.ItemFound += ItemFound;
 			_fileDuplicatesManagement.ItemScanned += ItemScanned;
 			_fileDuplicatesManagement.ScanCompleted += ScanComplete;

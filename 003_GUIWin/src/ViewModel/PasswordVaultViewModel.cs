@@ -6,11 +6,10 @@ using PasswordExtension;
 using PasswordExtension.IPC;
 using PasswordManager;
 using Branding.Desktop;
-using SharedDesktop;
 using SharedDesktop.Model;
 using SharedDesktop.UI;
 using SharedDesktop.Website;
-using Engine.Win.SSApp;
+using static Engine.Win.SSApp;
 using Engine.Win.ipc;
 using Engine.Win.ipc.SSApp;
 using CyleRia;
@@ -39,6 +38,7 @@ using PWM;
 using InAppPurchaseViewModel = GUI.Win.ViewModel.InAppPurchaseViewModel;
 using GetText;
 using static GetText.L;
+using Action = System.Action;
 
 
 namespace GUI.Win.ViewModel
@@ -227,7 +227,7 @@ namespace GUI.Win.ViewModel
 
             PwdAutoLock.CanLockCheck += (s, e) =>
             {
-                if (Settings.Instance.PwdVaultAutoLockUnsavedChangesAction == AutoLockUnsavedAction.Lock)
+                if (SharedDesktop.Settings.Instance.PwdVaultAutoLockUnsavedChangesAction == AutoLockUnsavedAction.Lock)
                 {
                     e.InLockableState = true;
                     return;
@@ -240,12 +240,12 @@ namespace GUI.Win.ViewModel
 
             PwdAutoLock.ShowWarning += (s, e) =>
             {
-                if (!Settings.Instance.PwdVaultAutoLockNotifcation) { return; }
-                if (Settings.Instance.PwdVaultAutoLockUnsavedChangesAction == AutoLockUnsavedAction.ShowWarning) { return; }
+                if (!SharedDesktop.Settings.Instance.PwdVaultAutoLockNotifcation) { return; }
+                if (SharedDesktop.Settings.Instance.PwdVaultAutoLockUnsavedChangesAction == AutoLockUnsavedAction.ShowWarning) { return; }
 
                 // The notification mentions unsaved changes only when there are pending edits that
                 // the Lock setting will discard.
-                var unsavedChanges = DirtyFlag && Settings.Instance.PwdVaultAutoLockUnsavedChangesAction == AutoLockUnsavedAction.Lock;
+                var unsavedChanges = DirtyFlag && SharedDesktop.Settings.Instance.PwdVaultAutoLockUnsavedChangesAction == AutoLockUnsavedAction.Lock;
                 NotificationHelper.Instance.PwdVaultLockWarning(unsavedChanges);
             };
 
@@ -392,14 +392,14 @@ namespace GUI.Win.ViewModel
         {
             // A timestamp of zero or less means no backup has been recorded, so one is due at
             // once.
-            bool backupDue = Settings.Instance.LastPwdVaultBackupTimestamp <= 0;
+            bool backupDue = SharedDesktop.Settings.Instance.LastPwdVaultBackupTimestamp <= 0;
 
             // Only create new backup every 7 days
             if (!backupDue)
             {
                 // For example, a backup stamped at 09:00 becomes due at 09:00 seven days later.
                 // With the hourly timer it runs by about 10:00 that day if the app is running.
-                var backupDueTime = Settings.Instance.LastPwdVaultBackupTimestamp.ToDateTime().AddDays(7);
+                var backupDueTime = SharedDesktop.Settings.Instance.LastPwdVaultBackupTimestamp.ToDateTime().AddDays(7);
                 backupDue = DateTime.UtcNow >= backupDueTime;
             }
 
@@ -410,8 +410,8 @@ namespace GUI.Win.ViewModel
                 PwdManager.Backup();
                 // The timestamp is written only after PwdManager.Backup returns. If Backup throws,
                 // the next hourly tick tries again.
-                Settings.Instance.LastPwdVaultBackupTimestamp = DateTime.UtcNow.ToUnixTimestamp();
-                Settings.SaveInstance();
+                SharedDesktop.Settings.Instance.LastPwdVaultBackupTimestamp = DateTime.UtcNow.ToUnixTimestamp();
+                SharedDesktop.Settings.SaveInstance();
             }
             catch (Exception ex)
             {
