@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls;
 using Branding.Desktop;
 using Garleria.WPF.Model;
 using GUI.Win.Notifications.LightBox.App;
@@ -13,6 +14,16 @@ namespace GUI.Win
         {
             InitializeComponent();
             Title = Config.Instance.BrandDisplayName;
+        }
+
+        /// <summary>
+        /// A page picked in the list is shown; the list follows the page shown one way only, so
+        /// a settings page, which is not in the list, only clears its selection.
+        /// </summary>
+        private void Navigation_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (((ListBox)sender).SelectedItem is NavigationItemViewModel item)
+                MainWindowViewModel.Instance.CurrentView = item;
         }
 
         /// <summary>

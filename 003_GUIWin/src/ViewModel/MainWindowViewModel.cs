@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
-using System.Windows.Input;
 using CyleRia;
 using Engine.Win;
 using Engine.Win.ipc.SSApp;
@@ -41,8 +40,6 @@ namespace GUI.Win.ViewModel
 
         public bool IsAppReady { get; private set; }
 
-        public ICommand CloseLightBoxCommand { get; }
-
         public NavigationItemViewModel CurrentView
         {
             get => _currentView;
@@ -73,8 +70,6 @@ namespace GUI.Win.ViewModel
 
         private MainWindowViewModel()
         {
-            CloseLightBoxCommand = new RelayCommand(p => CloseCurrentLightBox());
-
             _navProviders = new List<object>
             {
                 QuarantineViewModel.Instance,
