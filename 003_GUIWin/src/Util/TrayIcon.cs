@@ -8,9 +8,7 @@ using GUI.Win.Notifications;
 using GUI.Win.Notifications.LightBox.App;
 using GUI.Win.ViewModel;
 using Newtonsoft.Json;
-using SharedDesktop;
 using SharedDesktop.Notifications.EventArgs;
-using CyleRia.Products;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -32,7 +30,8 @@ using Utilizr.FileSystem;
 using Utilizr.Hardware;
 using Utilizr.Info;
 using Utilizr.Logging;
-using Utilizr.NotifyIcon.Shared;
+using H.NotifyIcon;
+using H.NotifyIcon.Core;
 using Utilizr.VPN;
 using Garleria.WPF;
 using Garleria.WPF.Model;
@@ -145,6 +144,8 @@ namespace GUI.Win.Util
 					MenuActivation = PopupActivationMode.DoubleClick,
 					Icon = icon
 				};
+				// Made in code, outside any window, so it is put in the notification area here.
+				_taskbarIcon.ForceCreate(false);
 
 				// Hidden entries depend on the keys held when the menu opens: left Shift shows
 				// troubleshooting, left Ctrl shows decompress, and both together show news.
@@ -337,7 +338,7 @@ namespace GUI.Win.Util
 
 					// The balloon and the "shown" event are skipped when the icon does not exist
 					// yet; only the event is still tracked.
-					_taskbarIcon?.ShowCustomBalloon(lightPopup, PopupAnimation.Slide, e.TimeoutMs, false);
+					_taskbarIcon?.ShowCustomBalloon(lightPopup, PopupAnimation.Slide, e.TimeoutMs);
 					AppCenterHelper.TrackEvent(Strings.NotificationEventPrefix + e.KeyName + Strings.NotificationShownSuffix, null, Engine.Win.AccountTypeFilter.All, true);
 				}
 				catch (Exception ex)
@@ -492,9 +493,7 @@ namespace GUI.Win.Util
 				{
 					continue;
 				}
-				// File.OpenWrite does not truncate. A shorter dump over an older file leaves its
-				// tail in place.
-				using(var fs = File.OpenWrite(System.IO.Path.Combine(AppInfo.LogDirectory, Strings.Reg_Backup + log2.Log + Strings.DOT_txt)))
+				using(var fs = File.Create(System.IO.Path.Combine(AppInfo.LogDirectory, Strings.Reg_Backup + log2.Log + Strings.DOT_txt)))
 				using(var sw = new StreamWriter(fs, Encoding.UTF8))
 				{
 					sw.WriteLine(Strings.At_the_beginning__this_is_not_a_json_object_but_it_makes_importing_this_file_easer);
@@ -692,11 +691,11 @@ namespace GUI.Win.Util
 			}
 			try
 			{
-				// Signalling ShowApp wakes the waiting thread. IsClosing is set only after this,
-				// so that thread may still try to open the window once before Exit.
-				Mutexes.ShowApp.Set();
-				_taskbarIcon.Dispose();
+				// IsClosing is set before ShowApp wakes the waiting thread, so that thread does not
+				// open the window again.
 				IsClosing = true;
+				Mutexes.ShowApp.Set();
+				_taskbarIcon?.Dispose();
 				Application.Current.MainWindow.Close();
 			}
 			catch (Exception ex)

@@ -47,6 +47,7 @@ namespace GUI.Win.ViewModel
             {
                 if (_hasUpdateSucceeded == value) return;
                 _hasUpdateSucceeded = value;
+                OnPropertyChanged(nameof(HasUpdateSucceeded));
                 OnPropertyChanged(nameof(IsCheckingOrDoingUpdate));
                 OnPropertyChanged(nameof(Icon));
             }
@@ -61,6 +62,7 @@ namespace GUI.Win.ViewModel
                 _hasUpdateFailed = value;
                 OnPropertyChanged(nameof(IsCheckingOrDoingUpdate));
                 OnPropertyChanged(nameof(HasUpdateFailed));
+                OnPropertyChanged(nameof(Icon));
             }
         }
 
@@ -132,7 +134,7 @@ namespace GUI.Win.ViewModel
         public ITranslatable Title { get; } = L._("Upgrade");
         public bool UserInitiated { get; }
         public bool IsButtonEnabled => !IsCheckingForUpdates && !IsDoingUpdate;
-        public string Stream => Loadable<Settings>.Instance.ReleaseStream;
+        public string Stream => Loadable<SharedDesktop.Settings>.Instance.ReleaseStream;
 
         private readonly Action _closeAction;
         private readonly SSProgressEstimator _progressEstimator;

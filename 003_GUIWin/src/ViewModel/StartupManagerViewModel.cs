@@ -18,13 +18,12 @@ using SystemToolsWindows.StartupItems;
 using Utilizr;
 using Branding.Desktop;
 using Engine.Win.ipc.StartupPrograms;
-using Engine.Win.SSApp;
-using SharedDesktop;
+using static Engine.Win.SSApp;
 using CyleRia;
 using CyleRia.User;
 using Utilizr.Logging;
 using Utilizr.Util;
-using Utilizr.Wpf.Util;
+using Utilizr.WPF.Util;
 using Garleria.WPF;
 using Garleria.WPF.Util;
 

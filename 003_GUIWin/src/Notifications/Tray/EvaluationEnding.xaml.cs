@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using Branding.Desktop;
 using GetText;
-using Engine.Win.SSApp;
+using static Engine.Win.SSApp;
 using GUI.Win.ViewModel;
 using GUI.Win.ViewModel.SmartScan;
 using SharedDesktop.Notifications.EventArgs;
@@ -16,7 +16,6 @@ using SharedDesktop.Notifications.EventArgs.Interface;
 using SharedDesktop.Website;
 using CyleRia;
 using CyleRia.User;
-using Utilizr.Analytics;
 using Utilizr.Logging;
 using Garleria.WPF;
 
@@ -185,7 +184,6 @@ namespace GUI.Win.Notifications.Tray
             _args = args;
 
             InitializeComponent();
-            LayoutRoot.DataContext = this;
             CloseCommand = new RelayCommand(Close);
             // Exceptions from ButtonAction are logged and dropped, so the panel still closes and
             // raises Actioned.
@@ -200,6 +198,7 @@ namespace GUI.Win.Notifications.Tray
                 Close();
                 OnActioned();
             });
+            LayoutRoot.DataContext = this;
 
             L.LocaleChanged += (s, b) => Update();
             // The account can change while the panel is open. This subscription is removed in
