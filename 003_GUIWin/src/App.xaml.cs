@@ -9,11 +9,6 @@ using Utilizr.Logging;
 
 namespace GUI.Win
 {
-    /// <summary>
-    /// Starts the app: one instance per user, the main window's view model (navigation and tray
-    /// icon) and the main window, left hidden in the tray when the service launched the app at
-    /// startup or for a paid user.
-    /// </summary>
     public partial class App : Application
     {
         private const string LOG_CAT = "App";

@@ -16,19 +16,12 @@ namespace GUI.Win
             Title = Config.Instance.BrandDisplayName;
         }
 
-        /// <summary>
-        /// A page picked in the list is shown; the list follows the page shown one way only, so
-        /// a settings page, which is not in the list, only clears its selection.
-        /// </summary>
         private void Navigation_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (((ListBox)sender).SelectedItem is NavigationItemViewModel item)
                 MainWindowViewModel.Instance.CurrentView = item;
         }
 
-        /// <summary>
-        /// Closing the window hides it or exits the app, as the user chose before, or asks.
-        /// </summary>
         protected override void OnClosing(CancelEventArgs e)
         {
             var viewModel = MainWindowViewModel.Instance;

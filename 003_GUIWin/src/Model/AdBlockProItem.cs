@@ -2,9 +2,6 @@ using SystemToolsWindows.WebData.Implementation;
 
 namespace GUI.Win.Model
 {
-    /// <summary>
-    /// The brand's ad-block extension in one browser, looked up by name or by id.
-    /// </summary>
     public class AdBlockProItem
     {
         private readonly AbstractWebData _browser;

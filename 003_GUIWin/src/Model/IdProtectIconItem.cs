@@ -10,9 +10,6 @@ namespace GUI.Win.Model
         Faded
     }
 
-    /// <summary>
-    /// One feature icon of the identity protection page.
-    /// </summary>
     public class IdProtectIconItem : INotifyPropertyChanged
     {
         private IdProtectIconItemMode _guiMode;

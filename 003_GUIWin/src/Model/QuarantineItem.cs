@@ -2,9 +2,6 @@ using System.ComponentModel;
 
 namespace GUI.Win.Model
 {
-    /// <summary>
-    /// A quarantined file in the list, with the user's tick.
-    /// </summary>
     public class QuarantineItem : INotifyPropertyChanged
     {
         private bool _selected;

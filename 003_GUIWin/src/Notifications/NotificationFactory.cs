@@ -7,9 +7,6 @@ using Utilizr.Logging;
 
 namespace GUI.Win.Notifications
 {
-    /// <summary>
-    /// Picks the tray view for a notification. Null means it has nothing to show.
-    /// </summary>
     public static class NotificationFactory
     {
         public static UIElement GetUiForNotification(AbstractToastNotificationEventArgs args)

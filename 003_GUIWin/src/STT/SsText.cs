@@ -2,9 +2,6 @@ using GetText;
 
 namespace STT
 {
-    /// <summary>
-    /// A translatable text of SsTranslations; args gives it with its placeholders filled.
-    /// </summary>
     public class SsText : ITranslatable
     {
         private readonly string _msgId;

@@ -4,9 +4,6 @@ using SharedDesktop.Notifications.EventArgs;
 
 namespace GUI.Win.Util
 {
-    /// <summary>
-    /// Tray notifications the app raises for its own actions.
-    /// </summary>
     public class NotificationHelper
     {
         private static NotificationHelper _instance;

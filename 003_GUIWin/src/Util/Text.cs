@@ -4,9 +4,6 @@ using GetText;
 
 namespace GUI.Win.Util
 {
-    /// <summary>
-    /// Branded texts shared by several views; each reads the account when it is shown.
-    /// </summary>
     public static class Text
     {
         public static ITranslatable BrandDisplayNameEdition => L._i("{0} {1}",

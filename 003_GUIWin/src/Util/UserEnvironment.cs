@@ -11,10 +11,6 @@ namespace GUI.Win.Util
 
         public static string UserDesktopPath => Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
 
-        /// <summary>
-        /// The licence gate: a paid, unexpired account may do everything; a trial or a free
-        /// account only what the module allows it, and is shown the module's paywall otherwise.
-        /// </summary>
         public static bool CanPreformRestrictionCheck(IRestrictedViewModel viewModel)
         {
             var account = Account.Instance;

@@ -5,10 +5,6 @@ using Garleria.WPF.Model;
 
 namespace GUI.Win.View
 {
-    /// <summary>
-    /// Shows a LightBoxInfo (its DataContext) over the page: its content, its close button, and
-    /// the shaded background around it.
-    /// </summary>
     public partial class LightBoxHost : UserControl
     {
         public LightBoxHost()

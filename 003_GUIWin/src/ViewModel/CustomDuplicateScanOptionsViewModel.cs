@@ -6,10 +6,6 @@ using Garleria.WPF;
 
 namespace GUI.Win.ViewModel
 {
-    /// <summary>
-    /// The custom duplicate scan's options: folders and files to search and to leave out, one
-    /// path a line.
-    /// </summary>
     public class CustomDuplicateScanOptionsViewModel : ParentViewModel
     {
         public string FoldersText { get; set; } = "";

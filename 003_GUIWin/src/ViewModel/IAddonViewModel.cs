@@ -3,9 +3,6 @@ using CyleRia;
 
 namespace GUI.Win.ViewModel
 {
-    /// <summary>
-    /// A module sold as an add-on: whether the account has it, and the lightboxes that sell it.
-    /// </summary>
     public interface IAddonViewModel
     {
         string AddonPlanCode { get; }

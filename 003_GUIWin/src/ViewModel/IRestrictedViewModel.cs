@@ -2,10 +2,6 @@ using System;
 
 namespace GUI.Win.ViewModel
 {
-    /// <summary>
-    /// A module whose actions the licence gate (UserEnvironment.CanPreformRestrictionCheck)
-    /// allows or not, and the paywalls it shows when not.
-    /// </summary>
     public interface IRestrictedViewModel
     {
         bool AllowedOnFree { get; }

@@ -10,10 +10,6 @@ using SharedDesktop.Website;
 
 namespace GUI.Win.ViewModel
 {
-    /// <summary>
-    /// Offers an add-on to buy: buying goes to the website's checkout, logged in, and the order
-    /// is remembered as placed so the module waits for it.
-    /// </summary>
     public class InAppPurchaseViewModel : ParentViewModel
     {
         private readonly IAddonViewModel _addonVm;

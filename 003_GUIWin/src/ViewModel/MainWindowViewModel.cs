@@ -19,10 +19,6 @@ using Utilizr.Logging;
 
 namespace GUI.Win.ViewModel
 {
-    /// <summary>
-    /// The main window's state: the navigation, the page shown, the lightbox over it and the tray
-    /// icon.
-    /// </summary>
     public class MainWindowViewModel : ParentViewModel
     {
         private static MainWindowViewModel _instance;
@@ -106,10 +102,6 @@ namespace GUI.Win.ViewModel
             CurrentLightBox = lightBox;
         }
 
-        /// <summary>
-        /// Security pages first, then tune-up; a group's own page comes before the pages it
-        /// holds, and a hidden group is left out with them.
-        /// </summary>
         private void BuildNavigation()
         {
             var items = new List<NavigationItemViewModel>();
@@ -160,9 +152,6 @@ namespace GUI.Win.ViewModel
             ShowSettingsPage(Settings.GeneralSettingsViewModel.Instance);
         }
 
-        /// <summary>
-        /// Settings pages are not in the navigation list; they are shown in place of the page.
-        /// </summary>
         public void ShowSettingsPage(INavigationProvider settingsPage)
         {
             CurrentView = settingsPage.NavItemVm;
@@ -195,9 +184,6 @@ namespace GUI.Win.ViewModel
             ShowLightBox(warning, closedCallback);
         }
 
-        /// <summary>
-        /// A confirm lightbox whose affirm button opens the website page given, logged in.
-        /// </summary>
         private void ShowWebsiteOffer(ITranslatable title, ITranslatable message, ITranslatable buttonText, SS_URL url, SS_URL_ORIGIN origin, Action closedCallback)
         {
             var confirm = new Confirm(title, message, buttonText, L._i("Not now"),
@@ -241,9 +227,6 @@ namespace GUI.Win.ViewModel
                 L._i(buttonText, () => L.args(Branding.Desktop.Config.Instance.BrandDisplayName)), url, origin, isChildAccount, closedCallback);
         }
 
-        /// <summary>
-        /// A child account cannot buy: it is only told, with no website button.
-        /// </summary>
         public void ShowPremiumFeatureUpgradeLightbox(string page, ITranslatable title, ITranslatable description, ITranslatable buttonText,
             SS_URL url, SS_URL_ORIGIN origin, bool isChildAccount, Action closedCallback)
         {

@@ -5,10 +5,6 @@ using Garleria.WPF;
 
 namespace GUI.Win.ViewModel
 {
-    /// <summary>
-    /// A navigation entry with a page of its own (NavItemVm) and the pages of the modules it
-    /// groups.
-    /// </summary>
     public class NavigationGroupViewModel : ParentViewModel
     {
         private bool _isHidden;

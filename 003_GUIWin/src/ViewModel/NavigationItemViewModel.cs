@@ -4,10 +4,6 @@ using Garleria.WPF;
 
 namespace GUI.Win.ViewModel
 {
-    /// <summary>
-    /// One page in the navigation: its texts, its icon and its view. The actions run when the
-    /// page is about to be shown or left.
-    /// </summary>
     public class NavigationItemViewModel : ParentViewModel
     {
         private LazyUI _view;

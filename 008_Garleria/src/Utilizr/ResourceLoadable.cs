@@ -5,9 +5,6 @@ using System.Reflection;
 
 namespace Utilizr
 {
-    /// <summary>
-    /// The resources embedded in the app, found by the end of their name.
-    /// </summary>
     public class ResourceLoadable : Loadable<ResourceLoadable>
     {
         public override bool ReadOnly => true;

@@ -2,9 +2,6 @@ using SharedDesktop.Notifications.EventArgs;
 
 namespace GUI.Win.Notifications.Args
 {
-    /// <summary>
-    /// The trial-ending countdown toast; the mode picks the feature it speaks of.
-    /// </summary>
     public class EvaluationTrayNotificationArgs : AbstractToastNotificationEventArgs
     {
         public Mode CountdownMode { get; }

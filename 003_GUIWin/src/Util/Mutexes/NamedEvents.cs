@@ -4,9 +4,6 @@ using Utilizr.Threading;
 
 namespace GUI.Win.Util.Mutexes
 {
-    /// <summary>
-    /// Signalled by a second start of the app: the running one brings its window forward.
-    /// </summary>
     public static class ShowApp
     {
         private static readonly GlobalEventWaitHandle _handle = GlobalEventWaitHandle.New(false, Config.Instance.BrandName + "_" + nameof(ShowApp), EventResetMode.AutoReset);

@@ -6,10 +6,6 @@ using SharedDesktop;
 
 namespace GUI.Win.ViewModel.Settings
 {
-    /// <summary>
-    /// The general settings page: the app settings the app itself reads (silent mode for tray
-    /// notifications, what closing the window does). Each change is saved at once.
-    /// </summary>
     public class GeneralSettingsViewModel : ParentViewModel, INavigationProvider
     {
         private static GeneralSettingsViewModel _instance;

@@ -3,9 +3,6 @@ using System.Windows;
 
 namespace Garleria.WPF
 {
-    /// <summary>
-    /// A view built on the UI thread the first time it is asked for.
-    /// </summary>
     public class LazyUI : LazyLoadDispatch<UIElement>
     {
         public LazyUI(Func<UIElement> create) : base(create)

@@ -8,10 +8,6 @@ using Utilizr.Util;
 
 namespace Garleria.WPF
 {
-    /// <summary>
-    /// Estimates progress (0 to 1) from the time the segments are expected to take, for work
-    /// that reports none. It never reaches 1 on its own: FinishedWithAnimation completes it.
-    /// </summary>
     public class SSProgressEstimator
     {
         private const int TICK_MS = 100;
@@ -55,9 +51,6 @@ namespace Garleria.WPF
             }
         }
 
-        /// <summary>
-        /// Stops the estimate where it stands.
-        /// </summary>
         public void Finished(bool illBehaved = false, bool error = false)
         {
             lock (_lock)
@@ -66,9 +59,6 @@ namespace Garleria.WPF
                 Log.Info(nameof(SSProgressEstimator), $"Estimate stopped at {Percent:P0} (ill behaved: {illBehaved}, error: {error})");
         }
 
-        /// <summary>
-        /// Runs the bar from where it stands to 1 over a short moment.
-        /// </summary>
         public void FinishedWithAnimation()
         {
             lock (_lock)

@@ -18,9 +18,6 @@ namespace Utilizr.Windows
         [DllImport("shell32.dll")]
         private static extern int SHQueryUserNotificationState(out QueryUserNotificationState state);
 
-        /// <summary>
-        /// True while a full-screen program, a game or a presentation has the screen.
-        /// </summary>
         public static bool HasDetectedFullScreenApp()
         {
             if (SHQueryUserNotificationState(out var state) != 0)

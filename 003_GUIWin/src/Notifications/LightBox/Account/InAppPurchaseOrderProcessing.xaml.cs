@@ -9,9 +9,6 @@ using SharedDesktop.Website;
 
 namespace GUI.Win.Notifications.LightBox.Account
 {
-    /// <summary>
-    /// Tells that an add-on order is being processed; the account page shows where it stands.
-    /// </summary>
     public partial class InAppPurchaseOrderProcessing : UserControl
     {
         public ITranslatable Message { get; }

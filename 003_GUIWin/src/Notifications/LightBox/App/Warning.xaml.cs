@@ -5,9 +5,6 @@ using GetText;
 
 namespace GUI.Win.Notifications.LightBox.App
 {
-    /// <summary>
-    /// A message with one button; the owner sets all three after construction.
-    /// </summary>
     public partial class Warning : UserControl, INotifyPropertyChanged
     {
         private ITranslatable _message;

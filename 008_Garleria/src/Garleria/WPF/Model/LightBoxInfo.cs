@@ -4,10 +4,6 @@ using System.Windows;
 
 namespace Garleria.WPF.Model
 {
-    /// <summary>
-    /// What a lightbox host shows: the content, whether it is shown and whether it has a close
-    /// button. Hiding it (Show = false) runs the closed callback once.
-    /// </summary>
     public class LightBoxInfo : INotifyPropertyChanged
     {
         private bool _show;

@@ -5,9 +5,6 @@ using GetText;
 
 namespace Garleria.WPF.Util
 {
-    /// <summary>
-    /// A labelled running total shown on scan and clean pages.
-    /// </summary>
     public class DataPointInfo : INotifyPropertyChanged, ICloneable
     {
         private readonly Func<long, string> _format;
@@ -49,10 +46,6 @@ namespace Garleria.WPF.Util
         }
     }
 
-    /// <summary>
-    /// A total whose text and label take the singular or plural form of its count, e.g. "1 file"
-    /// and "3 files". Each form pair is (singular, plural) as L._m gives it.
-    /// </summary>
     public class DataPointInfoPlural : DataPointInfo
     {
         private readonly string[] _totalForms;

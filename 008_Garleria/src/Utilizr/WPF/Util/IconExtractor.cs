@@ -7,10 +7,6 @@ namespace Utilizr.WPF.Util
 {
     public static class IconExtractor
     {
-        /// <summary>
-        /// The PNG bytes of the icon of a program file, or of the fallback image when the file has
-        /// none or cannot be read.
-        /// </summary>
         public static byte[] GetInstallerIcon(string path, Uri fallback)
         {
             try
