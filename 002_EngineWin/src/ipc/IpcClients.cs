@@ -4,6 +4,8 @@ using Engine.Win.ipc.Antivirus;
 using Engine.Win.ipc.Applications;
 using Engine.Win.ipc.JunkShredder;
 using Engine.Win.ipc.StartupPrograms;
+using Engine.Win.ipc.UrlBlock;
+using Engine.Win.ipc.VPN;
 using UiPath.CoreIpc;
 using Utilizr.Async;
 using Utilizr.IPC;
@@ -33,6 +35,8 @@ namespace Engine.Win.ipc
             Add<IApplicationsService, IApplicationsServiceCallbacks>(ho.td.Gn(), ApplicationsServiceCallbacks.Instance);
             Add<IJunkShredderService, IJunkShredderServiceCallbacks>(ho.td.Gm(), JunkShredderServiceCallbacks.Instance);
             Add<IAntivirusService, IAntivirusServiceCallbacks>(AntivirusService.KEY, AntivirusServiceCallbacks.Instance);
+            Add<IUrlBlockerService, IUrlBlockerServiceCallbacks>(UrlBlockerService.KEY, UrlBlockerServiceCallbacks.Instance);
+            Add<IVpnService, IVpnServiceCallbacks>(VpnService.KEY, VpnServiceCallbacks.Instance);
         }
 
         private static void Add<TService, TCallbacks>(string key, TCallbacks receiver)

@@ -1,0 +1,6 @@
+namespace GUI.Win.Notifications.LightBox.App
+{
+    public interface ICookieViewerItem
+    {
+    }
+}

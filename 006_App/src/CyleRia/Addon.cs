@@ -1,0 +1,7 @@
+namespace CyleRia
+{
+    public class Addon
+    {
+        public string PlanCode { get; set; }
+    }
+}

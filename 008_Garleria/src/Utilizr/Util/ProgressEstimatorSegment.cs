@@ -1,0 +1,12 @@
+namespace Utilizr.Util
+{
+    public class ProgressEstimatorSegment
+    {
+        public long ExpectedMs { get; }
+
+        public ProgressEstimatorSegment(long expectedMs)
+        {
+            ExpectedMs = expectedMs;
+        }
+    }
+}
