@@ -4,6 +4,7 @@ using Engine.Win.ipc.Antivirus;
 using Engine.Win.ipc.Applications;
 using Engine.Win.ipc.JunkShredder;
 using Engine.Win.ipc.StartupPrograms;
+using Engine.Win.ipc.SSApp;
 using UiPath.CoreIpc;
 using Utilizr.Async;
 using Utilizr.IPC;
@@ -33,6 +34,7 @@ namespace Engine.Win.ipc
             Add<IApplicationsService, IApplicationsServiceCallbacks>(ho.td.Gn(), ApplicationsServiceCallbacks.Instance);
             Add<IJunkShredderService, IJunkShredderServiceCallbacks>(ho.td.Gm(), JunkShredderServiceCallbacks.Instance);
             Add<IAntivirusService, IAntivirusServiceCallbacks>(AntivirusService.KEY, AntivirusServiceCallbacks.Instance);
+            Add<ISSAppService, ISSAppServiceCallbacks>(ho.td.Gg(), SSAppServiceCallbacks.Instance);
         }
 
         private static void Add<TService, TCallbacks>(string key, TCallbacks receiver)
