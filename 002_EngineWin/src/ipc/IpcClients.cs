@@ -6,6 +6,7 @@ using Engine.Win.ipc.JunkShredder;
 using Engine.Win.ipc.StartupPrograms;
 using Engine.Win.ipc.UrlBlock;
 using Engine.Win.ipc.VPN;
+using Engine.Win.ipc.SSApp;
 using UiPath.CoreIpc;
 using Utilizr.Async;
 using Utilizr.IPC;
@@ -37,6 +38,7 @@ namespace Engine.Win.ipc
             Add<IAntivirusService, IAntivirusServiceCallbacks>(AntivirusService.KEY, AntivirusServiceCallbacks.Instance);
             Add<IUrlBlockerService, IUrlBlockerServiceCallbacks>(UrlBlockerService.KEY, UrlBlockerServiceCallbacks.Instance);
             Add<IVpnService, IVpnServiceCallbacks>(VpnService.KEY, VpnServiceCallbacks.Instance);
+            Add<ISSAppService, ISSAppServiceCallbacks>(ho.td.Gg(), SSAppServiceCallbacks.Instance);
         }
 
         private static void Add<TService, TCallbacks>(string key, TCallbacks receiver)
