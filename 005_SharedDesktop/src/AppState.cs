@@ -21,6 +21,11 @@ namespace SharedDesktop
 
         public static UsageTracker Analytics { get; } = new UsageTracker();
 
+        public static void SetLanguage()
+        {
+            GetText.L.SetLanguage(System.Globalization.CultureInfo.CurrentUICulture.Name);
+        }
+
         public Version ApplicationVersion { get; }
 
         public APIClient APIClient { get; }

@@ -15,7 +15,7 @@ namespace Utilizr.Crypto
 
         public static string MD5(string text)
         {
-            return MD5(Encoding.UTF8.GetBytes(text));
+            return MD5(Encoding.UTF8.GetBytes(text ?? string.Empty));
         }
 
         public static string MD5(Stream stream)
