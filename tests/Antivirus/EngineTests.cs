@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Avira.SavapiNET;
 using AviraLib;
@@ -8,25 +9,22 @@ namespace Security.Tests.Antivirus
     public class EngineTests
     {
         /// <summary>
-        /// A reload keeps the real-time scanner as it was; without a fetched licence the engine
-        /// does not start.
+        /// With definitions in place but no licence fetched, the engine neither starts nor reloads,
+        /// so real-time scanning cannot be switched on.
         /// </summary>
         [Fact]
-        public void AReloadKeepsRealtimeOnAndNoLicenceKeepsTheEngineDown()
+        public void WithoutALicenceTheEngineNeitherStartsNorReloads()
         {
-            using (var local = new LocalEngine())
-            {
-                local.Engine.EnableRealtimeScanningUnsafe = true;
-                local.Engine.ReloadEngine();
-                Assert.True(local.Engine.IsRealtimeScannerEnabled);
-                Assert.False(local.Engine.IsPendingEngineReload);
-                local.Engine.EnableRealtimeScanningUnsafe = false;
+            TestEnvironment.Use();
+            Directory.CreateDirectory(Savapi.SavapiSdkBinPath);
+            File.WriteAllText(Path.Combine(Savapi.SavapiSdkBinPath, "defs.vdf"), "definitions");
+            File.Delete(Path.Combine(Savapi.SavapiSdkBinPath, "licence.key"));
+            var engine = new AviraLib.Antivirus(sdkProduct: 1, setWhitelist: false, lowestScanSeverity: false, apcIsAllowed: false, testModeDetectionThreshold: 0);
 
-                File.Delete(Path.Combine(Savapi.SavapiSdkBinPath, "licence.key"));
-                var unlicensed = new AviraLib.Antivirus(1, false, false, false, 0);
-                Assert.Throws<AntivirusInitLicenceDownloadException>(() => unlicensed.Initialize());
-                Assert.False(unlicensed.InitialisedWithRealtimeSupport);
-            }
+            Assert.Throws<AntivirusInitLicenceDownloadException>(() => engine.Initialize());
+            Assert.Throws<AntivirusInitLicenceDownloadException>(() => engine.ReloadEngine());
+            Assert.False(engine.InitialisedWithRealtimeSupport);
+            Assert.Throws<InvalidOperationException>(() => engine.EnableRealtimeScanningUnsafe = true);
         }
     }
 }

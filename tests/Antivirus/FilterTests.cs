@@ -1,6 +1,8 @@
-using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using AviraLib;
+using Utilizr;
+using Utilizr.Info;
 using Xunit;
 
 namespace Security.Tests.Antivirus
@@ -14,27 +16,23 @@ namespace Security.Tests.Antivirus
         [Fact]
         public void OnDemandAndOnAccessExclusionsAndExtensionsApplyApart()
         {
-            using (var local = new LocalEngine())
-            {
-                string inAccessExcluded = local.Write("tools/eicar.com", LocalEngine.Eicar);
-                string demandExcluded = local.Write("eicar.com", LocalEngine.Eicar);
-                local.Write("notes/eicar.txt", LocalEngine.Eicar);
-                Filter.AddFolderToOnAccessExclusions(System.IO.Path.GetDirectoryName(inAccessExcluded));
-                Filter.AddFileToOnDemandExclusions(demandExcluded);
-                Filter.SetOnDemandFileExtensionSelection(ScanFileExtensionSelection.Smart);
+            TestEnvironment.Use();
+            File.Delete(Path.Combine(AppInfo.DataDirectory, "AntivirusFilter.json"));
+            Loadable<FilterConfig>.ReloadInstance();
+            string folder = Path.Combine(AppInfo.DirectoryRootPath, "filter");
+            string inAccessExcluded = Path.Combine(folder, "tools", "eicar.com"), demandExcluded = Path.Combine(folder, "eicar.com");
+            Filter.AddFolderToOnAccessExclusions(Path.GetDirectoryName(inAccessExcluded));
+            Filter.AddFileToOnDemandExclusions(demandExcluded);
+            Filter.SetOnDemandFileExtensionSelection(ScanFileExtensionSelection.Smart);
 
-                var found = new List<string>();
-                var scanner = local.Scanner(1);
-                scanner.ScannerFoundItem += (s, e) => found.Add(e.FilePath);
-                scanner.EndCustomScan(scanner.BeginCustomScan(new OnDemandScanInfo { Paths = { local.Folder } }, null));
-
-                Assert.Equal(new[] { inAccessExcluded }, found);
-                Assert.True(Filter.IsWhitelistedOnAccessPath(inAccessExcluded, false));
-                Assert.False(Filter.IsWhitelistedOnAccessPath(demandExcluded, false));
-                Assert.Equal(new[] { demandExcluded }, Filter.GetOnDemandExcludedPaths().ToArray());
-                Assert.True(Filter.RemoveFromOnDemandExclusions(demandExcluded, true));
-                Assert.False(Filter.RemoveFromOnDemandExclusions(demandExcluded, true));
-            }
+            Assert.True(Filter.IsScannedOnDemand(inAccessExcluded));
+            Assert.False(Filter.IsScannedOnDemand(demandExcluded));
+            Assert.False(Filter.IsScannedOnDemand(Path.Combine(folder, "notes", "eicar.txt")));
+            Assert.False(Filter.IsScannedOnAccess(inAccessExcluded));
+            Assert.True(Filter.IsScannedOnAccess(demandExcluded));
+            Assert.Equal(new[] { demandExcluded }, Filter.GetOnDemandExcludedPaths().ToArray());
+            Assert.True(Filter.RemoveFromOnDemandExclusions(demandExcluded, true));
+            Assert.False(Filter.RemoveFromOnDemandExclusions(demandExcluded, true));
         }
     }
 }

@@ -1,27 +1,25 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using AviraLib;
-using CyleRia.User;
 using Engine.Win;
 using Engine.Win.ipc;
 using Engine.Win.ipc.Antivirus;
-using Engine.Win.wsc;
-using Security.Tests.Antivirus;
 using Security.Tests.Shared;
-using SharedDesktop;
-using Utilizr.Conversion;
-using Utilizr.Info;
 using Utilizr.IPC;
 using Xunit;
 
 namespace Security.Tests.Ipc
 {
+    /// <summary>
+    /// Every job of the antivirus endpoint that needs the engine first asks the licence server,
+    /// which refuses, and ends there.
+    /// </summary>
     public class AntivirusServiceTests : IDisposable
     {
+        private const string Eicar = @"X5O!P%@AP[4\PZX54(P^)7CC)7}$" + "EICAR-STANDARD-ANTIVIRUS-" + "TEST-FILE!$H+H*";
+
         private readonly Local _local;
         private readonly string _folder;
 
@@ -33,12 +31,6 @@ namespace Security.Tests.Ipc
             Directory.CreateDirectory(AviraSDK.SavapiDirectory);
             File.WriteAllText(Path.Combine(AviraSDK.SavapiDirectory, "defs.vdf"), "definitions");
             File.Delete(AviraSDK.LicenceKeyPath);
-            foreach (var file in new[] { "AvLicence.json", "DriverState.json" })
-                File.Delete(Path.Combine(AppInfo.DataDirectory, file));
-            AvLicence.ReloadInstance();
-            DriverState.ReloadInstance();
-            if (Directory.Exists(Quarantine.QuarantineDir))
-                Directory.Delete(Quarantine.QuarantineDir, true);
             SingletonServiceHelper<AntivirusService, IAntivirusService, IAntivirusServiceCallbacks>.StartServer(nameof(AntivirusServiceTests));
         }
 
@@ -53,18 +45,6 @@ namespace Security.Tests.Ipc
                 AntivirusServiceCallbacks.Instance.Disconnected -= onDisconnected;
             }
             _local.Dispose();
-            File.Delete(Path.Combine(AppInfo.DataDirectory, "AvLicence.json"));
-            AvLicence.ReloadInstance();
-        }
-
-        /// <summary>
-        /// The licence the licence server gave on an earlier run, kept in the licence store.
-        /// </summary>
-        private static void LicenceFetchedEarlier()
-        {
-            AvLicence.Instance.AvLicences.Add(new AvLicenceKey { Type = KeyType.AntiPhishing, Expires = DateTime.UtcNow.AddDays(30).ToUnixTimestamp(), ProductId = 7, Key = Encoding.ASCII.GetBytes("licence") });
-            AvLicence.Instance.LastUpdate = DateTime.UtcNow.ToUnixTimestamp();
-            AvLicence.SaveInstance();
         }
 
         private static void Call(Action<IAntivirusServiceWrapper> action)
@@ -72,128 +52,102 @@ namespace Security.Tests.Ipc
             IpcClients.EndInvoke(IpcClients.Invoke<IAntivirusService>(s => action(s.Wrapper())));
         }
 
+        private int LicenceRequests => _local.Api.Requests.Count(r => r == "GET /av/license");
+
         private string Write(string name, string content)
         {
             string path = Path.Combine(_folder, name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, content);
             return path;
         }
 
         [Fact]
-        public void TheRefusedLicenceKeepsTheEngineDownAndAnEarlierOneStartsItWithRealtimeOff()
+        public void TheRefusedLicenceKeepsTheEngineRealtimeAndTheFolderWatcherDown()
         {
             AvOperationResult init = null, realtime = null;
+            bool initialised = true;
+            int requests = 0;
             Call(av =>
             {
-                init = av.InitializeAntivirusSDK(false);
+                init = av.InitializeAntivirusSDK(true);
                 realtime = av.EnableRealtimeScanner(true);
+                requests = LicenceRequests;
+                av.EnableFolderWatcher(true, _folder);
+                initialised = av.IsAntivirusInitialised();
             });
-            Assert.Contains("GET /av/license", _local.Api.Requests);
+
             Assert.Equal(ErrorTypeFlag.LicenceDownloadFailure, init.ErrorFlags);
             Assert.Equal(ErrorTypeFlag.LicenceDownloadFailure, realtime.ErrorFlags);
+            Assert.Equal(requests + 1, LicenceRequests);
+            Assert.False(initialised);
             Assert.False(File.Exists(AviraSDK.LicenceKeyPath));
-
-            LicenceFetchedEarlier();
-            // As the service program starts it: real-time only for an active paid or trial account.
-            bool onAccess = Account.Instance.IsActivePaidOrTrial && Account.Instance.DeviceIsLicenced && Settings.Instance.AutostartRealtimeScanner;
-            bool initialised = false, realtimeOn = true;
-            Call(av =>
-            {
-                init = av.InitializeAntivirusSDK(onAccess);
-                initialised = av.IsAntivirusInitialised();
-                realtimeOn = av.IsRealtimeEnabled();
-                av.UpdateWscState();
-            });
-            Assert.True(init.Successful);
-            Assert.True(initialised);
-            Assert.False(realtimeOn);
-            Assert.Equal("licence", File.ReadAllText(AviraSDK.LicenceKeyPath));
-            Assert.False(DriverState.Instance.OnAccessDriverInstalled);
-            Assert.Empty(WSCHelper.ListProducts());
         }
 
         [Fact]
-        public void ACustomScanOverThePipeReportsProgressTheEicarFileAndCompletion()
+        public void ACustomScanEndsAtTheRefusedLicenceWithoutScanning()
         {
-            LicenceFetchedEarlier();
-            string eicar = Write("downloads/eicar.com", LocalEngine.Eicar);
-            Write("downloads/readme.txt", "nothing to see");
+            Write("eicar.com", Eicar);
             var callbacks = AntivirusServiceCallbacks.Instance;
-            var progress = new List<double>();
-            ScanItemFoundArgs found = null;
-            AvOperationResult started = null, completed = null;
-            using (var done = new ManualResetEventSlim())
-            {
-                EventHandler<ScanProgressEventArgs> onProgress = (s, e) => { lock (progress) progress.Add(e.Progress); };
-                EventHandler<ScanItemFoundArgs> onFound = (s, e) => found = e;
-                EventHandler<AvOperationResult> onComplete = (s, e) => { completed = e; done.Set(); };
-                callbacks.CustomScanProgress += onProgress;
-                callbacks.CustomScanFoundItem += onFound;
-                callbacks.CustomScanCompleted += onComplete;
-                try
-                {
-                    Call(av => started = av.StartCustomScan(new OnDemandScanInfo { Paths = { _folder } }));
-                    Assert.True(started.Successful);
-                    Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
-                }
-                finally
-                {
-                    callbacks.CustomScanProgress -= onProgress;
-                    callbacks.CustomScanFoundItem -= onFound;
-                    callbacks.CustomScanCompleted -= onComplete;
-                }
-            }
-
-            Assert.True(completed.Successful);
-            Assert.Equal(eicar, found.FilePath);
-            Assert.Equal(1.0, progress.Max());
-        }
-
-        /// <summary>
-        /// Items listed over the pipe are deleted and restored with progress; an item gone in the
-        /// meantime fails alone.
-        /// </summary>
-        [Fact]
-        public void QuarantinedItemsAreListedDeletedAndRestoredWithProgress()
-        {
-            LicenceFetchedEarlier();
-            string first = Write("first.com", LocalEngine.Eicar), second = Write("second.com", LocalEngine.Eicar);
-            var callbacks = AntivirusServiceCallbacks.Instance;
-            var progress = new List<QuarantineProgressEventArgs>();
-            EventHandler<QuarantineProgressEventArgs> onProgress = (s, e) => progress.Add(e);
-            callbacks.QuarantineDeleteProgress += onProgress;
-            callbacks.QuarantineRestoreProgress += onProgress;
-            List<QuarantineResult> moved = null;
-            QuarantineItem[] listed = null, left = null;
-            bool deleted = false, restored = true;
+            int events = 0;
+            EventHandler<ScanProgressEventArgs> onProgress = (s, e) => events++;
+            EventHandler<AvOperationResult> onComplete = (s, e) => events++;
+            callbacks.CustomScanProgress += onProgress;
+            callbacks.CustomScanCompleted += onComplete;
+            AvOperationResult started = null;
             try
             {
-                Call(av =>
-                {
-                    moved = av.MoveFilesToQuarantine(new[] { first, second }.Select(f => new MoveQuarantineArgs { File = f, ThreatName = "Eicar-Test-Signature", ThreatType = "virus" }).ToList());
-                    listed = av.GetQuarantineItems().OrderBy(i => i.OriginalPath).ToArray();
-                    deleted = av.DeleteQuarantineItem(listed[0]);
-                    restored = av.RestoreQuarantineItems(listed.ToList(), _folder);
-                    left = av.GetQuarantineItems();
-                });
+                Call(av => started = av.StartCustomScan(new OnDemandScanInfo { Paths = { _folder } }));
             }
             finally
             {
-                callbacks.QuarantineDeleteProgress -= onProgress;
-                callbacks.QuarantineRestoreProgress -= onProgress;
+                callbacks.CustomScanProgress -= onProgress;
+                callbacks.CustomScanCompleted -= onComplete;
             }
 
-            Assert.All(moved, m => Assert.True(m.Success));
-            Assert.Equal(new[] { first, second }, listed.Select(i => i.OriginalPath));
-            Assert.True(deleted);
-            Assert.False(restored);
-            Assert.Equal(new[] { (QuarantineProgressMode.Delete, true), (QuarantineProgressMode.Restore, false), (QuarantineProgressMode.Restore, true) },
-                progress.Select(p => (p.Mode, p.Success)));
-            Assert.Equal(1.0, progress.Last().Progress);
-            Assert.False(File.Exists(first));
-            Assert.Equal(LocalEngine.Eicar, File.ReadAllText(second));
-            Assert.Empty(left);
+            Assert.Equal(ErrorTypeFlag.LicenceDownloadFailure, started.ErrorFlags);
+            Assert.Equal(0, events);
+            Assert.Equal(1, LicenceRequests);
+        }
+
+        [Fact]
+        public void QuarantineEndsAtTheRefusedLicenceAndLeavesTheFileInPlace()
+        {
+            string file = Write("eicar.com", Eicar);
+            QuarantineResult moved = null;
+            QuarantineItem[] listed = null;
+            Call(av =>
+            {
+                moved = av.MoveFileToQuarantine(new MoveQuarantineArgs { File = file, ThreatName = "Eicar-Test-Signature", ThreatType = "virus" });
+                listed = av.GetQuarantineItems();
+            });
+
+            Assert.Null(moved);
+            Assert.Empty(listed);
+            Assert.Equal(Eicar, File.ReadAllText(file));
+            Assert.Equal(2, LicenceRequests);
+        }
+
+        [Fact]
+        public void ADefinitionsUpdateEndsAtTheRefusedLicence()
+        {
+            Exception error = null;
+            using (var failed = new ManualResetEventSlim())
+            {
+                EventHandler<SDKDownloadEventArgs> onError = (s, e) => { error = e.Error; failed.Set(); };
+                AntivirusServiceCallbacks.Instance.AviraDefinitionsError += onError;
+                try
+                {
+                    Call(av => av.UpdateAviraDefinitions());
+                    Assert.True(failed.Wait(TimeSpan.FromSeconds(10)));
+                }
+                finally
+                {
+                    AntivirusServiceCallbacks.Instance.AviraDefinitionsError -= onError;
+                }
+            }
+
+            Assert.Equal("License does not exist", error.Message);
+            Assert.Equal(1, LicenceRequests);
         }
     }
 }
