@@ -18,11 +18,6 @@ namespace Security.Tests.Antivirus
             Loadable<DriverState>.ReloadInstance();
         }
 
-        /// <summary>
-        /// Install, check and uninstall run here up to the Windows tools they start (SC.exe,
-        /// amssetup.exe), which fail to start; the state then records no driver, and a reboot lock
-        /// once the driver is flagged as uninstalled.
-        /// </summary>
         [Fact]
         public void InstallCheckAndUninstallRunUpToTheWindowsTools()
         {

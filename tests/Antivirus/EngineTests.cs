@@ -8,10 +8,6 @@ namespace Security.Tests.Antivirus
 {
     public class EngineTests
     {
-        /// <summary>
-        /// With definitions in place but no licence fetched, the engine neither starts nor reloads,
-        /// so real-time scanning cannot be switched on.
-        /// </summary>
         [Fact]
         public void WithoutALicenceTheEngineNeitherStartsNorReloads()
         {

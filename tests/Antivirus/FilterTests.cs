@@ -9,10 +9,6 @@ namespace Security.Tests.Antivirus
 {
     public class FilterTests
     {
-        /// <summary>
-        /// On-demand and on-access exclusions are kept apart, and the extension selection narrows
-        /// what an on-demand scan reads.
-        /// </summary>
         [Fact]
         public void OnDemandAndOnAccessExclusionsAndExtensionsApplyApart()
         {

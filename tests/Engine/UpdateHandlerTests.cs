@@ -12,9 +12,6 @@ namespace Security.Tests.Engine
 {
     public class UpdateHandlerTests
     {
-        /// <summary>
-        /// The updater's own trigger file fails the update once the new files are in place.
-        /// </summary>
         [Fact]
         public void AnUpdateFailingAfterTheFilesAreReplacedRollsThemBack()
         {

@@ -36,10 +36,6 @@ namespace Security.Tests.Engine
             File.Delete(Path.Combine(WindowsDir, "System32", "drivers", "webshieldfilter.sys"));
         }
 
-        /// <summary>
-        /// Starts the web shield on a machine where the filter driver is not installed yet (past
-        /// that point, checking an installed driver needs WMI).
-        /// </summary>
         private static UrlBlocker Start(UrlBlocker blocker)
         {
             NoDriverInstalledYet();
@@ -47,9 +43,6 @@ namespace Security.Tests.Engine
             return blocker;
         }
 
-        /// <summary>
-        /// Opens an HTTPS connection from a filtered browser to host; true when it goes through.
-        /// </summary>
         internal static bool Visit(string host)
         {
             ulong id = NFAPI.Connect(4242, "SOLOBrowser.exe", new IPEndPoint(IPAddress.Parse("203.0.113.7"), 443), out _);

@@ -12,10 +12,6 @@ using Xunit;
 
 namespace Security.Tests.Ipc
 {
-    /// <summary>
-    /// Every job of the antivirus endpoint that needs the engine first asks the licence server,
-    /// which refuses, and ends there.
-    /// </summary>
     public class AntivirusServiceTests : IDisposable
     {
         private const string Eicar = @"X5O!P%@AP[4\PZX54(P^)7CC)7}$" + "EICAR-STANDARD-ANTIVIRUS-" + "TEST-FILE!$H+H*";
