@@ -35,6 +35,14 @@ namespace GUI.Win.Util
                 L._i("The logs have been decompressed in {0}", () => L.args(logDirectory)));
         }
 
+        public void PwdVaultLockWarning(bool unsavedChanges)
+        {
+            SSApp.AppState.NotificationManager.ShowNotification(new DefaultNotificationEventArgs("pwd-vault-auto-lock", NotificationType.PwdVault,
+                L._i("Password Vault"), unsavedChanges
+                    ? L._i("Your vault will lock soon because it has not been used. Unsaved changes will be lost.")
+                    : L._i("Your vault will lock soon because it has not been used."), false));
+        }
+
         public void FailedDecompressedFiles()
         {
             Show("decompress-logs-failed", NotificationType.Error, L._i("Decompress logs"),

@@ -12,6 +12,9 @@ namespace CyleRia.Api
     public class ApiCredentials : Loadable<ApiCredentials>
     {
         [JsonProperty]
+        public string Id { get; set; }
+
+        [JsonProperty]
         public string ApiToken { get; set; }
 
         [JsonProperty("SSOToken")]
@@ -64,6 +67,7 @@ namespace CyleRia.Api
 
         public void Clear()
         {
+            Id = null;
             ApiToken = null;
             SetSSOToken(null, 0);
             SetVpnPasswords(null, null);

@@ -11,6 +11,7 @@ namespace Utilizr.IPC
 
         public static void StartServer(string address)
         {
+            StopServer();
             Instance = (TService)Activator.CreateInstance(typeof(TService));
             _server = new IpcServer(address, Instance, typeof(TInterface));
             _server.Start();

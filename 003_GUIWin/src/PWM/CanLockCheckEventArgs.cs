@@ -1,0 +1,9 @@
+using System;
+
+namespace PWM
+{
+    public class CanLockCheckEventArgs : EventArgs
+    {
+        public bool InLockableState { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using Utilizr.IPC;
+
+namespace PasswordExtension.IPC
+{
+    public interface IPwdExtService : IDuplexService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace PasswordExtension.IPC
+{
+    public interface IPwdExtServiceCallbacks
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace SharedDesktop.Model
+{
+    public enum AutoLockUnsavedAction
+    {
+        Lock,
+        ShowWarning
+    }
+}
