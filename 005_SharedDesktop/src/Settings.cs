@@ -38,7 +38,7 @@ namespace SharedDesktop
         public List<string> ExcludedDuplicateFolders { get; set; } = new List<string>();
 
         public bool PwdVaultAutoLockNotifcation { get; set; } = true;
-        public Model.AutoLockUnsavedAction PwdVaultAutoLockUnsavedChangesAction { get; set; } = Model.AutoLockUnsavedAction.ShowWarning;
+        public Model.AutoLockUnsavedAction PwdVaultAutoLockUnsavedChangesAction { get; set; }
 
         public int LastPwdVaultBackupTimestamp { get; set; }
 
