@@ -7,5 +7,7 @@ namespace Engine.Win
         FREE,
         TRIAL,
         FREE_OR_TRIAL,
+        FreeAndPaid,
+        All = ANY,
     }
 }

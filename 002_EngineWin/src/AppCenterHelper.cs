@@ -183,6 +183,8 @@ namespace Engine.Win
                     return Account.Instance.IsEvaluationTrial;
                 case AccountTypeFilter.FREE_OR_TRIAL:
                     return Account.Instance.IsFreeOrEvaluation;
+                case AccountTypeFilter.FreeAndPaid:
+                    return Account.Instance.IsFreeScanTrial || Account.Instance.IsPaid;
                 case AccountTypeFilter.ANY:
                     return true;
                 default:

@@ -31,7 +31,7 @@ namespace Security.Tests.Shared
 
                 // No origin: the page alone; a page without its own case: the home page.
                 Assert.Equal(LinkStrings.BaseUrl + Config.Instance.BrandUrl, links.GetFullWebsiteLink(SS_URL.ACCOUNT));
-                Assert.Equal(LinkStrings.HomeBaseUrl + Config.Instance.BrandUrl, links.GetFullWebsiteLink(SS_URL.premium));
+                Assert.Equal(LinkStrings.HomeBaseUrl + Config.Instance.BrandUrl, links.GetFullWebsiteLink((SS_URL)(-1)));
                 Assert.Equal(string.Format(LinkStrings.UrlStringFormat, links.Billing, LinkStrings.QueryParam, SS_URL_ORIGIN.NA, SS_URL_ACTION.NONE, Os),
                     links.GetFullWebsiteLink(SS_URL.BILLING, SS_URL_ORIGIN.NA));
             }

@@ -38,6 +38,7 @@ namespace Engine.Win.ipc.Antivirus
         public event EventHandler<SDKDownloadEventArgs> AviraDefinitionsProgress;
         public event EventHandler<SDKDownloadEventArgs> AviraDefinitionsError;
         public event EventHandler<SDKDownloadEventArgs> AviraDefinitionsComplete;
+        public event EventHandler<ApcScanData> ApcAction;
         public event EventHandler Disconnected;
 
         public async Task SystemScanProgressCallback(ScanProgressEventArgs progressArgs)
@@ -136,6 +137,7 @@ namespace Engine.Win.ipc.Antivirus
 
         public async Task ApcActionNotification(ApcScanData apcScanData)
         {
+            ApcAction?.Invoke(this, apcScanData);
         }
 
         public async Task TestModeActivated()

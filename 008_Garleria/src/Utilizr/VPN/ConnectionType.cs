@@ -4,5 +4,6 @@ namespace Utilizr.VPN
     {
         OPENVPN,
         RAS_IKEV2,
+        IKEv2 = RAS_IKEV2,
     }
 }

@@ -1,6 +1,10 @@
+using System;
+
 namespace Utilizr.VPN
 {
     public interface IVPNController
     {
+        ConnectionType? CurrentConnectionType { get; }
+        void DisconnectAsync(Action disconnected);
     }
 }

@@ -16,5 +16,13 @@ namespace Utilizr.VPN
             _autoReconnect = autoReconnect;
             _providers = providers.ToDictionary(p => p.ConnectionType);
         }
+
+        public ConnectionType? CurrentConnectionType { get; private set; }
+
+        public void DisconnectAsync(Action disconnected)
+        {
+            CurrentConnectionType = null;
+            disconnected?.Invoke();
+        }
     }
 }
