@@ -19,9 +19,6 @@ namespace GUI.Win.Notifications
                     return new DefaultAdhoc(adhoc);
                 case DefaultActionableNotificationEventArgs actionable:
                     return new DefaultAdhocActionable(actionable);
-                case EvaluationTrayNotificationArgs evaluation:
-                    var evaluationEnding = new EvaluationEnding(evaluation);
-                    return evaluationEnding.CanStillShow ? evaluationEnding : null;
                 case SimpleToastNotificationEventArgs simple:
                     return new DefaultAdhoc(new DefaultNotificationEventArgs(simple.KeyName, simple.NotificationType, simple.Title, simple.Text,
                         simple.NotificationType == NotificationType.Error, simple.TimeoutMs, simple.ClickAction));

@@ -71,9 +71,7 @@ namespace GUI.Win.ViewModel
                 QuarantineViewModel.Instance,
                 AdBlockViewModel.Instance,
                 IdentityViewModel.Instance,
-                PasswordVaultViewModel.Instance,
                 FriendsAndFamilyViewModel.Instance,
-                SystemTuneupViewModel.Instance
             };
             foreach (var group in _navProviders.OfType<IGroupNavigationProvider>())
                 group.NavGroupVm.PropertyChanged += (s, e) =>
