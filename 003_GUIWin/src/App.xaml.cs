@@ -1,7 +1,10 @@
+using System.Diagnostics;
 using System.Threading;
 using System.Windows;
 using Branding.Desktop;
 using Engine.Win;
+using Engine.Win.ipc;
+using Engine.Win.ipc.Antivirus;
 using GetText;
 using GUI.Win.Util.Mutexes;
 using GUI.Win.ViewModel;
@@ -37,6 +40,9 @@ namespace GUI.Win
             Log.Info(LOG_CAT, $"Starting (startup: {forStartup}, post update: {forPostUpdate}, hidden: {hideLaunch})");
 
             var viewModel = MainWindowViewModel.Instance;
+            // The service sends real-time detections and cloud lookups to the app once it has
+            // said who it is.
+            IpcClients.Invoke<IAntivirusService>(av => av.Wrapper().SetIdentity(Process.GetCurrentProcess().Id), null, false);
             MainWindow = new MainWindow { DataContext = viewModel };
             if (!forStartup && !hideLaunch)
                 MainWindow.Show();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using CyleRia;
 using CyleRia.User;
 using GUI.Win.Util;
 using GUI.Win.ViewModel;
@@ -22,6 +23,24 @@ namespace Security.Tests.Gui
 
             public void ShowFreeUserPaywallLightBox(Action closedCallback) => PaywallShown = "free";
             public void ShowTrialUserPaywallLightBox(Action closedCallback) => PaywallShown = "trial";
+        }
+
+        private class AddonModule : Module, IAddonViewModel
+        {
+            public string AddonPlanCode => "addon";
+            public bool HasAddon { get; set; }
+            public bool HasAddonExpired { get; set; }
+            public bool HasOrderedAddonWithin24Hours { get; set; }
+            public SS_URL_ORIGIN InAppPurchaseTrackingBought => SS_URL_ORIGIN.NA;
+            public SS_URL_ORIGIN InAppPurchaseTrackingFailed => SS_URL_ORIGIN.NA;
+            public SS_URL_ORIGIN InAppPurchaseTrackingStillProcessing => SS_URL_ORIGIN.NA;
+            public string Shown;
+
+            public void ShowInAppUpgradeLightBox(Addon addon, Action closedCallback) => Shown = "buy " + addon.PlanCode;
+            public void ShowPremiumFeatureUpgradeLightBox(Action closedCallback) => Shown = "premium";
+            public void ShowAddonExpiredLightBox(Action closedCallback) => Shown = "expired";
+            public void SetAddonOrderedTimestamp() { }
+            public void ShowOrderPendingLightbox(Action closedCallback) => Shown = "pending";
         }
 
         private static void Account(object account)
@@ -69,6 +88,33 @@ namespace Security.Tests.Gui
 
             module.AllowedOnExpiredTrial = true;
             Assert.True(UserEnvironment.CanPreformRestrictionCheck(module));
+        }
+
+        [Fact]
+        public void AnAddonIsOfferedOnlyToAPaidAccountThatLacksIt()
+        {
+            var module = new AddonModule();
+            Account(new { });
+            Assert.False(UserEnvironment.CanPreformAddonCheck(module));
+            Assert.Equal("free", module.PaywallShown);
+            Assert.Null(module.Shown);
+
+            Account(new { PlanCode = "plan", PlanExpires = DateTime.UtcNow.AddDays(3) });
+            Assert.False(UserEnvironment.CanPreformAddonCheck(module));
+            Assert.Equal("buy addon", module.Shown);
+
+            module.HasAddonExpired = true;
+            Assert.False(UserEnvironment.CanPreformAddonCheck(module));
+            Assert.Equal("expired", module.Shown);
+
+            module.HasOrderedAddonWithin24Hours = true;
+            Assert.False(UserEnvironment.CanPreformAddonCheck(module));
+            Assert.Equal("pending", module.Shown);
+
+            module.Shown = null;
+            module.HasAddon = true;
+            Assert.True(UserEnvironment.CanPreformAddonCheck(module));
+            Assert.Null(module.Shown);
         }
     }
 }

@@ -9,6 +9,7 @@ using GUI.Win.Notifications.LightBox.App;
 using GUI.Win.ViewModel;
 using Newtonsoft.Json;
 using SharedDesktop.Notifications.EventArgs;
+using CyleRia.Products;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,5 +1,6 @@
 using System;
 using System.Security.Principal;
+using CyleRia;
 using CyleRia.User;
 using GUI.Win.ViewModel;
 
@@ -28,6 +29,22 @@ namespace GUI.Win.Util
             if (viewModel.AllowedOnFree)
                 return true;
             viewModel.ShowFreeUserPaywallLightBox(null);
+            return false;
+        }
+
+        public static bool CanPreformAddonCheck(IAddonViewModel viewModel)
+        {
+            if (viewModel.HasAddon)
+                return true;
+            if (viewModel is IRestrictedViewModel restricted && !CanPreformRestrictionCheck(restricted))
+                return false;
+
+            if (viewModel.HasOrderedAddonWithin24Hours)
+                viewModel.ShowOrderPendingLightbox(null);
+            else if (viewModel.HasAddonExpired)
+                viewModel.ShowAddonExpiredLightBox(null);
+            else
+                viewModel.ShowInAppUpgradeLightBox(new Addon { PlanCode = viewModel.AddonPlanCode }, null);
             return false;
         }
     }

@@ -4,7 +4,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using CyleRia;
+using Avira.SavapiNET;
 using Engine.Win;
+using Engine.Win.ipc.Antivirus;
 using Engine.Win.ipc.SSApp;
 using GetText;
 using Garleria.WPF;
@@ -29,6 +31,7 @@ namespace GUI.Win.ViewModel
         private NavigationItemViewModel _currentView;
         private LightBoxInfo _currentLightBox = LightBoxInfo.Empty();
         private readonly List<object> _navProviders;
+        private readonly Dictionary<string, ApcCallbackViewModel> _apcScans = new Dictionary<string, ApcCallbackViewModel>();
 
         public TrayIcon TrayIcon { get; }
 
@@ -47,6 +50,7 @@ namespace GUI.Win.ViewModel
                 value?.PreNavItemShown?.Invoke();
                 _currentView = value;
                 OnPropertyChanged(nameof(CurrentView));
+                OfferAddon(value);
             }
         }
 
@@ -90,6 +94,31 @@ namespace GUI.Win.ViewModel
                 if (isUserInitiated)
                     SafeInvoker.SafeInvoke(Application.Current?.Dispatcher, ShowAutoUpdateLightbox);
             };
+            AntivirusServiceCallbacks.Instance.ApcAction += (s, data) =>
+                SafeInvoker.SafeInvoke(Application.Current?.Dispatcher, () => ShowApcScan(data));
+        }
+
+        private void OfferAddon(NavigationItemViewModel item)
+        {
+            var addon = _navProviders.OfType<IAddonViewModel>().FirstOrDefault(p =>
+                ((p as INavigationProvider)?.NavItemVm ?? (p as IGroupNavigationProvider)?.NavGroupVm.NavItemVm) == item);
+            if (addon != null && (item.ShowAddonPadlock || addon.HasAddonExpired))
+                UserEnvironment.CanPreformAddonCheck(addon);
+        }
+
+        private void ShowApcScan(ApcScanData data)
+        {
+            if (!_apcScans.TryGetValue(data.FilePath, out var viewModel))
+            {
+                viewModel = new ApcCallbackViewModel(data.FilePath);
+                var window = new ApcCallback(viewModel);
+                window.Closed += (s, e) => _apcScans.Remove(data.FilePath);
+                _apcScans[data.FilePath] = viewModel;
+                window.Show();
+                viewModel.WasShown = true;
+            }
+            viewModel.IsClean = data.IsClean;
+            viewModel.ScanComplete = data.ScanComplete;
         }
 
         private void ShowAutoUpdateLightbox()
