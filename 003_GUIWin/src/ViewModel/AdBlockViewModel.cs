@@ -239,7 +239,7 @@ namespace GUI.Win.ViewModel
         {
             MainWindowViewModel.Instance.ShowAddonExpiredLightbox(
                 View.NavigationItemPages.AdBlock,
-                L._i("You no longer have an active {0}"),
+                L._i("You no longer have an active {0}", () => L.args(Branding.Desktop.Config.Instance.BrandDisplayName)),
                 L._i("Get in-app {0} to stop ads, malware ads, malicious sites, scam calls & more!", () => L.args(Branding.Desktop.Config.Instance.BrandDisplayName)),
                 L._i("Get in-app {0}", () => L.args(Branding.Desktop.Config.Instance.BrandDisplayName)),
                 "adblock_expired",
@@ -275,7 +275,8 @@ namespace GUI.Win.ViewModel
         public void ShowOrderPendingLightbox(Action closedCallback)
         {
             // Closing from inside the lightbox only hides the current lightbox.
-            var lightbox = new InAppPurchaseOrderProcessing(L._i("Your order is being processed. If you don't have a {0} after 24 hours, <a href=\"{1}\">contact support</a>."),
+            var lightbox = new InAppPurchaseOrderProcessing(L._i("Your order is being processed. If you don't have a {0} after 24 hours, <a href=\"{1}\">contact support</a>.",
+                                                                () => L.args(Branding.Desktop.Config.Instance.BrandDisplayName, SSApp.AppState.WebsiteLinks.ContactSupport)),
                                                             SS_URL_ORIGIN.STP_ADBLOCKADDON_APP_PAGE_IAP_STILL_PROCESSING_V3,
                                                             () => CloseLightBox()
                                                            );

@@ -200,7 +200,7 @@ namespace GUI.Win.ViewModel
 
         private void InitText()
         {
-            OnPropertyChanged(nameof(Title), nameof(HasData), nameof(IsEmpty), nameof(Items), nameof(RestoreButtonTitle));
+            OnPropertyChanged(nameof(Title), nameof(HasData), nameof(IsEmpty), nameof(Items), nameof(RestoreButtonTitle), nameof(DeleteButtonTitle), nameof(EmptyMessage), nameof(InfoTooltip));
             // Only relocalize the confirmation dialog if it already exists, so a locale change
             // does not create it.
             if (!_guiConfirm.IsValueLoaded)
