@@ -175,7 +175,7 @@ public class DuplicatesAutoSelectViewModel : ParentViewModel
 
     private void InitText()
     {
-        OnPropertyChanged("Title", "ButtonText", "OkayButtonText", "CancelButtonText", "PhotoLabel", "DocumentLabel", "VideosLabel", "OthersLabel");
+        OnPropertyChanged("Title", "ButtonText", "CriteriaLabel", "CancelButtonText", "PhotoLabel", "DocumentLabel", "VideosLabel", "OthersLabel");
         Criterias.ForEach(delegate (DuplicatesAutoSelectCriteriaWrapper p)
         {
             p.InvalidateLocale();

@@ -191,7 +191,7 @@ public class DuplicatesFilterAndSortViewModel : ParentViewModel
 
     private void InitText()
     {
-        OnPropertyChanged("Title", "ButtonText", "OkayButtonText", "CancelButtonText", "MinimumSizeText", "MinimumSizeLabel", "MaximumSizeText", "MaximumSizeLabel");
+        OnPropertyChanged("Title", "ButtonText", "SortByLabel", "CancelButtonText", "MinimumSizeText", "MinimumSizeLabel", "MaximumSizeText", "MaximumSizeLabel");
         SortOrders.ForEach(delegate (DuplicatesSortOrderWrapper p)
         {
             p.InvalidateLocale();

@@ -30,6 +30,7 @@ using Garleria.WPF;
 using Garleria.WPF.Model;
 using Garleria.WPF.Util;
 using WC = System.Windows.Controls;
+using ByteConverter = Utilizr.Conversion.ByteConverter;
 
 namespace GUI.Win.ViewModel
 {
@@ -572,7 +573,7 @@ namespace GUI.Win.ViewModel
 					return;
 				}
 				_hasScannedAsSegmentInCurrentSmartScan = value;
-				OnPropertyChanged("SmartScanSegmentPreformedScan");
+				OnPropertyChanged("HasScannedAsSegmentInCurrentSmartScan");
 			}
 		}
 
@@ -1553,7 +1554,8 @@ namespace GUI.Win.ViewModel
 				duplicateResultsViewModel.CurrentView = InlineView.Complete;
 				// When the clean started from Smart Scan results, the screen returns straight to
 				// the Smart Scan and resets afterwards.
-				DismissResults();
+				if (CleaningViaSmartScanResults)
+					DismissResults();
 			}
 			MainWindowViewModel.Instance.ShowPostCleanLightbox();
 		}
@@ -1640,7 +1642,7 @@ namespace GUI.Win.ViewModel
 			{
 				new FreeAndTrialNagDataPoint(_filesRemovedDataPoint.TotalString.WrapAsTranslatable(), L._i("Duplicates removed")),
 				new FreeAndTrialNagDataPoint(_spaceRegainedDataPoint.TotalString.WrapAsTranslatable(), L._i("Space regained"))
-			}, isFreeScanTrial ? L._i("Live every day protected. Your free trial offers you complete access, speedy solutions and whenever you need us help for %1$d days.", () => L.args(brandName, Loadable<Account>.Instance.FreeScanGracePeriodHours)) : L._i("Your free trial was safeguarded. %1$s protects you all day every day. %2$s Total Security automatically cleans up your files using our highly acclaimed Virus Scanner and other tools.", () => L.args(Text.SafeBrandedEvaulationTrialMessage.Translation, brandName)), isFreeScanTrial ? SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_NAG_FREE : SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_NAG_TRIAL, isFreeScanTrial ? SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_CTA_FREE : SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_CTA_TRIAL, "DuplicatesViewModel", string.Format("duplicate files removed (%d)", _filesRemovedDataPoint.Total), $"duplicate space freed of {_spaceRegainedDataPoint.Total} bytes");
+			}, isFreeScanTrial ? L._i("Live every day protected. Your free trial offers you complete access, speedy solutions and whenever you need us help for %1$d days.", () => L.args(brandName, Loadable<Account>.Instance.FreeScanGracePeriodHours)) : L._i("Your free trial was safeguarded. %1$s protects you all day every day. %2$s Total Security automatically cleans up your files using our highly acclaimed Virus Scanner and other tools.", () => L.args(Text.SafeBrandedEvaulationTrialMessage.Translation, brandName)), isFreeScanTrial ? SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_NAG_FREE : SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_NAG_TRIAL, isFreeScanTrial ? SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_CTA_FREE : SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_CTA_TRIAL, "DuplicatesViewModel", string.Format("duplicate files removed ({0})", _filesRemovedDataPoint.Total), $"duplicate space freed of {_spaceRegainedDataPoint.Total} bytes");
 		}
 
 		protected virtual void OnSelectedDuplicateGroupChanged(IFileDuplicateListViewItem item)

@@ -144,7 +144,7 @@ namespace GUI.Win.ViewModel
                 OnPropertyChanged("HasIssues");
                 OnPropertyChanged("HasScannedAndFoundIssues");
                 OnPropertyChanged("HasScannedAndFoundNoIssues");
-                OnPropertyChanged("ResultHasRunScan");
+                OnPropertyChanged("HasScanned");
             }
         }
 
@@ -164,7 +164,7 @@ namespace GUI.Win.ViewModel
                 if (_hasScannedAsSegmentInCurrentSmartScan == value) return;
                 _hasScannedAsSegmentInCurrentSmartScan = value;
 
-                OnPropertyChanged("ResultHasRunScan");
+                OnPropertyChanged("HasScannedAsSegmentInCurrentSmartScan");
             }
         }
 
@@ -175,7 +175,7 @@ namespace GUI.Win.ViewModel
             {
                 if (_isSmartScanSegmentSatisfied == value) return;
                 _isSmartScanSegmentSatisfied = value;
-                OnPropertyChanged("Satisfied");
+                OnPropertyChanged("IsSmartScanSegmentSatisfied");
             }
         }
 
@@ -370,6 +370,7 @@ namespace GUI.Win.ViewModel
             IpcClients.StopStartupProgramsScan();
             // Clears progress, counts and results after asking the service to stop.
             ResetValues();
+            ProgressState = OperationControlState.Stopped;
         }
 
         public void ResetValues()
@@ -484,6 +485,7 @@ namespace GUI.Win.ViewModel
         /// </summary>
         public void ChangeState(StartupProgramEventArgs item, Action restricted = null, Action<bool> complete = null, bool batchProcessing = false)
         {
+            if (item == null) return;
             bool newState = !item.IsEnabled;
 
             // Only disabling is restricted. Enabling an entry is always allowed.
@@ -494,8 +496,6 @@ namespace GUI.Win.ViewModel
 
                 return;
             }
-
-            if (item == null) return;
 
             // The change is shown before the call. IsBusy stays set until the completion callback
             // clears it on the dispatcher.
@@ -518,10 +518,8 @@ namespace GUI.Win.ViewModel
                     // and the completion callback reads it.
                     success = s.Wrapper().ApplyStateChange(item, item.IsEnabled, UserEnvironment.UserSID);
 
-                    if (!newState)
+                    if (!newState && success)
                     {
-                        // This is set once ApplyStateChange returns without throwing, whatever
-                        // value it reported.
                         IsSmartScanSegmentSatisfied = true;
                     }
                 }, 

@@ -1,4 +1,4 @@
-namespace SystemToolsWindows.DuplicateFiles
+namespace GUI.Win.Model
 {
     public enum DuplicatesSortOrder
     {

@@ -1,0 +1,10 @@
+namespace GUI.Win.Model
+{
+    public enum DuplicatesAutoSelectCriteria
+    {
+        OldestCreated,
+        NewestCreated,
+        NewestModified,
+        OldestModified
+    }
+}

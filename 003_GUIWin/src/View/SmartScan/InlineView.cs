@@ -1,0 +1,10 @@
+namespace GUI.Win.View.SmartScan
+{
+    public enum InlineView
+    {
+        Working,
+        Complete,
+        Success,
+        Failure
+    }
+}

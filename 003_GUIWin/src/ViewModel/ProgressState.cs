@@ -1,0 +1,11 @@
+namespace GUI.Win.ViewModel
+{
+    public enum ProgressState
+    {
+        NotStarted,
+        Scanning,
+        Scanned,
+        Cleaning,
+        Cleaned
+    }
+}
