@@ -20,6 +20,7 @@ namespace GUI.Win.ViewModel
         private static BrowsersViewModel _instance;
         private ProgressState _progressState;
         private List<AbstractWebData> _browsers = new List<AbstractWebData>();
+        private LightBoxInfo _currentLightBox = LightBoxInfo.Empty();
 
         public static BrowsersViewModel Instance => _instance ?? (_instance = new BrowsersViewModel());
 
@@ -42,6 +43,12 @@ namespace GUI.Win.ViewModel
         }
 
         public bool HasScanned => ProgressState == ProgressState.Scanned;
+
+        public LightBoxInfo CurrentLightBox
+        {
+            get => _currentLightBox;
+            private set => SetField(ref _currentLightBox, value);
+        }
 
         public ICommand ScanCommand { get; }
         public ICommand CleanCookiesCommand { get; }
@@ -94,7 +101,12 @@ namespace GUI.Win.ViewModel
             if (browser == null || ProgressState != ProgressState.Scanned)
                 return;
             if (!clean(browser))
-                MainWindowViewModel.Instance.ShowErrorLightgbox(L._i("{0} could not be cleaned. Close it and try again.", () => L.args(browser.FriendlyName.Translation)));
+                CurrentLightBox = new LightBoxInfo(new Warning
+                {
+                    Message = L._i("{0} could not be cleaned. Close it and try again.", () => L.args(browser.FriendlyName.Translation)),
+                    ButtonMessage = L._i("OK"),
+                    ButtonCommand = new RelayCommand(CloseCurrentLightBox)
+                });
             StartScan();
         }
 
@@ -102,8 +114,13 @@ namespace GUI.Win.ViewModel
         {
             if (browser?.Cookies == null)
                 return;
-            var viewer = new CookieViewer(browser.WebBrowser, browser.Cookies, new RelayCommand(p => MainWindowViewModel.Instance.CloseCurrentLightBox()));
-            MainWindowViewModel.Instance.CurrentLightBox = new LightBoxInfo(viewer, true, true, true);
+            var viewer = new CookieViewer(browser.WebBrowser, browser.Cookies, new RelayCommand(CloseCurrentLightBox));
+            CurrentLightBox = new LightBoxInfo(viewer, true, true, true);
+        }
+
+        private void CloseCurrentLightBox(object parameter = null)
+        {
+            CurrentLightBox.Show = false;
         }
     }
 }

@@ -783,6 +783,7 @@ namespace GUI.Win.ViewModel
 				ShowSmartScanResultsNavButton = false;
 			};
 			ScanIntroScanCommand = new RelayCommand(StartScan);
+			ScanProgressStopCommand = new RelayCommand(StopScan);
 			ShowCustomScanOptionsCommand = new RelayCommand(ShowCustomScanOptions);
 			ScanProgressShowIntroCommand = new RelayCommand(delegate
 			{

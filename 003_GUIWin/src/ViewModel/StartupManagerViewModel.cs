@@ -237,6 +237,7 @@ namespace GUI.Win.ViewModel
             NavItemVm.View = _guiScan;
 
             ScanIntroScanCommand = new RelayCommand(StartScan);
+            ScanProgressStopCommand = new RelayCommand(StopScan);
 
             ScanProgressShowIntroCommand = new RelayCommand(obj =>
             {
