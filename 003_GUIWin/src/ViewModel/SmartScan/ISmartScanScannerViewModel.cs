@@ -5,7 +5,6 @@ namespace GUI.Win.ViewModel.SmartScan
     public interface ISmartScanScannerViewModel
     {
         string ScannerKeyName { get; }
-        bool HasScannedAndFoundIssues { get; }
         bool IsSmartScanSegmentSatisfied { get; }
         event EventHandler ScanCompleted;
         void StartScanAsSmartScanSegment();
@@ -13,12 +12,10 @@ namespace GUI.Win.ViewModel.SmartScan
 
     public interface ISmartScanServiceScannerViewModel
     {
-        event EventHandler ServiceFaulted;
     }
 
     public interface ISmartScanResultsNavReturnableViewModel
     {
-        bool ShowSmartScanResultsNavButton { get; set; }
     }
 
     public class SmartScanEventArgs : EventArgs
