@@ -83,5 +83,48 @@ namespace Security.Tests.Ipc
             using (var run = Registry.Users.CreateSubKey(Sid + @"\" + RunKey))
                 Assert.Null(run.GetValue("SysA Ipc Tool"));
         }
+
+        [Fact]
+        public void AScanStoppedOverThePipeEndsAtOnceAndTheNextScanRunsInFull()
+        {
+            using (var run = Registry.Users.CreateSubKey(Sid + @"\" + RunKey))
+                run.SetValue("SysA Ipc Tool", "/opt/sysa/ipc.exe");
+            var callbacks = StartupProgramsServiceCallbacks.Instance;
+            var found = new List<string>();
+            bool started = false;
+            using (var scanning = new ManualResetEventSlim())
+            using (var completed = new SemaphoreSlim(0))
+            {
+                EventHandler<StartupProgramLocationScanningEventArgs> onLocation = (s, e) => scanning.Set();
+                EventHandler<StartupProgramEventArgs> onFound = (s, e) => { lock (found) found.Add(e.Name); };
+                EventHandler onComplete = (s, e) => completed.Release();
+                callbacks.StartupProgramsLocationScanning += onLocation;
+                callbacks.StartupProgramsItemFound += onFound;
+                callbacks.StartupProgramsScanComplete += onComplete;
+                try
+                {
+                    IpcClients.EndInvoke(IpcClients.Invoke<IStartupProgramService>(s => started = s.Wrapper().Scan(Sid)));
+                    Assert.True(started);
+                    Assert.True(scanning.Wait(TimeSpan.FromSeconds(10)));
+
+                    // The service pauses 500 ms at each location, so a scan left alone ends well after this.
+                    IpcClients.StopStartupProgramsScan();
+                    Assert.True(completed.Wait(TimeSpan.FromMilliseconds(700)));
+                    Assert.True(completed.Wait(TimeSpan.FromSeconds(10)));
+
+                    lock (found) found.Clear();
+                    IpcClients.EndInvoke(IpcClients.Invoke<IStartupProgramService>(s => started = s.Wrapper().Scan(Sid)));
+                    Assert.True(started);
+                    Assert.True(completed.Wait(TimeSpan.FromSeconds(30)));
+                }
+                finally
+                {
+                    callbacks.StartupProgramsLocationScanning -= onLocation;
+                    callbacks.StartupProgramsItemFound -= onFound;
+                    callbacks.StartupProgramsScanComplete -= onComplete;
+                }
+            }
+            Assert.Contains("SysA Ipc Tool", found);
+        }
     }
 }
