@@ -689,7 +689,7 @@ namespace GUI.Win.ViewModel
 
 		public ITranslatable ScanIntroTitle { get; } = L._i("Duplicate File Search");
 
-		public ITranslatable ScanIntroText { get; } = L._i("Unnecessary duplicate files could be clogging up your storage and slowing down your device. %1$s ® can safely search for and remove unnecessary duplicate files.");
+		public ITranslatable ScanIntroText { get; } = L._i("Unnecessary duplicate files could be clogging up your storage and slowing down your device. %1$s ® can safely search for and remove unnecessary duplicate files.", () => L.args(Loadable<Config>.Instance.BrandDisplayName));
 
 		public ITranslatable ScanIntroButtonText { get; } = L._i("button_start_scan");
 
@@ -941,7 +941,7 @@ namespace GUI.Win.ViewModel
 			catch (Exception ex)
 			{
 				Log.Exception(base.LogCat, ex, "DuplicatesViewModel");
-				ITranslatable msg = L._i("An error has occurred while trying to scan.%1$sPlease try again.%1$sIf the problem persists please contact %3$s support (error: %2$s)", () => L.args(Environment.NewLine, ex.Message));
+				ITranslatable msg = L._i("An error has occurred while trying to scan.%1$sPlease try again.%1$sIf the problem persists please contact %3$s support (error: %2$s)", () => L.args(Environment.NewLine, ex.Message, Loadable<Config>.Instance.BrandDisplayName));
 				MainWindowViewModel.Instance.ShowErrorLightgbox(msg, (string)null, null);
 				// Setting the cancel flag makes ScanComplete reset the state instead of showing
 				// results. It still raises ScanCompleted, so listeners waiting for this scan are
