@@ -30,6 +30,7 @@ using Garleria.WPF;
 using Garleria.WPF.Model;
 using Garleria.WPF.Util;
 using WC = System.Windows.Controls;
+using ByteConverter = Utilizr.Conversion.ByteConverter;
 
 namespace GUI.Win.ViewModel
 {
@@ -572,7 +573,7 @@ namespace GUI.Win.ViewModel
 					return;
 				}
 				_hasScannedAsSegmentInCurrentSmartScan = value;
-				OnPropertyChanged("SmartScanSegmentPreformedScan");
+				OnPropertyChanged("HasScannedAsSegmentInCurrentSmartScan");
 			}
 		}
 
@@ -688,7 +689,7 @@ namespace GUI.Win.ViewModel
 
 		public ITranslatable ScanIntroTitle { get; } = L._i("Duplicate File Search");
 
-		public ITranslatable ScanIntroText { get; } = L._i("Unnecessary duplicate files could be clogging up your storage and slowing down your device. %1$s ® can safely search for and remove unnecessary duplicate files.");
+		public ITranslatable ScanIntroText { get; } = L._i("Unnecessary duplicate files could be clogging up your storage and slowing down your device. %1$s ® can safely search for and remove unnecessary duplicate files.", () => L.args(Loadable<Config>.Instance.BrandDisplayName));
 
 		public ITranslatable ScanIntroButtonText { get; } = L._i("button_start_scan");
 
@@ -782,6 +783,7 @@ namespace GUI.Win.ViewModel
 				ShowSmartScanResultsNavButton = false;
 			};
 			ScanIntroScanCommand = new RelayCommand(StartScan);
+			ScanProgressStopCommand = new RelayCommand(StopScan);
 			ShowCustomScanOptionsCommand = new RelayCommand(ShowCustomScanOptions);
 			ScanProgressShowIntroCommand = new RelayCommand(delegate
 			{
@@ -939,7 +941,7 @@ namespace GUI.Win.ViewModel
 			catch (Exception ex)
 			{
 				Log.Exception(base.LogCat, ex, "DuplicatesViewModel");
-				ITranslatable msg = L._i("An error has occurred while trying to scan.%1$sPlease try again.%1$sIf the problem persists please contact %3$s support (error: %2$s)", () => L.args(Environment.NewLine, ex.Message));
+				ITranslatable msg = L._i("An error has occurred while trying to scan.%1$sPlease try again.%1$sIf the problem persists please contact %3$s support (error: %2$s)", () => L.args(Environment.NewLine, ex.Message, Loadable<Config>.Instance.BrandDisplayName));
 				MainWindowViewModel.Instance.ShowErrorLightgbox(msg, (string)null, null);
 				// Setting the cancel flag makes ScanComplete reset the state instead of showing
 				// results. It still raises ScanCompleted, so listeners waiting for this scan are
@@ -1553,7 +1555,8 @@ namespace GUI.Win.ViewModel
 				duplicateResultsViewModel.CurrentView = InlineView.Complete;
 				// When the clean started from Smart Scan results, the screen returns straight to
 				// the Smart Scan and resets afterwards.
-				DismissResults();
+				if (CleaningViaSmartScanResults)
+					DismissResults();
 			}
 			MainWindowViewModel.Instance.ShowPostCleanLightbox();
 		}
@@ -1640,7 +1643,7 @@ namespace GUI.Win.ViewModel
 			{
 				new FreeAndTrialNagDataPoint(_filesRemovedDataPoint.TotalString.WrapAsTranslatable(), L._i("Duplicates removed")),
 				new FreeAndTrialNagDataPoint(_spaceRegainedDataPoint.TotalString.WrapAsTranslatable(), L._i("Space regained"))
-			}, isFreeScanTrial ? L._i("Live every day protected. Your free trial offers you complete access, speedy solutions and whenever you need us help for %1$d days.", () => L.args(brandName, Loadable<Account>.Instance.FreeScanGracePeriodHours)) : L._i("Your free trial was safeguarded. %1$s protects you all day every day. %2$s Total Security automatically cleans up your files using our highly acclaimed Virus Scanner and other tools.", () => L.args(Text.SafeBrandedEvaulationTrialMessage.Translation, brandName)), isFreeScanTrial ? SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_NAG_FREE : SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_NAG_TRIAL, isFreeScanTrial ? SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_CTA_FREE : SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_CTA_TRIAL, "DuplicatesViewModel", string.Format("duplicate files removed (%d)", _filesRemovedDataPoint.Total), $"duplicate space freed of {_spaceRegainedDataPoint.Total} bytes");
+			}, isFreeScanTrial ? L._i("Live every day protected. Your free trial offers you complete access, speedy solutions and whenever you need us help for %1$d days.", () => L.args(brandName, Loadable<Account>.Instance.FreeScanGracePeriodHours)) : L._i("Your free trial was safeguarded. %1$s protects you all day every day. %2$s Total Security automatically cleans up your files using our highly acclaimed Virus Scanner and other tools.", () => L.args(Text.SafeBrandedEvaulationTrialMessage.Translation, brandName)), isFreeScanTrial ? SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_NAG_FREE : SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_NAG_TRIAL, isFreeScanTrial ? SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_CTA_FREE : SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_CTA_TRIAL, "DuplicatesViewModel", string.Format("duplicate files removed ({0})", _filesRemovedDataPoint.Total), $"duplicate space freed of {_spaceRegainedDataPoint.Total} bytes");
 		}
 
 		protected virtual void OnSelectedDuplicateGroupChanged(IFileDuplicateListViewItem item)

@@ -72,11 +72,14 @@ namespace GUI.Win.ViewModel
         {
             _navProviders = new List<object>
             {
+                ProtectionStatusViewModel.Instance,
                 QuarantineViewModel.Instance,
                 AdBlockViewModel.Instance,
                 IdentityViewModel.Instance,
                 PasswordVaultViewModel.Instance,
                 FriendsAndFamilyViewModel.Instance,
+                DataBreachViewModel.Instance,
+                SystemTuneupViewModel.Instance
             };
             foreach (var group in _navProviders.OfType<IGroupNavigationProvider>())
                 group.NavGroupVm.PropertyChanged += (s, e) =>
