@@ -158,6 +158,7 @@ namespace GUI.Win.ViewModel
             SSAppServiceCallbacks.Instance.NoUpdateRequired += NoUpdateRequired;
             SSAppServiceCallbacks.Instance.UpdateStatusChanged += UpdateStatusChanged;
             SSAppServiceCallbacks.Instance.UpdateFailed += UpdateFailed;
+            SSAppServiceCallbacks.Instance.UpdatedSuccessfully += UpdatedSuccessfully;
             SSAppServiceCallbacks.Instance.Disconnected += ServiceDisconnected;
             // Subscribing first and then checking the service means a service that is already down
             // shows the "No response" failure at once. If the check throws, it is only logged and
@@ -261,6 +262,17 @@ namespace GUI.Win.ViewModel
             HasUpdateSucceeded = true;
         }
 
+        private void UpdatedSuccessfully(bool isUserAction)
+        {
+            Log.Info(LogCat, $"Update applied [is user action: {isUserAction}]");
+            _progressEstimator.Finished();
+            IsCheckingForUpdates = false;
+            IsDoingUpdate = false;
+            MessageText = L._("You have the latest {0}", Config.Instance.BrandDisplayName);
+            ButtonText = L._("Close");
+            HasUpdateSucceeded = true;
+        }
+
         private void Close(object paramter = null)
         {
             _closeAction?.Invoke();
@@ -294,6 +306,7 @@ namespace GUI.Win.ViewModel
             SSAppServiceCallbacks.Instance.NoUpdateRequired -= NoUpdateRequired;
             SSAppServiceCallbacks.Instance.UpdateStatusChanged -= UpdateStatusChanged;
             SSAppServiceCallbacks.Instance.UpdateFailed -= UpdateFailed;
+            SSAppServiceCallbacks.Instance.UpdatedSuccessfully -= UpdatedSuccessfully;
             SSAppServiceCallbacks.Instance.Disconnected -= ServiceDisconnected;
         }
     }
