@@ -44,7 +44,6 @@ namespace GUI.Win.ViewModel
         {
             SSApp.AppState.WebsiteLinks.LoginToWebsiteAsync(SS_URL.UPGRADE, _addonVm.InAppPurchaseTrackingStillProcessing, SS_URL_ACTION.CHECKOUT,
                 addon?.PlanCode ?? _addonVm.AddonPlanCode);
-            _addonVm.SetAddonOrderedTimestamp();
             Close?.Invoke(this, EventArgs.Empty);
         }
     }
