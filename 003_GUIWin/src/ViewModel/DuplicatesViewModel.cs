@@ -233,7 +233,7 @@ namespace GUI.Win.ViewModel
 			{
 				if (Loadable<Account>.Instance.IsFreeScanTrial)
 				{
-					return L._i("Safeguard your privacy! Your free trial gives you complete access and protection for %1$d days then we just need one small payment to keep giving you complete protection.", () => L.args(Loadable<Config>.Instance.BrandDisplayName, Loadable<Account>.Instance.FreeScanGracePeriodHours));
+					return L._i("Safeguard your privacy! Your free trial gives you complete access and protection for %1$d days then we just need one small payment to keep giving you complete protection.", () => L.args(Loadable<Account>.Instance.FreeScanGracePeriodHours / 24));
 				}
 				if (Loadable<Account>.Instance.IsEvaluationTrial)
 				{
@@ -1622,7 +1622,7 @@ namespace GUI.Win.ViewModel
 		public void ShowFreeUserPaywallLightBox(Action closedCallback)
 		{
 			CloseCurrentLightBox();
-			MainWindowViewModel.Instance.ShowFreeUserPaywallLightBox("DuplicatesViewModel", L._i("See how many duplicates are hiding on your PC!"), L._i("Smart Scan has found %1$s Critical Issues on your PC", () => L.args(Loadable<Config>.Instance.BrandDisplayName)), L._i("But we can't fix them until you buy %1$s", () => L.args(Loadable<Config>.Instance.BrandDisplayName, Environment.NewLine)), L._i("Get Full Access"), SS_URL_ORIGIN.DUPLICATE_PAYWALL_FREE, "duplicate_files_tile.png", closedCallback);
+			MainWindowViewModel.Instance.ShowFreeUserPaywallLightBox("DuplicatesViewModel", L._i("See how many duplicates are hiding on your PC!"), L._i("Smart Scan has found %1$s Critical Issues on your PC", () => L.args(FilesScannedDataPoint.Total)), L._i("But we can't fix them until you buy %1$s", () => L.args(Loadable<Config>.Instance.BrandDisplayName, Environment.NewLine)), L._i("Get Full Access"), SS_URL_ORIGIN.DUPLICATE_PAYWALL_FREE, "duplicate_files_tile.png", closedCallback);
 		}
 
 		public void ShowTrialUserPaywallLightBox(Action closedCallback)
@@ -1643,7 +1643,7 @@ namespace GUI.Win.ViewModel
 			{
 				new FreeAndTrialNagDataPoint(_filesRemovedDataPoint.TotalString.WrapAsTranslatable(), L._i("Duplicates removed")),
 				new FreeAndTrialNagDataPoint(_spaceRegainedDataPoint.TotalString.WrapAsTranslatable(), L._i("Space regained"))
-			}, isFreeScanTrial ? L._i("Live every day protected. Your free trial offers you complete access, speedy solutions and whenever you need us help for %1$d days.", () => L.args(brandName, Loadable<Account>.Instance.FreeScanGracePeriodHours)) : L._i("Your free trial was safeguarded. %1$s protects you all day every day. %2$s Total Security automatically cleans up your files using our highly acclaimed Virus Scanner and other tools.", () => L.args(Text.SafeBrandedEvaulationTrialMessage.Translation, brandName)), isFreeScanTrial ? SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_NAG_FREE : SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_NAG_TRIAL, isFreeScanTrial ? SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_CTA_FREE : SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_CTA_TRIAL, "DuplicatesViewModel", string.Format("duplicate files removed ({0})", _filesRemovedDataPoint.Total), $"duplicate space freed of {_spaceRegainedDataPoint.Total} bytes");
+			}, isFreeScanTrial ? L._i("Live every day protected. Your free trial offers you complete access, speedy solutions and whenever you need us help for %1$d days.", () => L.args(Loadable<Account>.Instance.FreeScanGracePeriodHours / 24)) : L._i("Your free trial was safeguarded. %1$s protects you all day every day. %2$s Total Security automatically cleans up your files using our highly acclaimed Virus Scanner and other tools.", () => L.args(Text.SafeBrandedEvaulationTrialMessage.Translation, brandName)), isFreeScanTrial ? SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_NAG_FREE : SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_NAG_TRIAL, isFreeScanTrial ? SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_CTA_FREE : SS_URL_ORIGIN.DUPLICATE_AFTER_CLEAN_CTA_TRIAL, "DuplicatesViewModel", string.Format("duplicate files removed ({0})", _filesRemovedDataPoint.Total), $"duplicate space freed of {_spaceRegainedDataPoint.Total} bytes");
 		}
 
 		protected virtual void OnSelectedDuplicateGroupChanged(IFileDuplicateListViewItem item)
