@@ -68,7 +68,7 @@ namespace Security.Tests.Ipc
         }
 
         [Fact]
-        public void TheReceiverIsToldWhenTheServiceStopsAndTheNextCallConnectsAgain()
+        public void TheReceiverIsToldWhenTheServiceStopsOrCannotBeReachedAndTheNextCallConnectsAgain()
         {
             Assert.True(QueueOverIpcClients());
             Assert.True(StopAndWaitForTheReceiver());
@@ -76,6 +76,13 @@ namespace Security.Tests.Ipc
             SingletonServiceHelper<JunkShredderService, IJunkShredderService, IJunkShredderServiceCallbacks>.StartServer(nameof(IpcRulesTests));
             Assert.True(QueueOverIpcClients());
             Assert.True(StopAndWaitForTheReceiver());
+
+            bool told = false;
+            EventHandler onDisconnected = (s, e) => told = true;
+            JunkShredderServiceCallbacks.Instance.Disconnected += onDisconnected;
+            Assert.ThrowsAny<Exception>(() => QueueOverIpcClients());
+            JunkShredderServiceCallbacks.Instance.Disconnected -= onDisconnected;
+            Assert.True(told);
         }
     }
 }

@@ -77,6 +77,20 @@ namespace Engine.Win.ipc
             if (!_endpoints.TryGetValue(typeof(T), out var endpoint))
                 throw new IPCException("No endpoint is known for " + typeof(T).Name);
 
+            try
+            {
+                return ConnectLocked<T>(endpoint);
+            }
+            catch
+            {
+                // A service that cannot be reached is reported to the app as a disconnection.
+                (endpoint.Receiver as ICallbackContext)?.RaiseDisconnectEvent();
+                throw;
+            }
+        }
+
+        private static T ConnectLocked<T>(Endpoint endpoint) where T : class
+        {
             lock (endpoint)
             {
                 if (endpoint.Connection == null || endpoint.Connection.IsClosed)
