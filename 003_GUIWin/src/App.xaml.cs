@@ -5,6 +5,7 @@ using Branding.Desktop;
 using Engine.Win;
 using Engine.Win.ipc;
 using Engine.Win.ipc.Antivirus;
+using Engine.Win.ipc.UrlBlock;
 using GetText;
 using GUI.Win.Util.Mutexes;
 using GUI.Win.ViewModel;
@@ -43,6 +44,8 @@ namespace GUI.Win
             // The service sends real-time detections and cloud lookups to the app once it has
             // said who it is.
             IpcClients.Invoke<IAntivirusService>(av => av.Wrapper().SetIdentity(Process.GetCurrentProcess().Id), null, false);
+            // Connecting registers the app for the web shield's blocked and warned sites.
+            IpcClients.Invoke<IUrlBlockerService>(s => { }, null, false);
             MainWindow = new MainWindow { DataContext = viewModel };
             if (!forStartup && !hideLaunch)
                 MainWindow.Show();

@@ -8,6 +8,8 @@ using Avira.SavapiNET;
 using Engine.Win;
 using Engine.Win.ipc.Antivirus;
 using Engine.Win.ipc.SSApp;
+using Engine.Win.ipc.UrlBlock;
+using Engine.Win.UrlBlock;
 using GetText;
 using Garleria.WPF;
 using Garleria.WPF.Model;
@@ -100,6 +102,14 @@ namespace GUI.Win.ViewModel
             };
             AntivirusServiceCallbacks.Instance.ApcAction += (s, data) =>
                 SafeInvoker.SafeInvoke(Application.Current?.Dispatcher, () => ShowApcScan(data));
+            UrlBlockerServiceCallbacks.Instance.UrlBlocked += (s, e) => ShowUrlEvent(e);
+            UrlBlockerServiceCallbacks.Instance.UrlWarning += (s, e) => ShowUrlEvent(e);
+        }
+
+        private static void ShowUrlEvent(UrlEventArgs e)
+        {
+            SSApp.AppState.NotificationManager.ShowUrlEventNotification(e.Host, e.Category.ToFriendly(), e.Address, e.Port,
+                e.ProcessName, e.ProcessPath, e.Category, e.IsWarning);
         }
 
         private void OfferAddon(NavigationItemViewModel item)
