@@ -18,6 +18,7 @@ namespace Engine.Win.ipc
     {
         public const string LogCat = "IpcClients";
         private const int CONNECT_TIMEOUT_MS = 5000;
+        private const int CONNECT_ATTEMPTS = 3;
 
         private class Endpoint
         {
@@ -93,7 +94,7 @@ namespace Engine.Win.ipc
         {
             lock (endpoint)
             {
-                if (endpoint.Connection == null || endpoint.Connection.IsClosed)
+                for (int attempt = 1; endpoint.Connection == null || endpoint.Connection.IsClosed; attempt++)
                 {
                     var connection = IpcConnection.Connect(typeof(T), endpoint.Receiver, endpoint.Callbacks, CONNECT_TIMEOUT_MS);
                     var proxy = connection.CreateProxy<T>();
@@ -102,6 +103,11 @@ namespace Engine.Win.ipc
                         if (((IAuthenticatedService)proxy).Authenticate(endpoint.Key, new Message()).Result != AuthResult.Success)
                             throw new IPCException(typeof(T).Name + " refused the authentication");
                         ((IDuplexService)proxy).RegisterForCallbacks(new Message()).Wait();
+                    }
+                    catch when (connection.IsClosed && attempt < CONNECT_ATTEMPTS)
+                    {
+                        // A server that has just been replaced can still take a connection and close it.
+                        continue;
                     }
                     catch
                     {
