@@ -58,9 +58,7 @@ namespace AviraLib
 
         public Quarantine Quarantine { get; } = new Quarantine();
 
-        private bool IsInitialised { get; set; }
-
-        public bool InitialisedWithRealtimeSupport { get; private set; }
+        public bool InitialisedWithRealtimeSupport => _onAccess != null;
 
         public bool IsPendingEngineReload { get; private set; }
 
@@ -146,23 +144,21 @@ namespace AviraLib
         {
             lock (_lock)
             {
-                if (IsInitialised)
+                if (_onAccess != null)
                     return;
                 string licence = Path.Combine(Savapi.SavapiSdkBinPath, "licence.key");
                 if (!File.Exists(licence))
                     throw new AntivirusInitLicenceDownloadException("No engine licence at " + licence);
 
                 Savapi.Initialize(_sdkProduct, _lowestScanSeverity);
-                _onAccess = new OnAccessSession { ScanArchives = _enableArchiveScanning };
-                _onAccess.FileScanned += (s, result) => OnAccessFileScanned(result);
                 if (_setWhitelist)
                 {
                     foreach (var file in Directory.GetFiles(AppInfo.AppDirectory, "*", SearchOption.AllDirectories))
                         OnAccessCache.Whitelist(file);
                 }
+                _onAccess = new OnAccessSession { ScanArchives = _enableArchiveScanning };
+                _onAccess.FileScanned += (s, result) => OnAccessFileScanned(result);
                 IsPendingEngineReload = false;
-                InitialisedWithRealtimeSupport = true;
-                IsInitialised = true;
             }
         }
 
@@ -183,8 +179,6 @@ namespace AviraLib
                 _onAccess?.Dispose();
                 _onAccess = null;
                 Savapi.Uninitialize();
-                IsInitialised = false;
-                InitialisedWithRealtimeSupport = false;
             }
         }
 
