@@ -25,9 +25,6 @@ namespace Security.Tests.Engine
             // beside the app.
             Environment.SetEnvironmentVariable("windir", WindowsDir);
             Directory.CreateDirectory(Path.Combine(WindowsDir, "System32", "drivers"));
-            string shipped = Path.Combine(AppInfo.AppDirectory, "driver", "w2k", Platform.Is64BitOS ? "x64" : "x86");
-            Directory.CreateDirectory(shipped);
-            File.WriteAllText(Path.Combine(shipped, "webshieldfilter.sys"), "driver");
             Details.Instance.Id = "user-1";
         }
 

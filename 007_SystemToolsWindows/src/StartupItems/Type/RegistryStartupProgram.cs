@@ -29,10 +29,10 @@ namespace SystemToolsWindows.StartupItems.Type
                 if(toDisableData.RegView == RegistryViewType.Default)
                     is64Bit = !Platform.Is64BitOS;
 
-                var key = RegistryHelper.GetKeyFromPath(toDisableData.Location, is64Bit, userSID, true);
-                // The value is deleted by the item's Name, which must match the registry value
-                // name.
-                key.DeleteValue(toDisable.Name);
+                using (var key = RegistryHelper.GetKeyFromPath(toDisableData.Location, is64Bit, userSID, true))
+                    // The value is deleted by the item's Name, which must match the registry value
+                    // name.
+                    key.DeleteValue(toDisable.Name);
 
                 retval = true;
             }
@@ -54,10 +54,10 @@ namespace SystemToolsWindows.StartupItems.Type
                 if (toEnableData.RegView == RegistryViewType.Default)
                     is64Bit = !Platform.Is64BitOS ;
 
-                var key = RegistryHelper.GetKeyFromPath(toEnableData.Location, is64Bit, userSID, true);
-                // The stored string is converted back to the value kind before writing, so the
-                // type the value had before it was disabled is kept.
-                key.SetValue(toEnable.Name, RegistryHelper.ConvertToCorrectType(toEnableData.Data, toEnableData.RegType), toEnableData.RegType);
+                using (var key = RegistryHelper.GetKeyFromPath(toEnableData.Location, is64Bit, userSID, true))
+                    // The stored string is converted back to the value kind before writing, so the
+                    // type the value had before it was disabled is kept.
+                    key.SetValue(toEnable.Name, RegistryHelper.ConvertToCorrectType(toEnableData.Data, toEnableData.RegType), toEnableData.RegType);
 
                 retval = true;
 

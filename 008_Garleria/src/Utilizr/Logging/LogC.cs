@@ -40,7 +40,7 @@ namespace Utilizr.Logging
                 if (_writer == null)
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(_fileName));
-                    _writer = new StreamWriter(new FileStream(_fileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite), Encoding.UTF8);
+                    _writer = new StreamWriter(new FileStream(_fileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite, 1 << 16), Encoding.UTF8, 1 << 16) { AutoFlush = true };
                 }
                 _writer.WriteLine(line);
             }
