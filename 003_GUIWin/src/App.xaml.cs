@@ -50,8 +50,9 @@ namespace GUI.Win
             if (!forStartup && !hideLaunch)
                 MainWindow.Show();
 
+            // A toast needs the tray icon, which is made after the app is up.
             if (forPostUpdate)
-                SSApp.AppState.NotificationManager.ShowAdHocNotification(
+                viewModel.TrayIcon.Created += (s, a) => SSApp.AppState.NotificationManager.ShowAdHocNotification(
                     L._i("{0} has been updated to version {1}", () => L.args(Config.Instance.BrandDisplayName, SSApp.VERSION_STRING)), "post-update");
 
             viewModel.SetAppReady();

@@ -57,6 +57,7 @@ namespace GUI.Win.Util
 		private readonly System.Windows.Controls.MenuItem _decompressMenuItem;
 		private readonly System.Windows.Controls.MenuItem _newsMenuItem;
 		public bool IsClosing { private set; get; }
+		public event EventHandler Created;
 		public Visibility Visbility
 		{
 			set
@@ -106,6 +107,7 @@ namespace GUI.Win.Util
 					}
 					break;
 				}
+				Created?.Invoke(this, EventArgs.Empty);
 			});
 		}
 

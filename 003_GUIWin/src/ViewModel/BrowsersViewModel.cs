@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using Branding.Desktop;
+using CyleRia;
+using CyleRia.User;
 using GetText;
 using Garleria.WPF;
 using Garleria.WPF.Model;
@@ -10,12 +13,13 @@ using GUI.Win.Notifications.LightBox.App;
 using GUI.Win.Util;
 using SystemToolsWindows.WebData;
 using SystemToolsWindows.WebData.Implementation;
+using Utilizr;
 using Utilizr.Async;
 using Utilizr.Logging;
 
 namespace GUI.Win.ViewModel
 {
-    public class BrowsersViewModel : ParentViewModel, INavigationProvider
+    public class BrowsersViewModel : ParentViewModel, INavigationProvider, IRestrictedViewModel
     {
         private static BrowsersViewModel _instance;
         private ProgressState _progressState;
@@ -25,6 +29,10 @@ namespace GUI.Win.ViewModel
         public static BrowsersViewModel Instance => _instance ?? (_instance = new BrowsersViewModel());
 
         public NavigationItemViewModel NavItemVm { get; }
+
+        public bool AllowedOnFree => !Loadable<Account>.Instance.FreeScanGracePeriodExpired;
+        public bool AllowedOnTrial { get; } = true;
+        public bool AllowedOnExpiredTrial { get; }
 
         public List<AbstractWebData> Browsers
         {
@@ -98,7 +106,7 @@ namespace GUI.Win.ViewModel
 
         private void Clean(AbstractWebData browser, Func<AbstractWebData, bool> clean)
         {
-            if (browser == null || ProgressState != ProgressState.Scanned)
+            if (browser == null || ProgressState != ProgressState.Scanned || !UserEnvironment.CanPreformRestrictionCheck(this))
                 return;
             if (!clean(browser))
                 CurrentLightBox = new LightBoxInfo(new Warning
@@ -109,6 +117,16 @@ namespace GUI.Win.ViewModel
                 });
             StartScan();
         }
+
+        public void ShowFreeUserPaywallLightBox(System.Action closedCallback)
+        {
+            MainWindowViewModel.Instance.ShowFreeUserPaywallLightBox(nameof(BrowsersViewModel), L._i("Unlock browser cleaning"),
+                L._i("Remove tracking cookies and browsing history"),
+                L._i("Upgrade to {0} to clean your browsers.", () => L.args(Config.Instance.BrandDisplayName)),
+                L._i("Unlock"), SS_URL_ORIGIN.UpgradePaywallRestrictionBrowsers, BitmapPaths.PT_Browsers, closedCallback);
+        }
+
+        public void ShowTrialUserPaywallLightBox(System.Action closedCallback) { }
 
         private void ViewCookies(AbstractWebData browser)
         {

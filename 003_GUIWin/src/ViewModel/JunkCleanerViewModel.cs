@@ -3,6 +3,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using Branding.Desktop;
+using CyleRia;
+using CyleRia.User;
 using Engine.Win.ipc;
 using Engine.Win.ipc.JunkShredder;
 using GetText;
@@ -10,12 +13,13 @@ using Garleria.WPF;
 using Garleria.WPF.Util;
 using GUI.Win.Util;
 using SystemToolsWindows.DiskCleaner;
+using Utilizr;
 using Utilizr.Conversion;
 using Utilizr.Logging;
 
 namespace GUI.Win.ViewModel
 {
-    public class JunkCleanerViewModel : ParentViewModel, INavigationProvider
+    public class JunkCleanerViewModel : ParentViewModel, INavigationProvider, IRestrictedViewModel
     {
         private static JunkCleanerViewModel _instance;
         private ProgressState _progressState;
@@ -23,6 +27,10 @@ namespace GUI.Win.ViewModel
         public static JunkCleanerViewModel Instance => _instance ?? (_instance = new JunkCleanerViewModel());
 
         public NavigationItemViewModel NavItemVm { get; }
+
+        public bool AllowedOnFree => !Loadable<Account>.Instance.FreeScanGracePeriodExpired;
+        public bool AllowedOnTrial { get; } = true;
+        public bool AllowedOnExpiredTrial { get; }
 
         public ObservableCollection<DiskItem> Items { get; } = new ObservableCollection<DiskItem>();
 
@@ -96,12 +104,22 @@ namespace GUI.Win.ViewModel
 
         private void Clean()
         {
-            if (ProgressState != ProgressState.Scanned || !Items.Any())
+            if (ProgressState != ProgressState.Scanned || !Items.Any() || !UserEnvironment.CanPreformRestrictionCheck(this))
                 return;
             ProgressState = ProgressState.Cleaning;
             var items = Items.ToList();
             Call(s => s.Wrapper().QueueCleanChunk(items) && s.Wrapper().StartClean(Info));
         }
+
+        public void ShowFreeUserPaywallLightBox(Action closedCallback)
+        {
+            MainWindowViewModel.Instance.ShowFreeUserPaywallLightBox(nameof(JunkCleanerViewModel), L._i("Unlock Junk Cleaner"),
+                L._i("Your free scan found {0} of junk", () => L.args(FoundDataPoint.TotalString)),
+                L._i("Upgrade to {0} to remove it and free up space.", () => L.args(Config.Instance.BrandDisplayName)),
+                L._i("Unlock"), SS_URL_ORIGIN.UpgradePaywallRestrictionJunkCleaner, BitmapPaths.PT_Junk, closedCallback);
+        }
+
+        public void ShowTrialUserPaywallLightBox(Action closedCallback) { }
 
         // A call the service refused or that failed leaves the page as it was before it.
         private void Call(Func<IJunkShredderService, bool> call)

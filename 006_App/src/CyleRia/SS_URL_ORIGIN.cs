@@ -45,6 +45,8 @@ namespace CyleRia
         DUPLICATE_AFTER_CLEAN_CTA_FREE,
         DUPLICATE_AFTER_CLEAN_CTA_TRIAL,
         UpgradePaywallRestrictionStartupManager,
+        UpgradePaywallRestrictionJunkCleaner,
+        UpgradePaywallRestrictionBrowsers,
         UpgradeNagFreeTrialSmartScanResultsStartupManager,
         UpgradeNagFreeUserSmartScanResultsStartupManager,
         UpgradeNagFreeTrialSmartScanResultsStartupManagerUpgradeButton,
