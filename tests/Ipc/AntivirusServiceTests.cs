@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Avira.SavapiNET;
 using AviraLib;
 using Engine.Win;
 using Engine.Win.ipc;
 using Engine.Win.ipc.Antivirus;
 using Security.Tests.Shared;
+using Utilizr.Conversion;
+using Utilizr.Info;
 using Utilizr.IPC;
 using Xunit;
 
@@ -24,9 +28,17 @@ namespace Security.Tests.Ipc
             TestEnvironment.Use();
             _local = new Local();
             _folder = _local.Folder("scanned");
+            // What the licence server's answer leaves: a stored key of each type, the key file,
+            // and the definitions in the sdk folder.
+            long expires = DateTime.UtcNow.AddDays(30).ToUnixTimestamp();
+            new AvLicence
+            {
+                AvLicences = { new AvLicenceKey { Type = KeyType.AntiPhishing, Expires = expires, Key = new byte[] { 1 } }, new AvLicenceKey { Type = KeyType.Antivirus, Expires = expires, Key = new byte[] { 2 } } },
+                LastUpdate = DateTime.UtcNow.ToUnixTimestamp(),
+            }.Save();
             Directory.CreateDirectory(AviraSDK.SavapiDirectory);
+            File.WriteAllBytes(AviraSDK.LicenceKeyPath, new byte[] { 1 });
             File.WriteAllText(Path.Combine(AviraSDK.SavapiDirectory, "defs.vdf"), "definitions");
-            File.Delete(AviraSDK.LicenceKeyPath);
             SingletonServiceHelper<AntivirusService, IAntivirusService, IAntivirusServiceCallbacks>.StartServer(nameof(AntivirusServiceTests));
         }
 
@@ -58,30 +70,11 @@ namespace Security.Tests.Ipc
         }
 
         [Fact]
-        public void TheRefusedLicenceKeepsTheEngineRealtimeAndTheFolderWatcherDown()
+        public void TheRefusedLicenceStopsTheStartAndTheScanBeforeAnythingIsScanned()
         {
-            AvOperationResult init = null, realtime = null;
-            bool initialised = true;
-            int requests = 0;
-            Call(av =>
-            {
-                init = av.InitializeAntivirusSDK(true);
-                realtime = av.EnableRealtimeScanner(true);
-                requests = LicenceRequests;
-                av.EnableFolderWatcher(true, _folder);
-                initialised = av.IsAntivirusInitialised();
-            });
-
-            Assert.Equal(ErrorTypeFlag.LicenceDownloadFailure, init.ErrorFlags);
-            Assert.Equal(ErrorTypeFlag.LicenceDownloadFailure, realtime.ErrorFlags);
-            Assert.Equal(requests + 1, LicenceRequests);
-            Assert.False(initialised);
-            Assert.False(File.Exists(AviraSDK.LicenceKeyPath));
-        }
-
-        [Fact]
-        public void ACustomScanEndsAtTheRefusedLicenceWithoutScanning()
-        {
+            // The licence server refused: nothing of its answer is left.
+            File.Delete(Path.Combine(AppInfo.DataDirectory, "AvLicence.json"));
+            File.Delete(AviraSDK.LicenceKeyPath);
             Write("eicar.com", Eicar);
             var callbacks = AntivirusServiceCallbacks.Instance;
             int events = 0;
@@ -89,10 +82,16 @@ namespace Security.Tests.Ipc
             EventHandler<AvOperationResult> onComplete = (s, e) => events++;
             callbacks.CustomScanProgress += onProgress;
             callbacks.CustomScanCompleted += onComplete;
-            AvOperationResult started = null;
+            AvOperationResult init = null, started = null;
+            bool initialised = true;
             try
             {
-                Call(av => started = av.StartCustomScan(new OnDemandScanInfo { Paths = { _folder } }));
+                Call(av =>
+                {
+                    init = av.InitializeAntivirusSDK(false);
+                    started = av.StartCustomScan(new OnDemandScanInfo { Paths = { _folder } });
+                    initialised = av.IsAntivirusInitialised();
+                });
             }
             finally
             {
@@ -100,50 +99,102 @@ namespace Security.Tests.Ipc
                 callbacks.CustomScanCompleted -= onComplete;
             }
 
+            Assert.Equal(ErrorTypeFlag.LicenceDownloadFailure, init.ErrorFlags);
             Assert.Equal(ErrorTypeFlag.LicenceDownloadFailure, started.ErrorFlags);
+            Assert.False(initialised);
             Assert.Equal(0, events);
-            Assert.Equal(1, LicenceRequests);
+            Assert.Equal(2, LicenceRequests);
+            Assert.False(File.Exists(AviraSDK.LicenceKeyPath));
         }
 
         [Fact]
-        public void QuarantineEndsAtTheRefusedLicenceAndLeavesTheFileInPlace()
+        public void ACustomScanFindsTheEicarFileAndWithArchivesOnTheEicarZip()
         {
             string file = Write("eicar.com", Eicar);
-            QuarantineResult moved = null;
-            QuarantineItem[] listed = null;
-            Call(av =>
+            string zip = Local.Zip(Path.Combine(_folder, "eicar.zip"), ("eicar.com", Eicar));
+            Write("clean.com", "clean");
+            var callbacks = AntivirusServiceCallbacks.Instance;
+            var found = new ConcurrentQueue<string>();
+            AvOperationResult started = null, completed = null;
+            using (var done = new ManualResetEventSlim())
             {
-                moved = av.MoveFileToQuarantine(new MoveQuarantineArgs { File = file, ThreatName = "Eicar-Test-Signature", ThreatType = "virus" });
-                listed = av.GetQuarantineItems();
-            });
-
-            Assert.Null(moved);
-            Assert.Empty(listed);
-            Assert.Equal(Eicar, File.ReadAllText(file));
-            Assert.Equal(2, LicenceRequests);
-        }
-
-        [Fact]
-        public void ADefinitionsUpdateEndsAtTheRefusedLicence()
-        {
-            Exception error = null;
-            using (var failed = new ManualResetEventSlim())
-            {
-                EventHandler<SDKDownloadEventArgs> onError = (s, e) => { error = e.Error; failed.Set(); };
-                AntivirusServiceCallbacks.Instance.AviraDefinitionsError += onError;
+                EventHandler<ScanItemFoundArgs> onFound = (s, e) => found.Enqueue(e.FilePath);
+                EventHandler<AvOperationResult> onComplete = (s, e) => { completed = e; done.Set(); };
+                callbacks.CustomScanFoundItem += onFound;
+                callbacks.CustomScanCompleted += onComplete;
                 try
                 {
-                    Call(av => av.UpdateAviraDefinitions());
-                    Assert.True(failed.Wait(TimeSpan.FromSeconds(10)));
+                    Call(av =>
+                    {
+                        av.InitializeAntivirusSDK(false);
+                        av.SetOnAccessScanArchives(true);
+                        started = av.StartCustomScan(new OnDemandScanInfo { Paths = { _folder } });
+                    });
+                    Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
                 }
                 finally
                 {
-                    AntivirusServiceCallbacks.Instance.AviraDefinitionsError -= onError;
+                    callbacks.CustomScanFoundItem -= onFound;
+                    callbacks.CustomScanCompleted -= onComplete;
                 }
             }
 
-            Assert.Equal("License does not exist", error.Message);
-            Assert.Equal(1, LicenceRequests);
+            Assert.True(started.Successful);
+            Assert.True(completed.Successful);
+            Assert.Equal(new[] { file, zip }.OrderBy(f => f), found.OrderBy(f => f));
+        }
+
+        [Fact]
+        public void WithRealtimeOnAnEicarFileWrittenIntoAWatchedFolderIsQuarantined()
+        {
+            OnAccessSession.WatchedFolders.Clear();
+            OnAccessSession.WatchedFolders.Add(_folder);
+            AvOperationResult realtime = null;
+            Call(av => realtime = av.EnableRealtimeScanner(false));
+            string file = Write("eicar.com", Eicar);
+            string clean = Write("clean.com", "clean");
+            bool removed = SpinWait.SpinUntil(() => !File.Exists(file), TimeSpan.FromSeconds(10));
+            QuarantineItem[] listed = null;
+            Call(av =>
+            {
+                listed = av.GetQuarantineItems();
+                av.PauseRealtimeScanner(false);
+            });
+
+            Assert.True(realtime.Successful);
+            Assert.True(removed);
+            Assert.Contains(listed, i => i.OriginalPath == file);
+            Assert.True(File.Exists(clean));
+        }
+
+        [Fact]
+        public void QuarantineMovesListsRestoresAndDeletesAnItem()
+        {
+            string file = Write("eicar.com", Eicar);
+            var args = new MoveQuarantineArgs { File = file, ThreatName = "Eicar-Test-Signature", ThreatType = "virus" };
+            QuarantineResult moved = null;
+            bool movedAway = false, restored = false, deleted = false;
+            string restoredText = null;
+            QuarantineItem[] listed = null, left = null;
+            Call(av =>
+            {
+                moved = av.MoveFileToQuarantine(args);
+                movedAway = !File.Exists(file);
+                listed = av.GetQuarantineItems();
+                restored = av.RestoreQuarantineItem(moved.Item, _local.Folder("desktop"));
+                restoredText = File.ReadAllText(file);
+                deleted = av.DeleteQuarantineItem(av.MoveFileToQuarantine(args).Item);
+                left = av.GetQuarantineItems();
+            });
+
+            Assert.True(moved.Success);
+            Assert.True(movedAway);
+            Assert.Contains(listed, i => i.Id == moved.Item.Id && i.OriginalPath == file);
+            Assert.True(restored);
+            Assert.Equal(Eicar, restoredText);
+            Assert.True(deleted);
+            Assert.DoesNotContain(left, i => i.OriginalPath == file);
+            Assert.False(File.Exists(file));
         }
     }
 }
