@@ -423,7 +423,7 @@ namespace Engine.Win.ipc.Antivirus
 
             try
             {
-                var initResult = await this.InitializeAntivirusSDK(false, true, message);
+                await this.InitializeAntivirusSDK(false, true, message);
                 if (_cachedDriverInstallError != null)
                 {
                     Log.Info(_logCat, $"EnableRealtimeScanner, error: {this._cachedDriverInstallError.ErrorFlags}");
@@ -432,7 +432,7 @@ namespace Engine.Win.ipc.Antivirus
 
                 if (!_initialized)
                 {
-                    return initResult.HasError ? initResult : AvOperationResult.Failed(error: Constants.SCANNER_FAILED_TO_INITIALIZE_KEY, errorType: ErrorTypeFlag.AntivirusEngineNotInitialised);
+                    return AvOperationResult.Failed(error: Constants.SCANNER_FAILED_TO_INITIALIZE_KEY, errorType: ErrorTypeFlag.AntivirusEngineNotInitialised);
                 }
 
                 lock (_realtimeEnablePauseLock)
