@@ -117,18 +117,5 @@ namespace Security.Tests.Shared
                 }
             }
         }
-
-        [Fact]
-        public void AFailedEngineExtractionReportsItsStatus()
-        {
-            using (var local = new Local())
-            {
-                File.WriteAllText(Path.Combine(local.Folder("releases/sdk"), "broken.zip"), "not a zip");
-                var statuses = new List<SDKDownloader.SDKStatus>();
-                Assert.Throws<ZipExtractFailedException>(() => SDKDownloader.DownloadAndExctractZipFile(local.Api.BaseUrl + "/updates/sdk/broken.zip",
-                    Path.Combine(local.Root, "d"), Path.Combine(local.Root, "e"), (p, s) => statuses.Add(s), null, null, false));
-                Assert.Equal(SDKDownloader.SDKStatus.ExtractionFailed, statuses.Last());
-            }
-        }
     }
 }

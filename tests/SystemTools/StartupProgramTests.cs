@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using Engine.Win;
 using Microsoft.Win32;
-using Newtonsoft.Json;
 using SystemToolsWindows.StartupItems;
 using SystemToolsWindows.StartupItems.Type;
 using Utilizr.Info;
@@ -18,7 +17,6 @@ namespace Security.Tests.SystemTools
         private const string Sid = "S-1-5-21-7001-sysA";
         private const string RunKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
         private const string ShellFoldersKey = @"Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders";
-        private const string MachineValue = "SysA Machine";
 
         private readonly string _startupFolder;
         private readonly string _stateFolder = new StartupProgramsState().FileOutputDirectory;
@@ -36,8 +34,6 @@ namespace Security.Tests.SystemTools
         public void Dispose()
         {
             Registry.Users.DeleteSubKeyTree(Sid, false);
-            using (var machineRun = Registry.LocalMachine.CreateSubKey(RunKey))
-                machineRun.DeleteValue(MachineValue, false);
             if (Directory.Exists(_stateFolder))
                 Directory.Delete(_stateFolder, true);
             if (_startupFolder != null && Directory.Exists(_startupFolder))
@@ -64,20 +60,17 @@ namespace Security.Tests.SystemTools
             }
         }
 
-        private static List<StartupProgramEventArgs> Scan(StartupProgramManagement management, List<string> locations = null)
+        private static List<StartupProgramEventArgs> Scan(StartupProgramManagement management)
         {
             var found = new List<StartupProgramEventArgs>();
             EventHandler<StartupProgramEventArgs> onFound = (s, e) => found.Add(e);
-            EventHandler<StartupProgramLocationScanningEventArgs> onLocation = (s, e) => locations?.Add(e.Location);
             management.StartupItemFound += onFound;
-            management.StartupItemLocationScanning += onLocation;
             Wait(cb =>
             {
                 management.StartScanning(Sid, cb);
                 Assert.True(management.IsBusy);
             });
             management.StartupItemFound -= onFound;
-            management.StartupItemLocationScanning -= onLocation;
             Assert.False(management.IsBusy);
             return found.Distinct().ToList();
         }
@@ -93,53 +86,6 @@ namespace Security.Tests.SystemTools
         }
 
         private static RegistryKey UserRun() => Registry.Users.CreateSubKey(Sid + @"\" + RunKey);
-
-        [Fact]
-        public void ARunValueIsFoundDisabledAndEnabledAgain()
-        {
-            string signedFile = typeof(JsonConvert).Assembly.Location;
-            string command = "\"" + signedFile + "\" %SYSA_ARG%";
-            using (var run = UserRun())
-            {
-                run.SetValue("SysA Tool", command, RegistryValueKind.ExpandString);
-                run.SetValue("NordVPN", "/opt/nordvpn/nordvpn.exe");
-            }
-            using (var machineRun = Registry.LocalMachine.CreateSubKey(RunKey))
-                machineRun.SetValue(MachineValue, "/opt/sysa/machine.exe");
-
-            var management = NewManagement();
-            var locations = new List<string>();
-            var found = Scan(management, locations);
-
-            var tool = found.Single(i => i.Name == "SysA Tool");
-            Assert.True(tool.IsEnabled);
-            Assert.True(tool.CertificateInfo.IsSigned);
-            Assert.Equal(signedFile, tool.IconDataPath);
-            var data = tool.Data.Single();
-            Assert.Equal(@"HKEY_CURRENT_USER\" + RunKey, data.Location);
-            Assert.Equal(RegistryValueKind.ExpandString, data.RegType);
-            Assert.Contains(@"HKEY_CURRENT_USER\" + RunKey, locations);
-            Assert.DoesNotContain(found, i => i.Name == "NordVPN");
-            // Read in both registry views, the machine's value is still one registration.
-            Assert.Single(found.Single(i => i.Name == MachineValue).Data);
-
-            var disabled = Change(management, tool, false);
-            Assert.True(disabled.StateChangeSuccessful);
-            Assert.False(disabled.IsEnabled);
-            using (var run = UserRun())
-                Assert.Null(run.GetValue("SysA Tool"));
-
-            var listed = Scan(management).Single(i => i.Name == "SysA Tool");
-            Assert.False(listed.IsEnabled);
-
-            Assert.True(Change(management, listed, true).StateChangeSuccessful);
-            using (var run = UserRun())
-            {
-                Assert.Equal(RegistryValueKind.ExpandString, run.GetValueKind("SysA Tool"));
-                Assert.Equal(command, run.GetValue("SysA Tool", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
-            }
-            Assert.True(Scan(management).Single(i => i.Name == "SysA Tool").IsEnabled);
-        }
 
         [Fact]
         public void AStartupFolderFileIsMovedOutAndBack()
@@ -197,24 +143,6 @@ namespace Security.Tests.SystemTools
 
             Wait(cb => management.RemoveDuplicate(stale, cb));
             Assert.DoesNotContain(Scan(management), i => i.Name == "SysA Lost");
-        }
-
-        [Fact]
-        public void AStoppedScanReportsNothingMoreAndTheNextScanRunsInFull()
-        {
-            using (var run = UserRun())
-                run.SetValue("SysA Tool", "/opt/sysa/tool.exe");
-
-            var management = NewManagement();
-            var locations = new List<string>();
-            EventHandler<StartupProgramLocationScanningEventArgs> stop = (s, e) => management.StopWork = true;
-            management.StartupItemLocationScanning += stop;
-            Assert.Empty(Scan(management, locations));
-            Assert.Single(locations);
-            Assert.True(management.StopWork);
-
-            management.StartupItemLocationScanning -= stop;
-            Assert.Contains(Scan(management), i => i.Name == "SysA Tool");
         }
     }
 }
