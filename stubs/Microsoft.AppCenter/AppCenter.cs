@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.AppCenter (.Analytics, .Crashes), the telemetry and crash reporting
-// client, which no registry serves here. It records what it is given and sends nothing.
+// client, which no registry serves here. It records the events it is given and sends nothing.
 using System;
 using System.Collections.Generic;
 
@@ -7,14 +7,8 @@ namespace Microsoft.AppCenter
 {
     public static class AppCenter
     {
-        public static string AppSecret { get; private set; }
-
-        public static Type[] Services { get; private set; }
-
         public static void Start(string appSecret, params Type[] services)
         {
-            AppSecret = appSecret;
-            Services = services;
         }
     }
 }
@@ -37,24 +31,16 @@ namespace Microsoft.AppCenter.Crashes
 {
     public class ErrorAttachmentLog
     {
-        public string FileName { get; private set; }
-
-        public string Text { get; private set; }
-
         public static ErrorAttachmentLog AttachmentWithText(string text, string fileName)
         {
-            return new ErrorAttachmentLog { Text = text, FileName = fileName };
+            return new ErrorAttachmentLog();
         }
     }
 
     public class Crashes
     {
-        public static List<Exception> Errors { get; } = new List<Exception>();
-
         public static void TrackError(Exception exception, IDictionary<string, string> properties = null, params ErrorAttachmentLog[] attachments)
         {
-            lock (Errors)
-                Errors.Add(exception);
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for SCAPISharp, the .NET wrapper of the Windows Security Center API and of the AMS
 // protected service (Windows itself, absent here). It records what it is given, machine-wide as
-// the Security Center does: the registered product, its remediation path, the state and up-to-date
-// flag last reported and the sub-statuses. A state is taken as any enum, since the product reports
+// the Security Center does: the registered product, its remediation path, and the state and
+// up-to-date flag last reported. A state is taken as any enum, since the product reports
 // its own states as well as SCAPI_PRODUCT_STATE.
 using System;
 using System.Collections.Generic;
@@ -36,7 +36,6 @@ namespace SCAPISharp
         public string RemediationPath { get; set; }
         public string State { get; set; }
         public bool UpToDate { get; set; }
-        public WSC_SECURITY_PRODUCT_SUBSTATUS[] SubStatus { get; set; }
     }
 
     public class Scapi
@@ -117,11 +116,6 @@ namespace SCAPISharp
         public void AmsWscUpdateSubStatus(WSC_SECURITY_PRODUCT_SUBSTATUS firewall, WSC_SECURITY_PRODUCT_SUBSTATUS antivirus, WSC_SECURITY_PRODUCT_SUBSTATUS antispyware)
         {
             AssertAms();
-            lock (LOCK)
-            {
-                if (_own != null)
-                    _own.SubStatus = new[] { firewall, antivirus, antispyware };
-            }
         }
 
         public void AmsWscPrepareUninstall()

@@ -54,8 +54,6 @@ namespace nfapinet
         public uint filteringFlag;
         public uint processId;
         public int direction;
-        public ushort ip_family;
-        public byte[] localAddress;
         public byte[] remoteAddress;
     }
 
@@ -168,7 +166,6 @@ namespace nfapinet
             {
                 processId = processId,
                 direction = (int)NF_DIRECTION.NF_D_OUT,
-                ip_family = (ushort)remote.AddressFamily,
                 remoteAddress = SocketAddressBytes(remote),
             };
             ulong id;
