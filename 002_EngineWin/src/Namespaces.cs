@@ -1,4 +1,4 @@
-// Namespaces that files import but that hold nothing this build needs yet.
+// Namespaces that files import and that hold nothing.
 
 namespace Engine.Win.wsc.Products
 {

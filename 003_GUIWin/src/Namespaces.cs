@@ -1,4 +1,4 @@
-// Namespaces that files import but that hold nothing this build needs yet. Another assembly's
+// Namespaces that files import and that hold nothing. Another assembly's
 // empty namespace is not seen here, so these are declared in this one.
 
 namespace CyleRia.Products
