@@ -44,14 +44,7 @@ namespace Security.Tests.Ipc
 
         public void Dispose()
         {
-            using (var disconnected = new ManualResetEventSlim())
-            {
-                EventHandler onDisconnected = (s, e) => disconnected.Set();
-                AntivirusServiceCallbacks.Instance.Disconnected += onDisconnected;
-                SingletonServiceHelper<AntivirusService, IAntivirusService, IAntivirusServiceCallbacks>.StopServer();
-                disconnected.Wait(TimeSpan.FromSeconds(5));
-                AntivirusServiceCallbacks.Instance.Disconnected -= onDisconnected;
-            }
+            IpcRulesTests.StopAndWaitForTheReceiver<AntivirusService, IAntivirusService, IAntivirusServiceCallbacks>(AntivirusServiceCallbacks.Instance);
             _local.Dispose();
         }
 

@@ -24,14 +24,7 @@ namespace Security.Tests.Ipc
 
         public void Dispose()
         {
-            using (var disconnected = new ManualResetEventSlim())
-            {
-                EventHandler onDisconnected = (s, e) => disconnected.Set();
-                ApplicationsServiceCallbacks.Instance.Disconnected += onDisconnected;
-                SingletonServiceHelper<ApplicationsService, IApplicationsService, IApplicationsServiceCallbacks>.StopServer();
-                disconnected.Wait(TimeSpan.FromSeconds(5));
-                ApplicationsServiceCallbacks.Instance.Disconnected -= onDisconnected;
-            }
+            IpcRulesTests.StopAndWaitForTheReceiver<ApplicationsService, IApplicationsService, IApplicationsServiceCallbacks>(ApplicationsServiceCallbacks.Instance);
             Registry.Users.DeleteSubKeyTree(Sid, false);
         }
 

@@ -54,17 +54,24 @@ namespace Security.Tests.Ipc
             }
         }
 
-        private static bool StopAndWaitForTheReceiver()
+        internal static bool StopAndWaitForTheReceiver<TService, TInterface, TCallbacks>(object receiver)
+            where TService : class, TInterface
         {
+            var disconnectedEvent = receiver.GetType().GetEvent("Disconnected");
             using (var disconnected = new ManualResetEventSlim())
             {
                 EventHandler onDisconnected = (s, e) => disconnected.Set();
-                JunkShredderServiceCallbacks.Instance.Disconnected += onDisconnected;
-                SingletonServiceHelper<JunkShredderService, IJunkShredderService, IJunkShredderServiceCallbacks>.StopServer();
+                disconnectedEvent.AddEventHandler(receiver, onDisconnected);
+                SingletonServiceHelper<TService, TInterface, TCallbacks>.StopServer();
                 bool told = disconnected.Wait(TimeSpan.FromSeconds(5));
-                JunkShredderServiceCallbacks.Instance.Disconnected -= onDisconnected;
+                disconnectedEvent.RemoveEventHandler(receiver, onDisconnected);
                 return told;
             }
+        }
+
+        private static bool StopAndWaitForTheReceiver()
+        {
+            return StopAndWaitForTheReceiver<JunkShredderService, IJunkShredderService, IJunkShredderServiceCallbacks>(JunkShredderServiceCallbacks.Instance);
         }
 
         [Fact]

@@ -25,14 +25,7 @@ namespace Security.Tests.Ipc
 
         public void Dispose()
         {
-            using (var disconnected = new ManualResetEventSlim())
-            {
-                EventHandler onDisconnected = (s, e) => disconnected.Set();
-                JunkShredderServiceCallbacks.Instance.Disconnected += onDisconnected;
-                SingletonServiceHelper<JunkShredderService, IJunkShredderService, IJunkShredderServiceCallbacks>.StopServer();
-                disconnected.Wait(TimeSpan.FromSeconds(5));
-                JunkShredderServiceCallbacks.Instance.Disconnected -= onDisconnected;
-            }
+            IpcRulesTests.StopAndWaitForTheReceiver<JunkShredderService, IJunkShredderService, IJunkShredderServiceCallbacks>(JunkShredderServiceCallbacks.Instance);
             if (Directory.Exists(_root))
                 Directory.Delete(_root, true);
         }

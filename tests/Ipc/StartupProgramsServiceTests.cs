@@ -27,14 +27,7 @@ namespace Security.Tests.Ipc
 
         public void Dispose()
         {
-            using (var disconnected = new ManualResetEventSlim())
-            {
-                EventHandler onDisconnected = (s, e) => disconnected.Set();
-                StartupProgramsServiceCallbacks.Instance.Disconnected += onDisconnected;
-                SingletonServiceHelper<StartupProgramsService, IStartupProgramService, IStartupProgramServiceCallbacks>.StopServer();
-                disconnected.Wait(TimeSpan.FromSeconds(5));
-                StartupProgramsServiceCallbacks.Instance.Disconnected -= onDisconnected;
-            }
+            IpcRulesTests.StopAndWaitForTheReceiver<StartupProgramsService, IStartupProgramService, IStartupProgramServiceCallbacks>(StartupProgramsServiceCallbacks.Instance);
             Registry.Users.DeleteSubKeyTree(Sid, false);
             if (Directory.Exists(_stateFolder))
                 Directory.Delete(_stateFolder, true);

@@ -26,14 +26,7 @@ namespace Security.Tests.Ipc
 
         public void Dispose()
         {
-            using (var disconnected = new ManualResetEventSlim())
-            {
-                EventHandler onDisconnected = (s, e) => disconnected.Set();
-                UrlBlockerServiceCallbacks.Instance.Disconnected += onDisconnected;
-                SingletonServiceHelper<UrlBlockerService, IUrlBlockerService, IUrlBlockerServiceCallbacks>.StopServer();
-                disconnected.Wait(TimeSpan.FromSeconds(5));
-                UrlBlockerServiceCallbacks.Instance.Disconnected -= onDisconnected;
-            }
+            IpcRulesTests.StopAndWaitForTheReceiver<UrlBlockerService, IUrlBlockerService, IUrlBlockerServiceCallbacks>(UrlBlockerServiceCallbacks.Instance);
         }
 
         private static T Call<T>(Func<IUrlBlockerServiceWrapper, T> call)
