@@ -70,12 +70,12 @@ namespace GUI.Win.Util
 		{
 			AsyncHelper.BeginExecute(() =>
 			{
-				// Polls until a process named Strings.InstallerProcessName exists, checking once a
+				// Polls while a process named Strings.InstallerProcessName runs, checking once a
 				// second; the icon is only created after that. Init failures are retried every 5
 				// seconds until one attempt succeeds.
 				while (true)
 				{
-					if (Process.GetProcessesByName(Strings.InstallerProcessName).Length == 0)
+					if (Process.GetProcessesByName(Strings.InstallerProcessName).Length != 0)
 					{
 						Sleeper.Sleep(1000);
 						continue;
@@ -227,6 +227,7 @@ namespace GUI.Win.Util
 			_contextMenu.Items.Add(_aboutMenuItem);
 			_contextMenu.Items.Add(_exitMenuItem);
 			_contextMenu.Items.Add(_troubleshootingMenuItem);
+			_contextMenu.Items.Add(_decompressMenuItem);
 			_contextMenu.Items.Add(_newsMenuItem);
 			// The definition update entry is added only when the install options ask for it, and
 			// after the fixed items, so it always comes last.
