@@ -241,7 +241,8 @@ namespace GUI.Win.ViewModel
             PwdAutoLock.ShowWarning += (s, e) =>
             {
                 if (!SharedDesktop.Settings.Instance.PwdVaultAutoLockNotifcation) { return; }
-                if (SharedDesktop.Settings.Instance.PwdVaultAutoLockUnsavedChangesAction == AutoLockUnsavedAction.ShowWarning) { return; }
+                // With ShowWarning, pending edits hold the lock off, so there is no lock to warn of.
+                if (SharedDesktop.Settings.Instance.PwdVaultAutoLockUnsavedChangesAction == AutoLockUnsavedAction.ShowWarning && DirtyFlag) { return; }
 
                 // The notification mentions unsaved changes only when there are pending edits that
                 // the Lock setting will discard.
