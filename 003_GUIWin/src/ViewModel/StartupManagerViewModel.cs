@@ -357,12 +357,15 @@ namespace GUI.Win.ViewModel
                             catch (Exception e)
                             {
                                 Log.Exception(LogCat, e, "Caught exception while trying to close proxy for service callbacks");
+                                // The scan never started, so a new one is allowed.
+                                ProgressState = OperationControlState.Stopped;
                             }
                         });
             }
             catch (Exception e)
             {
                 Log.Exception(LogCat, e);
+                ProgressState = OperationControlState.Stopped;
             }
         }
 
