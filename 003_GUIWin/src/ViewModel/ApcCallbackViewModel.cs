@@ -12,7 +12,7 @@ namespace GUI.Win.ViewModel
     /// Popup for a one-time file scan. It shows progress, then the result, and raises Close a
     /// minute after the scan completion state changes.
     /// </summary>
-    public class ApcCallbackViewModel : ParentViewModel
+    public class ApcCallbackViewModel : ParentViewModel, IDisposable
     {
         private string _filePath;
         private bool _scanComplete;
@@ -183,7 +183,7 @@ namespace GUI.Win.ViewModel
             FilePath = filePath;
             CloseCommand = new RelayCommand(OnClose);
 
-            L.LocaleChanged += (e, s) => InitText();
+            L.LocaleChanged += LocaleChanged;
         }
 
         public bool WasShown
@@ -213,6 +213,16 @@ namespace GUI.Win.ViewModel
         private void InitText()
         {
             OnPropertyChanged(nameof(Message), nameof(Header), nameof(ButtonText));
+        }
+
+        private void LocaleChanged(object sender, EventArgs e)
+        {
+            InitText();
+        }
+
+        public void Dispose()
+        {
+            L.LocaleChanged -= LocaleChanged;
         }
     }
 }

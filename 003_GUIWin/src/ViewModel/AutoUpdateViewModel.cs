@@ -166,12 +166,14 @@ namespace GUI.Win.ViewModel
             try { if (!Engine.Win.ServiceUtil.IsRunning()) ServiceDisconnected(); }
             catch (Exception ex) { Log.Exception(LogCat, ex, "Failed to check if service is running"); }
 
-            L.LocaleChanged += (s, e) =>
-            {
-                // These values come from translatable or localised sources, so they are re-raised
-                // for the bindings to refresh in the new language.
-                OnPropertyChanged(nameof(Stream), nameof(MessageText), nameof(ButtonText));
-            };
+            L.LocaleChanged += LocaleChanged;
+        }
+
+        private void LocaleChanged(object sender, EventArgs e)
+        {
+            // These values come from translatable or localised sources, so they are re-raised
+            // for the bindings to refresh in the new language.
+            OnPropertyChanged(nameof(Stream), nameof(MessageText), nameof(ButtonText));
         }
 
         private void CheckingForUpdatesState()
@@ -297,8 +299,8 @@ namespace GUI.Win.ViewModel
         }
 
         /// <summary>
-        /// This removes the handlers added in the constructor so the shared callback instance stops
-        /// reaching this view model.
+        /// This removes the handlers added in the constructor so the shared callback instance and
+        /// the locale event stop reaching this view model.
         /// </summary>
         public void Dispose()
         {
@@ -308,6 +310,7 @@ namespace GUI.Win.ViewModel
             SSAppServiceCallbacks.Instance.UpdateFailed -= UpdateFailed;
             SSAppServiceCallbacks.Instance.UpdatedSuccessfully -= UpdatedSuccessfully;
             SSAppServiceCallbacks.Instance.Disconnected -= ServiceDisconnected;
+            L.LocaleChanged -= LocaleChanged;
         }
     }
 }

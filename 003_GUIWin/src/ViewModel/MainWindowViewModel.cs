@@ -126,7 +126,11 @@ namespace GUI.Win.ViewModel
             {
                 viewModel = new ApcCallbackViewModel(data.FilePath);
                 var window = new ApcCallback(viewModel);
-                window.Closed += (s, e) => _apcScans.Remove(data.FilePath);
+                window.Closed += (s, e) =>
+                {
+                    _apcScans.Remove(data.FilePath);
+                    viewModel.Dispose();
+                };
                 _apcScans[data.FilePath] = viewModel;
                 window.Show();
                 viewModel.WasShown = true;

@@ -45,8 +45,12 @@ namespace GUI.Win.Notifications.Tray
             ClickCommand = new RelayCommand(DoClickAction);
             LayoutRoot.DataContext = this;
 
-            // Only the translatable texts need re-raising when the language changes.
-            L.LocaleChanged += (s, e) => OnPropertyChanged(nameof(Title), nameof(Text));
+            // Only the translatable texts need re-raising when the language changes. A closed
+            // panel stops listening, so it can be freed; loaded again, it listens again.
+            EventHandler localeChanged = (s, e) => OnPropertyChanged(nameof(Title), nameof(Text));
+            L.LocaleChanged += localeChanged;
+            Loaded += (s, e) => { L.LocaleChanged -= localeChanged; L.LocaleChanged += localeChanged; };
+            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
         }
 
         #region non-bound

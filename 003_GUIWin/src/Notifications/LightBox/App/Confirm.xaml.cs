@@ -48,8 +48,12 @@ namespace GUI.Win.Notifications.LightBox.App
 			LayoutRoot.DataContext = this;
 
 			// The text properties are get-only, so a locale change only re-raises them and the
-			// bindings re-read Translation.
-			L.LocaleChanged += (s, e) => OnPropertyChanged(nameof(Title), nameof(Message), nameof(AffirmButtonText), nameof(NegativeButtonText));
+			// bindings re-read Translation. A closed dialog stops listening, so it can be freed;
+			// loaded again, it listens again.
+			EventHandler localeChanged = (s, e) => OnPropertyChanged(nameof(Title), nameof(Message), nameof(AffirmButtonText), nameof(NegativeButtonText));
+			L.LocaleChanged += localeChanged;
+			Loaded += (s, e) => { L.LocaleChanged -= localeChanged; L.LocaleChanged += localeChanged; };
+			Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
 		}
 
 		protected virtual void OnPropertyChanged(params string[] propertyNames)

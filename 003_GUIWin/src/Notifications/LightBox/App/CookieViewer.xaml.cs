@@ -41,7 +41,11 @@ namespace GUI.Win.Notifications.LightBox.App
 			ButtonText = GetText.L._i(SystemToolsWindowsStrings.ButtonSave);
 			ButtonCommand = buttonCommand;
 
-			L.LocaleChanged += (s, e) => OnPropertyChanged(nameof(HeaderText), nameof(DescriptionText), nameof(ButtonText));
+			// A closed viewer stops listening, so it can be freed; loaded again, it listens again.
+			EventHandler localeChanged = (s, e) => OnPropertyChanged(nameof(HeaderText), nameof(DescriptionText), nameof(ButtonText));
+			L.LocaleChanged += localeChanged;
+			Loaded += (s, e) => { L.LocaleChanged -= localeChanged; L.LocaleChanged += localeChanged; };
+			Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
 
 			// Cookies are grouped by host with leading and trailing dots and slashes trimmed.
 			// Groups are ordered by cookie count, largest first, then by host. For example,
