@@ -371,7 +371,7 @@ namespace GUI.Win.ViewModel
 						{
 							"LastSelectedItem"
 						});
-						OnSelectedDuplicateItemChanged(value);
+						OnSelectedDuplicateItemChanged(LastSelectedItem);
 						UpdatePreview(fromGroupNotItem: false);
 					}
 					return;

@@ -216,7 +216,7 @@ namespace GUI.Win.ViewModel
             OnPropertyChanged(
                 nameof(SetupTitle),
                 nameof(SetupMessage),
-                nameof(ManageIcon),
+                nameof(ManageButtonText),
                 nameof(ManageMessage),
                 nameof(GetStartedButtonText),
                 nameof(ManageTitle)
