@@ -224,7 +224,7 @@ namespace SharedDesktop
                             if (progress != null)
                                 progress(1, zip.Entries.Count, zip.Entries.Count);
 
-                            return zipFile;
+                            return extractDir;
                         }
 
                         Log.Info(logCat, $"Files do not match extract count, extracting [Files={fileCount} Zip={zip.Entries.Count}]");

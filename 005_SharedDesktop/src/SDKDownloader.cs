@@ -97,7 +97,7 @@ namespace SharedDesktop
                     if (IsCachedSavapiValid(extractPath))
                     {
                         Log.Info("Using cached SavAPI.zip");
-                        return;
+                        break;
                     }
 
                     Log.Info(LogCat, "Downloading and exctracting sdk zip: " + url);

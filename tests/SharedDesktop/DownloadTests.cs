@@ -70,7 +70,7 @@ namespace Security.Tests.Shared
                 string done = local.Folder("done");
                 File.WriteAllText(Path.Combine(done, "a.txt"), "old");
                 File.WriteAllText(Path.Combine(done, "b.txt"), "old");
-                Assert.Equal(zip, FileDownloader.ExtractFile(done, zip));
+                Assert.Equal(done, FileDownloader.ExtractFile(done, zip));
                 Assert.Equal("old", File.ReadAllText(Path.Combine(done, "a.txt")));
             }
         }
@@ -102,8 +102,9 @@ namespace Security.Tests.Shared
 
                     // A valid copy is used as it is, without asking the server.
                     int asked = local.Api.Requests.Count;
-                    SDKDownloader.DownloadAndExctractZipFile(url, downloads, engine, null, null, null, false);
+                    SDKDownloader.DownloadAndExctractZipFile(url, downloads, engine, null, () => completed++, null, false);
                     Assert.Equal(asked, local.Api.Requests.Count);
+                    Assert.Equal(2, completed);
 
                     // A changed file fails the check and sends it back to the server.
                     File.WriteAllText(Path.Combine(engine, "savapi.dll"), "tampered");
