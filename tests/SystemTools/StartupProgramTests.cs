@@ -144,5 +144,12 @@ namespace Security.Tests.SystemTools
             Wait(cb => management.RemoveDuplicate(stale, cb));
             Assert.DoesNotContain(Scan(management), i => i.Name == "SysA Lost");
         }
+
+        [Fact]
+        public void AProgramNamedWithAndWithoutItsExtensionIsOneItemInASet()
+        {
+            var set = new HashSet<StartupProgramEventArgs> { new StartupProgramEventArgs { Name = "SysA Tool.exe" } };
+            Assert.False(set.Add(new StartupProgramEventArgs { Name = "sysa tool" }));
+        }
     }
 }

@@ -116,8 +116,8 @@ namespace SystemToolsWindows.StartupItems
 			if (obj2 == null) return false;
 			
 			// All five fields must match, and they are the same fields that feed GetHashCode.
-			return obj2.Data.Equals(Data)
-			       && obj2.Location.Equals(Location)
+			return string.Equals(obj2.Data, Data)
+			       && string.Equals(obj2.Location, Location)
 			       && obj2.SaveType.Equals(SaveType)
 			       && obj2.RegType == RegType
 			       && obj2.RegView == RegView;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.Serialization;
 using SystemToolsWindows.Certificate;
 using Utilizr.FileSystem;
@@ -199,8 +200,11 @@ namespace SystemToolsWindows.StartupItems
 
 		public override int GetHashCode()
 		{
-			// A null Name hashes the same as an empty one.
-			return Name != null ? Name.GetHashCode() : string.Empty.GetHashCode();
+			// Hashes the name as Equals compares it, without an executable extension and ignoring
+			// case; a null Name hashes the same as an empty one.
+			var name = Name ?? string.Empty;
+			var extension = ExecutableExtensionRemover.FileExtensions.FirstOrDefault(e => name.EndsWith(e, StringComparison.OrdinalIgnoreCase));
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(extension == null ? name : name.Substring(0, name.Length - extension.Length));
 		}
 
 		protected virtual void OnStateChanged()
