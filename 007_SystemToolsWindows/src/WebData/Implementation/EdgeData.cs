@@ -59,7 +59,7 @@ namespace SystemToolsWindows.WebData.Implementation
 
         public override void TryGetCookies()
         {
-            var cookieEntries = GetColumnEntriesInSQLite3Table(CookieSQLiteFile, "cookies", new string[]{ "host_key", "name", "path", }, "Can't read cookies!");
+            var cookieEntries = GetColumnEntriesInSQLite3Table(CookieSQLiteFile, "cookies", new string[]{ "host_key", "name", "path", });
             Cookies = CookieInfo.FromSqlString(WebBrowser, CookieSQLiteFile, cookieEntries);
         }
 
@@ -80,7 +80,7 @@ namespace SystemToolsWindows.WebData.Implementation
 
         public override void TryGetHistory()
         {
-            var historyEntries = GetColumnEntriesInSQLite3Table(HistorySQLiteFile, "urls", new string[] { "url", "visit_count" }, "Can't read history!");
+            var historyEntries = GetColumnEntriesInSQLite3Table(HistorySQLiteFile, "urls", new string[] { "url", "visit_count" });
             History = HistoryInfo.FromSqlString(historyEntries);
         }
 
@@ -92,13 +92,13 @@ namespace SystemToolsWindows.WebData.Implementation
                 using (var command = new SQLiteCommand(connection))
                 {
                     command.CommandType = System.Data.CommandType.Text;
-                    // The downloaded file is matched against tab_url, and only the first matching
+                    // The downloaded file is matched against target_path, and only the first matching
                     // row's url is used; with no match the empty string is returned.
                     command.CommandText = @"
-                        SELECT url,visit_count,start_time,end_time,* from downloads
-                        LEFT JOIN downloads_url_chains ON id = downloads_url_chains.id
+                        SELECT downloads_url_chains.url,visit_count,start_time,end_time,* from downloads
+                        LEFT JOIN downloads_url_chains ON downloads.id = downloads_url_chains.id
                         LEFT JOIN urls ON downloads_url_chains.url = urls.id
-                        WHERE tab_url=@p1";
+                        WHERE target_path=@p1";
                     // Passed as a parameter so quotes or other characters in the file path cannot
                     // alter the SQL text.
                     command.Parameters.Add(new SQLiteParameter("@p1", downloadedFile));

@@ -100,7 +100,7 @@ namespace SystemToolsWindows.WebData.Implementation
                 using(var command = new SQLiteCommand(connection))
                 {
                     command.CommandType = System.Data.CommandType.Text;
-                    command.CommandText = @"SELECT source,place_id,lastModified FROM moz_annos WHERE content=@p1";
+                    command.CommandText = @"SELECT url,place_id,lastModified FROM moz_annos JOIN moz_places ON moz_places.id = place_id WHERE content=@p1";
                     var formattedDownloadedFile = "file:///" + downloadedFile.Replace('\\', '/');
                     command.Parameters.Add(new SQLiteParameter("@p1", formattedDownloadedFile));
                     using (var reader = command.ExecuteReader())
@@ -118,13 +118,13 @@ namespace SystemToolsWindows.WebData.Implementation
 
         public override void TryGetHistory()
         {
-            var historyEntries = GetColumnEntriesInSQLite3Table(HistorySQLiteFile, "moz_places", new string[]{ "url", "visit_count" }, "Can't read history!");
+            var historyEntries = GetColumnEntriesInSQLite3Table(HistorySQLiteFile, "moz_places", new string[]{ "url", "visit_count" });
             History = HistoryInfo.FromSqlString(historyEntries);
         }
 
         public override void TryGetCookies()
         {
-            var cookieEntries = GetColumnEntriesInSQLite3Table(CookieSQLiteFile, "moz_cookies", new string[]{ "baseDomain", "name", "path", }, "Can't read cookies!");
+            var cookieEntries = GetColumnEntriesInSQLite3Table(CookieSQLiteFile, "moz_cookies", new string[]{ "baseDomain", "name", "path", });
             Cookies = CookieInfo.FromSqlString(WebBrowser, CookieSQLiteFile, cookieEntries);
         }
 
