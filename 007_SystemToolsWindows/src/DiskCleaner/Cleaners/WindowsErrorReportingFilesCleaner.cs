@@ -455,9 +455,9 @@ namespace SystemToolsWindows.DiskCleaner.Cleaners
             }
             WaitUntilResumed();
 
+            IntPtr openHandle = new IntPtr(-1);
             try
             {
-                IntPtr openHandle;
                 Win32.WIN32_FIND_DATAW data = file.OpenPath(out openHandle);
 
                 //scanned information
@@ -494,6 +494,10 @@ namespace SystemToolsWindows.DiskCleaner.Cleaners
             catch (Exception e)
             {
                 Log.Exception(LogCat, e, ResourceStrings.b());
+            }
+            finally
+            {
+                file.OpenPathFinished(openHandle);
             }
         }
     }
