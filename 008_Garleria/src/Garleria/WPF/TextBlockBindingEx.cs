@@ -23,10 +23,10 @@ namespace Garleria.WPF
             var oldValue = e.OldValue as ObservableCollection<Inline>;
             // Detaches the handler from the collection being replaced, so that collection no
             // longer drives this control.
-            if (oldValue != null) oldValue.CollectionChanged -= Inlines_CollectionChanged;
+            if (oldValue != null) oldValue.CollectionChanged -= ((TextBlockBindingEx)d).InlinesBindable_CollectionChanged;
 
             var newValue = e.NewValue as ObservableCollection<Inline>;
-            if (newValue != null) newValue.CollectionChanged -= Inlines_CollectionChanged;
+            if (newValue != null) newValue.CollectionChanged += ((TextBlockBindingEx)d).InlinesBindable_CollectionChanged;
 
             var txtBlkBndEx = d as TextBlockBindingEx;
             if (txtBlkBndEx == null) return;
@@ -46,6 +46,9 @@ namespace Garleria.WPF
             if (txtBlkBndEx.InlinesBindable == null) return;
             txtBlkBndEx.Inlines.AddRange(txtBlkBndEx.InlinesBindable);
         }
+
+        // The collection raises CollectionChanged as its own sender, so the control passes itself on.
+        private void InlinesBindable_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => Inlines_CollectionChanged(this, e);
 
         public ObservableCollection<Inline> InlinesBindable
         {
