@@ -53,7 +53,7 @@ namespace AviraLib
                 $"-utc:{LastUpdatedUtc}", 
                 "-debug", 
                 "-silent", 
-                $"-path:{Path.Combine(Savapi.SavapiSdkBinPath, "engine", "defs") }" };
+                $"-path:\"{Path.Combine(Savapi.SavapiSdkBinPath, "engine", "defs") }\"" };
             UpdateDefinitions(updaterPath, string.Join(" ", args));
         }
 
@@ -72,11 +72,7 @@ namespace AviraLib
             if (updateProcess == null)
                 throw new Exception("Unable to start update process: " + programPath + " " + parameters);
 
-            // Must be set before Exited is subscribed, or the event never fires.
-            updateProcess.EnableRaisingEvents = true;
-
-            // A process that exits before the handler is attached would never raise Exited for it,
-            // so it is handled here directly.
+            // A process that exits before the handler is attached is handled here directly.
             if (updateProcess.HasExited)
             {
                 try
@@ -88,6 +84,7 @@ namespace AviraLib
                     Log.Exception(_logCat, ex);
                 }
 
+                updateProcess.Dispose();
                 UpdatingDone.Set();
                 return;
             }
@@ -106,8 +103,13 @@ namespace AviraLib
                     Log.Exception(_logCat, ex);
                 }
 
+                updateProcess.Dispose();
                 UpdatingDone.Set();
             };
+
+            // Set once Exited is subscribed, so a process that exited after the check above still
+            // raises it.
+            updateProcess.EnableRaisingEvents = true;
         }
 
         private void HandleUpdateFinished(Process? updateProcess)
