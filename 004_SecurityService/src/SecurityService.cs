@@ -295,7 +295,7 @@ namespace SecurityService
 
             Log.Info(StringTable.StringEntry62(), StringTable.StringEntry73());
 
-            bool forceNoDelay = args != null && args.Contains(StringTable.StringEntry74());
+            bool forceNoDelay = ShouldForceNoClientDelay || (args != null && args.Contains(StringTable.StringEntry74()));
             bool openInForeground = args != null && args.Contains(StringTable.StringEntry75());
             // Any of the argument or the static flag forces the app to open instead of staying in
             // the tray.
@@ -305,8 +305,8 @@ namespace SecurityService
                 openInForeground
                 );
 
-            // 10000 ms gives a 10 s default delay. The no-delay argument also marks the launch as
-            // post-update.
+            // 10000 ms gives a 10 s default delay. The no-delay argument or flag also marks the
+            // launch as post-update.
             int delay = forceNoDelay ? 0 : 10000;
             LaunchAppDelayed(delay, !dontStayInSystemTray, forceNoDelay);
 
