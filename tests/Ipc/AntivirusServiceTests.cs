@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Avira.SavapiNET;
 using AviraLib;
 using Engine.Win;
@@ -135,6 +136,51 @@ namespace Security.Tests.Ipc
             Assert.True(started.Successful);
             Assert.True(completed.Successful);
             Assert.Equal(new[] { file, zip }.OrderBy(f => f), found.OrderBy(f => f));
+        }
+
+        [Fact]
+        public void OfTwoScansStartedAtOnceOnlyOneRuns()
+        {
+            Write("clean.com", "clean");
+            AvOperationResult[] started = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                EventHandler<AvOperationResult> onComplete = (s, e) => done.Set();
+                AntivirusServiceCallbacks.Instance.CustomScanCompleted += onComplete;
+                try
+                {
+                    Call(av => started = Task.WhenAll(Enumerable.Range(0, 2).Select(_ => Task.Run(() => av.StartCustomScan(new OnDemandScanInfo { Paths = { _folder } })))).Result);
+                    Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
+                }
+                finally
+                {
+                    AntivirusServiceCallbacks.Instance.CustomScanCompleted -= onComplete;
+                }
+            }
+
+            Assert.Single(started, r => r.Successful);
+            Assert.Single(started, r => r.ErrorFlags == ErrorTypeFlag.OnDemandScanAlreadyRunning);
+        }
+
+        [Fact]
+        public void AClientThatHasNotAuthenticatedCannotWipeTheSdkOrSwitchScanningFeatures()
+        {
+            AvOperationResult archives = null;
+            Call(av => archives = av.SetOnAccessScanArchives(true));
+            AvOperationResult cloud, unauthenticatedArchives;
+            using (var connection = IpcConnection.Connect(typeof(IAntivirusService), AntivirusServiceCallbacks.Instance, typeof(IAntivirusServiceCallbacks), 5000))
+            {
+                var av = connection.CreateProxy<IAntivirusService>().Wrapper();
+                av.DownloadAviraSDK(true, false, true);
+                cloud = av.SetOnAccessApcEnabled(false);
+                unauthenticatedArchives = av.SetOnAccessScanArchives(false);
+            }
+
+            Assert.True(archives.Successful);
+            Assert.False(cloud.Successful);
+            Assert.False(unauthenticatedArchives.Successful);
+            Assert.True(File.Exists(AviraSDK.LicenceKeyPath));
+            Assert.True(AviraSDK.HasVdfFiles());
         }
 
         [Fact]

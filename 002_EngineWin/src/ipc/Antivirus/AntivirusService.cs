@@ -34,6 +34,7 @@ namespace Engine.Win.ipc.Antivirus
         bool _onDemandFullScanRunning = false;
         bool _onDemandQuickScanRunning = false;
         bool _onDemandCustomScanRunning = false;
+        object _onDemandScanStartLock = new object();
         bool OnDemandScanRunning
         {
             get
@@ -101,6 +102,11 @@ namespace Engine.Win.ipc.Antivirus
 
         public async Task DownloadAviraSDK(bool downloadOnly, bool performDefinitionUpdate, bool wipeCurrentSdk, UiPath.CoreIpc.Message message)
         {
+            if (!this._authenticator.IsAuthenticated(message))
+            {
+                return;
+            }
+
             try
             {
                 if (wipeCurrentSdk)
@@ -243,6 +249,11 @@ namespace Engine.Win.ipc.Antivirus
 
         public async Task TestReloadAntivirusEngine(UiPath.CoreIpc.Message message)
         {
+            if (!this._authenticator.IsAuthenticated(message))
+            {
+                return;
+            }
+
             ReloadAntivirusEngineForDefinitionUpdate();
         }
 
@@ -780,9 +791,14 @@ namespace Engine.Win.ipc.Antivirus
         {
             try
             {
-                if (this.OnDemandScanRunning)
+                lock (_onDemandScanStartLock)
                 {
-                    return AvOperationResult.Failed(error: Constants.SCANNER_SCAN_ALREADY_RUNNING_OBJECT, errorType: ErrorTypeFlag.OnDemandScanAlreadyRunning);
+                    if (this.OnDemandScanRunning)
+                    {
+                        return AvOperationResult.Failed(error: Constants.SCANNER_SCAN_ALREADY_RUNNING_OBJECT, errorType: ErrorTypeFlag.OnDemandScanAlreadyRunning);
+                    }
+
+                    this._onDemandFullScanRunning = true;
                 }
 
                 this.CheckForDefinitionUpdates(maxWaitTime: 180000);
@@ -794,11 +810,11 @@ namespace Engine.Win.ipc.Antivirus
                 var initResult = await this.InitializeAntivirusSDK(enableRealtime: false, throwOnError: true, message: message);
                 if (initResult.HasError)
                 {
+                    this._onDemandFullScanRunning = false;
                     this._engineReloadingBlocker.Set();
                     return initResult;
                 }
 
-                this._onDemandFullScanRunning = true;
                 Log.Info(_logCat, "System scan started");
                 this._onDemandScanner.BeginFullSystemScan(scanInfo, callback: (IAsyncResult ar) =>
                 {
@@ -849,9 +865,14 @@ namespace Engine.Win.ipc.Antivirus
         {
             try
             {
-                if (this.OnDemandScanRunning)
+                lock (_onDemandScanStartLock)
                 {
-                    return AvOperationResult.Failed(error: Constants.SCANNER_SCAN_ALREADY_RUNNING_OBJECT, errorType: ErrorTypeFlag.OnDemandScanAlreadyRunning);
+                    if (this.OnDemandScanRunning)
+                    {
+                        return AvOperationResult.Failed(error: Constants.SCANNER_SCAN_ALREADY_RUNNING_OBJECT, errorType: ErrorTypeFlag.OnDemandScanAlreadyRunning);
+                    }
+
+                    this._onDemandQuickScanRunning = true;
                 }
 
                 this.CheckForDefinitionUpdates(maxWaitTime: 180000);
@@ -863,11 +884,11 @@ namespace Engine.Win.ipc.Antivirus
                 var initResult = await this.InitializeAntivirusSDK(enableRealtime: false, throwOnError: true, message);
                 if (initResult.HasError)
                 {
+                    this._onDemandQuickScanRunning = false;
                     this._engineReloadingBlocker.Set();
                     return initResult;
                 }
 
-                this._onDemandQuickScanRunning = true;
                 Log.Info(_logCat, "Quick scan started");
                 this._onDemandScanner.BeginQuickScan(scanInfo, callback: (IAsyncResult ar) =>
                 {
@@ -918,9 +939,14 @@ namespace Engine.Win.ipc.Antivirus
         {
             try
             {
-                if (this.OnDemandScanRunning)
+                lock (_onDemandScanStartLock)
                 {
-                    return AvOperationResult.Failed(error: Constants.SCANNER_SCAN_ALREADY_RUNNING_OBJECT, errorType: ErrorTypeFlag.OnDemandScanAlreadyRunning);
+                    if (this.OnDemandScanRunning)
+                    {
+                        return AvOperationResult.Failed(error: Constants.SCANNER_SCAN_ALREADY_RUNNING_OBJECT, errorType: ErrorTypeFlag.OnDemandScanAlreadyRunning);
+                    }
+
+                    this._onDemandCustomScanRunning = true;
                 }
 
                 this.CheckForDefinitionUpdates(maxWaitTime: 180000);
@@ -932,11 +958,11 @@ namespace Engine.Win.ipc.Antivirus
                 var initResult = await this.InitializeAntivirusSDK(enableRealtime: false, throwOnError: true, message: message);
                 if (initResult.HasError)
                 {
+                    this._onDemandCustomScanRunning = false;
                     this._engineReloadingBlocker.Set();
                     return initResult;
                 }
 
-                this._onDemandCustomScanRunning = true;
                 Log.Info(_logCat, "Custom scan started");
                 this._onDemandScanner.BeginCustomScan(scanInfo, callback: (IAsyncResult ar) =>
                 {
@@ -1688,10 +1714,13 @@ namespace Engine.Win.ipc.Antivirus
                     return AvOperationResult.Failed(error: Constants.SCANNER_REBOOT_REQUIRED_BEFORE_INITIALIZING_KEY, errorType: ErrorTypeFlag.RebootForEngine);
                 }
 
-                Log.Info(logCat, "Waiting for initialize");
-                _initializeDone.WaitOne();
-                Log.Info(logCat, "Resetting initialize");
-                _initializeDone.Reset();
+                lock (_initializeDone)
+                {
+                    Log.Info(logCat, "Waiting for initialize");
+                    _initializeDone.WaitOne();
+                    Log.Info(logCat, "Resetting initialize");
+                    _initializeDone.Reset();
+                }
 
                 if (_initialized)
                 {
@@ -1834,8 +1863,9 @@ namespace Engine.Win.ipc.Antivirus
                     {
                         this._UpdateWscState();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Log.Exception(_logCat, ex);
                     }
 
                     if (this._antivirus.IsPendingEngineReload)
@@ -1957,11 +1987,21 @@ namespace Engine.Win.ipc.Antivirus
 
         public async Task StopPSVCForUpdates(UiPath.CoreIpc.Message message)
         {
+            if (!this._authenticator.IsAuthenticated(message))
+            {
+                return;
+            }
+
             Engine.Win.wsc.WSCHelper.StopForUpdates();
         }
 
         public async Task<AvOperationResult> SetOnAccessApcEnabled(bool enable, UiPath.CoreIpc.Message message)
         {
+            if (!this._authenticator.IsAuthenticated(message))
+            {
+                return AvOperationResult.Failed(error: Constants.SCANNER_CONTROL_NOT_ALLOWED_AV_SERVICE, errorType: ErrorTypeFlag.Generic);
+            }
+
             if (this._antivirus == null)
             {
                 return AvOperationResult.Success();
@@ -2012,6 +2052,11 @@ namespace Engine.Win.ipc.Antivirus
 
         public async Task<AvOperationResult> SetOnDemandApcEnabled(bool enable, UiPath.CoreIpc.Message message)
         {
+            if (!this._authenticator.IsAuthenticated(message))
+            {
+                return AvOperationResult.Failed(error: Constants.SCANNER_CONTROL_NOT_ALLOWED_AV_SERVICE, errorType: ErrorTypeFlag.Generic);
+            }
+
             if (this._onDemandScanner == null)
             {
                 return AvOperationResult.Success();
@@ -2033,6 +2078,11 @@ namespace Engine.Win.ipc.Antivirus
 
         public async Task<AvOperationResult> SetOnAccessScanArchives(bool value, UiPath.CoreIpc.Message message)
         {
+            if (!this._authenticator.IsAuthenticated(message))
+            {
+                return AvOperationResult.Failed(error: Constants.SCANNER_CONTROL_NOT_ALLOWED_AV_SERVICE, errorType: ErrorTypeFlag.Generic);
+            }
+
             if (this._antivirus == null)
             {
                 return AvOperationResult.Success();
@@ -2115,6 +2165,7 @@ namespace Engine.Win.ipc.Antivirus
                 catch (Exception e)
                 {
                     Log.Exception(_logCat, e);
+                    return false;
                 }
             }
 
@@ -2242,9 +2293,16 @@ namespace Engine.Win.ipc.Antivirus
                 var callbackInstance = this._callbackManager.Invokers.Last();
                 AsyncHelper.BeginExecute(() =>
                 {
-                    scanAction = callbackInstance.Wrapper().DummyRealtimeScannerFileDetectedCallback(args, scanAction);
-                    callbackDone.Set();
+                    try
+                    {
+                        scanAction = callbackInstance.Wrapper().DummyRealtimeScannerFileDetectedCallback(args, scanAction);
+                    }
+                    finally
+                    {
+                        callbackDone.Set();
+                    }
                 });
+                callbackDone.WaitOne();
             }
             catch (Exception e)
             {
@@ -2458,7 +2516,10 @@ namespace Engine.Win.ipc.Antivirus
                     action = callbackInstance.Wrapper().RealtimeScannerFileDetectedCallback(args, timeLimit);
                     callbackDone.Set();
                 });
-                callbackDone.WaitOne(timeLimit, false);
+                if (callbackDone.WaitOne(timeLimit, false))
+                {
+                    callbackDone.Dispose();
+                }
             }
             catch (Exception e)
             {
