@@ -254,16 +254,21 @@ namespace Engine.Win
         public static IAsyncResult BeginDownloadSDKWithGUIProcess(bool downloadOnly, SDKDownloader.DownloadProgress progressDelegate = null, 
             SDKDownloader.DownloadError downloadErrorDelegate = null, SDKDownloader.DownloadCompleted completedDelegate = null, bool performDefinitionUpdate = false, bool serviceDisconnectedIsError = true)
         {
-            System.Action unregister = null;
+            Func<bool> unregister = null;
+            int subscribed = 1;
 
             void _progressDelegate(object sender, SDKDownloadEventArgs args) => progressDelegate?.Invoke(args.Progress, args.Status);
-            void _downloadErrorDelegate(object sender, SDKDownloadEventArgs args) => downloadErrorDelegate?.Invoke(args.Error);
-            // The handlers unsubscribe when the download completes. If the IPC call itself fails,
-            // they unsubscribe in the end callback. An error event alone leaves them subscribed.
+            // The handlers unsubscribe when the download completes or fails, or when the IPC call
+            // itself fails in the end callback; only the first of these reaches the caller.
+            void _downloadErrorDelegate(object sender, SDKDownloadEventArgs args)
+            {
+                if (unregister())
+                    downloadErrorDelegate?.Invoke(args.Error);
+            }
             void _completedDelegate(object sender, SDKDownloadEventArgs args)
             {
-                unregister();
-                completedDelegate?.Invoke();
+                if (unregister())
+                    completedDelegate?.Invoke();
             }
 
             void _disconnectedDelegate(object sender, EventArgs e)
@@ -279,10 +284,13 @@ namespace Engine.Win
 
             unregister = () =>
             {
+                if (Interlocked.Exchange(ref subscribed, 0) == 0)
+                    return false;
                 AntivirusServiceCallbacks.Instance.SDKDownloadProgress -= _progressDelegate;
                 AntivirusServiceCallbacks.Instance.SDKDownloadError -= _downloadErrorDelegate;
                 AntivirusServiceCallbacks.Instance.SDKDownloadComplete -= _completedDelegate;
                 AntivirusServiceCallbacks.Instance.Disconnected -= _disconnectedDelegate;
+                return true;
             };
 
             AntivirusServiceCallbacks.Instance.SDKDownloadProgress += _progressDelegate;
@@ -307,7 +315,7 @@ namespace Engine.Win
                 catch (Exception ex)
                 {
                     Log.Exception(LogCat, ex);
-                    unregister();
+                    _downloadErrorDelegate(null, new SDKDownloadEventArgs { Error = ex });
                 }
             }, true, false);
         }
@@ -536,8 +544,7 @@ namespace Engine.Win
             try
             {
                 // Blocks the calling thread until the service reports either an error or
-                // completion. If the IPC call fails before either event fires, nothing sets the
-                // event.
+                // completion, or the IPC call fails.
                 using (ManualResetEvent mre = new ManualResetEvent(false))
                 {
                     UpdateAviraDefinitionsWithGUIProcessAsync(progressDelegate, ex => {
@@ -558,14 +565,19 @@ namespace Engine.Win
         }
         private static IAsyncResult UpdateAviraDefinitionsWithGUIProcessAsync(SDKDownloader.DownloadProgress progressDelegate = null, SDKDownloader.DownloadError errorDelegate = null, SDKDownloader.DownloadCompleted completedDelegate = null, bool serviceDisconnectedIsError = true)
         {
-            System.Action unregister = null;
+            Func<bool> unregister = null;
+            int subscribed = 1;
 
             void _progressDelegate(object sender, SDKDownloadEventArgs args) => progressDelegate?.Invoke(args.Progress, args.Status);
-            void _errorDelegate(object sender, SDKDownloadEventArgs args) => errorDelegate?.Invoke(args.Error);
+            void _errorDelegate(object sender, SDKDownloadEventArgs args)
+            {
+                if (unregister())
+                    errorDelegate?.Invoke(args.Error);
+            }
             void _completedDelegate(object sender, SDKDownloadEventArgs args)
             {
-                unregister();
-                completedDelegate?.Invoke();
+                if (unregister())
+                    completedDelegate?.Invoke();
             }
             void _disconnectedDelegate(object sender, EventArgs e)
             {
@@ -578,10 +590,13 @@ namespace Engine.Win
 
             unregister = () =>
             {
+                if (Interlocked.Exchange(ref subscribed, 0) == 0)
+                    return false;
                 AntivirusServiceCallbacks.Instance.AviraDefinitionsProgress -= _progressDelegate;
                 AntivirusServiceCallbacks.Instance.AviraDefinitionsError -= _errorDelegate;
                 AntivirusServiceCallbacks.Instance.AviraDefinitionsComplete -= _completedDelegate;
                 AntivirusServiceCallbacks.Instance.Disconnected -= _disconnectedDelegate;
+                return true;
             };
 
             AntivirusServiceCallbacks.Instance.AviraDefinitionsProgress += _progressDelegate;
@@ -598,7 +613,7 @@ namespace Engine.Win
                 catch (Exception ex)
                 {
                     Log.Exception(LogCat, ex);
-                    unregister();
+                    _errorDelegate(null, new SDKDownloadEventArgs { Error = ex });
                 }
             }, true, false);
         }
@@ -761,7 +776,7 @@ namespace Engine.Win
 
         public static bool HasVdfFiles()
         {
-            return Directory.GetFiles(SavapiDirectory, "*.vdf").Length > 0;
+            return Directory.Exists(SavapiDirectory) && Directory.GetFiles(SavapiDirectory, "*.vdf").Length > 0;
         }
         #endregion
 

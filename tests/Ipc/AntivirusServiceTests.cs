@@ -184,6 +184,20 @@ namespace Security.Tests.Ipc
         }
 
         [Fact]
+        public void ADownloadRequestThatCannotReachTheServiceEndsInTheErrorDelegate()
+        {
+            SingletonServiceHelper<AntivirusService, IAntivirusService, IAntivirusServiceCallbacks>.StopServer();
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                AviraSDK.BeginDownloadSDKWithGUIProcess(true, null, ex => { error = ex; done.Set(); }, done.Set, serviceDisconnectedIsError: false);
+                Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+            }
+
+            Assert.NotNull(error);
+        }
+
+        [Fact]
         public void WithRealtimeOnAnEicarFileWrittenIntoAWatchedFolderIsQuarantined()
         {
             OnAccessSession.WatchedFolders.Clear();
