@@ -776,7 +776,7 @@ namespace Engine.Win
 
         public static bool HasVdfFiles()
         {
-            return Directory.Exists(SavapiDirectory) && Directory.GetFiles(SavapiDirectory, "*.vdf").Length > 0;
+            return Directory.GetFiles(SavapiDirectory, "*.vdf").Length > 0;
         }
         #endregion
 
