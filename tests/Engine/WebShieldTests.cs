@@ -51,7 +51,7 @@ namespace Security.Tests.Engine
         {
             // Earlier answers of the classification service, still fresh.
             var classified = new PersistentDictionary<UrlCacheItem>("UrlCache");
-            foreach (var url in new[] { "bad.example", "http://bad.example/page", "good.example" })
+            foreach (var url in new[] { "bad.example", "http://bad.example/page", "http://[2606:4700::1111]/page", "good.example" })
                 classified.Add(url, new UrlCacheItem { Category = "adult", Timestamp = DateTime.UtcNow.ToUnixTimestamp() });
 
             var blocker = new UrlBlocker();
@@ -66,9 +66,12 @@ namespace Security.Tests.Engine
                 Assert.Equal(new[] { "bad.example" }, blocked.ConvertAll(b => b.Url));
                 Assert.Equal(443, blocked[0].Port);
 
-                ulong httpId = NFAPI.Connect(4242, "SOLOBrowser.exe", new IPEndPoint(IPAddress.Parse("203.0.113.7"), 80), out _);
-                Assert.False(PFAPI.SendHttpRequest(httpId, "GET /page HTTP/1.1", new PFHeader { { "Host", "bad.example" }, { "REMOTE_ADDR", "bad.example" } }));
-                Assert.Equal(2, blocked.Count);
+                foreach (var host in new[] { "bad.example", "[2606:4700::1111]" })
+                {
+                    ulong httpId = NFAPI.Connect(4242, "SOLOBrowser.exe", new IPEndPoint(IPAddress.Parse("203.0.113.7"), 80), out _);
+                    Assert.False(PFAPI.SendHttpRequest(httpId, "GET /page HTTP/1.1", new PFHeader { { "Host", host } }));
+                }
+                Assert.Equal(3, blocked.Count);
             }
             finally
             {

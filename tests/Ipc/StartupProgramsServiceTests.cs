@@ -41,14 +41,16 @@ namespace Security.Tests.Ipc
             var callbacks = StartupProgramsServiceCallbacks.Instance;
             var found = new List<StartupProgramEventArgs>();
             StartupProgramEventArgs changed = null;
-            bool started = false, changing = false;
+            bool started = false, changing = false, changeStarted = false;
             using (var scanned = new ManualResetEventSlim())
             using (var changedEvent = new ManualResetEventSlim())
             {
                 EventHandler<StartupProgramEventArgs> onFound = (s, e) => found.Add(e);
                 EventHandler onComplete = (s, e) => scanned.Set();
                 EventHandler<StartupProgramEventArgs> onChanged = (s, e) => { changed = e; changedEvent.Set(); };
+                EventHandler onChanging = (s, e) => changeStarted = true;
                 callbacks.StartupProgramsItemFound += onFound;
+                callbacks.StartupProgramsApplyStateChangesStarted += onChanging;
                 callbacks.StartupProgramsScanComplete += onComplete;
                 callbacks.StartupProgramsStateChanged += onChanged;
                 try
@@ -61,6 +63,8 @@ namespace Security.Tests.Ipc
                     Assert.True(tool.IsEnabled);
                     IpcClients.EndInvoke(IpcClients.Invoke<IStartupProgramService>(s => changing = s.Wrapper().ApplyStateChange(tool, false, Sid)));
                     Assert.True(changing);
+                    // The start is announced before the change runs, so before its end.
+                    Assert.True(changeStarted);
                     Assert.True(changedEvent.Wait(TimeSpan.FromSeconds(10)));
                 }
                 finally
@@ -68,6 +72,7 @@ namespace Security.Tests.Ipc
                     callbacks.StartupProgramsItemFound -= onFound;
                     callbacks.StartupProgramsScanComplete -= onComplete;
                     callbacks.StartupProgramsStateChanged -= onChanged;
+                    callbacks.StartupProgramsApplyStateChangesStarted -= onChanging;
                 }
             }
 

@@ -166,6 +166,7 @@ namespace Engine.Win.UrlBlock
                 // replaces it.
                 if (!blocked)
                     PFAPI.pf_postObject(id, ref copy); // Send data back to the filtering engine
+                copy.free();
             }
             catch (Exception)
             {
@@ -269,7 +270,7 @@ namespace Engine.Win.UrlBlock
                 PFHeader header = PFAPI.pf_readHeader(pObject.getStream(1));
                 if (pObject.getType() == PF_ObjectType.OT_HTTP_REQUEST)
                 {
-                    remAddr = header["REMOTE_ADDR"];
+                    remAddr = header["Host"];
                     stringHeader = loadString(pObject.getStream(0), true);
                 }
                 else

@@ -98,11 +98,8 @@ namespace Engine.Win.UrlBlock
             lock (CUSTOM_LOCK)
             {
                 _customWhitelist.Clear();
-            }
 
-            foreach (var url in whitelist)
-            {
-                lock (CUSTOM_LOCK)
+                foreach (var url in whitelist)
                 {
                     _customWhitelist[url.ToLowerInvariant()] = false;
                 }
@@ -136,7 +133,7 @@ namespace Engine.Win.UrlBlock
                 }
             }
 
-            if (numColons == 7) //Probably an IPv6 address
+            if (numColons > 1) //Probably an IPv6 address
             {
                 foreach (var prefix in whitelistedIpv6Prefixes)
                 {
@@ -154,7 +151,7 @@ namespace Engine.Win.UrlBlock
 
             //Ignore all local network hosts
             //Whitelist the host name for the url block server
-            if (numColons != 7 && numColons != 5)
+            if (numColons < 2)
             {
                 if (!host.Contains(".") || checkHost == "urlblock.example" || checkHost.EndsWith(".urlblock.example"))
                 {

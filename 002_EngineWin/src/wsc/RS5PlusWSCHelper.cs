@@ -174,6 +174,7 @@ namespace Engine.Win.wsc
 				// The installer may leave the service stopped, so it is started before remediation
 				// is registered.
 				StartAmsService();
+				AssertInitialised();
 				// Now that we're guaranteed that the service is running, we can register remediation path, and
 				// times out if not initialised:
 				RegisterRemediation();
@@ -238,8 +239,9 @@ namespace Engine.Win.wsc
 				var info = $"Version={SSApp.VERSION_STRING}\r\nOnAccessFlags=1\r\nProductState=266256\r\nVersionMajor=3\r\nVersionMinor=0\r\nWscRegistered=0";
 				File.WriteAllText(Path.Combine(_amsDir, "SecProducts.txt"), info);
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				Log.Exception(LOGCAT, e);
 			}
 		}
 

@@ -58,11 +58,11 @@ namespace Engine.Win.ipc.StartupPrograms
                 {
                     return false;
                 }
+                OnScanStarted();
+
                 _startupProgramManagement.StartScanning(userSID, (AsyncCallback)delegate (IAsyncResult o){
                     OnScanComplete();
                 });
-
-                AsyncHelper.BeginExecute(OnScanStarted);
 
                 return true;
             }
@@ -209,11 +209,11 @@ namespace Engine.Win.ipc.StartupPrograms
                     return false;
                 }
 
+                OnApplyStateChangesStarted();
+
                 _startupProgramManagement.ApplyStateChange(startupProgram, newStateIsEnabled, userSID, (AsyncCallback)delegate (IAsyncResult o){
                     OnApplyStateChangesComplete();
                 });
-
-                AsyncHelper.BeginExecute(OnApplyStateChangesStarted);
 
                 return true;
             }
