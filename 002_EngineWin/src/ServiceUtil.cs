@@ -52,8 +52,8 @@ namespace Engine.Win
 
         private static ServiceControllerStatus GetServiceStatus()
         {
-            ServiceController sc = new ServiceController(ServiceName);
-            return sc.Status;
+            using (ServiceController sc = new ServiceController(ServiceName))
+                return sc.Status;
         }
 
         public static void StartWindowsService(bool forceInstall = false, bool forceNoClientDelay = false, bool openInSystemTrayOnly = true)

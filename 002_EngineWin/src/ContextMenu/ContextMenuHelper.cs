@@ -108,9 +108,9 @@ namespace Engine.Win.ContextMenu
         {
             // Deletion runs drive, folder, then file. An exception on one key skips the keys after
             // it, since the try sits around the whole method.
-            Registry.ClassesRoot.DeleteSubKeyTree(HO.ContextMenu.LegacyBaseRegKeyDrive + Config.Instance.BrandName);
-            Registry.ClassesRoot.DeleteSubKeyTree(HO.ContextMenu.LegacyBaseRegKeyFolder + Config.Instance.BrandName);
-            Registry.ClassesRoot.DeleteSubKeyTree(HO.ContextMenu.LegacyBaseRegKeyJapFile + Config.Instance.BrandName);
+            Registry.ClassesRoot.DeleteSubKeyTree(HO.ContextMenu.LegacyBaseRegKeyDrive + Config.Instance.BrandName, false);
+            Registry.ClassesRoot.DeleteSubKeyTree(HO.ContextMenu.LegacyBaseRegKeyFolder + Config.Instance.BrandName, false);
+            Registry.ClassesRoot.DeleteSubKeyTree(HO.ContextMenu.LegacyBaseRegKeyJapFile + Config.Instance.BrandName, false);
         }
 
         /// <summary>

@@ -451,6 +451,7 @@ namespace Engine.Win.Update
 						Log.Exception("win-update-handler", exception2, "Failed to set registry value name=[{0}] value=[{1}]", tuple.Name, tuple.Value);
 					}
 				}
+				key.Close();
 			}
 			catch (Exception exception3)
 			{

@@ -20,6 +20,7 @@ namespace Engine.Win.WIFIWatcher
         List<NetworkInterface> _wirelessAdapters = new List<NetworkInterface>();
         WlanClient _wlanClient;
         List<Wlan.WlanAvailableNetwork> _connections = new List<Wlan.WlanAvailableNetwork>();
+        readonly object _updateLock = new object();
         public event WifiConnectionDetected ConnectionDetected;
 
         List<NetworkInterface> WirelessAdapters
@@ -50,49 +51,52 @@ namespace Engine.Win.WIFIWatcher
             // Limits the retries after invalid-handle errors to ten nested calls.
             if (depth >= MAX_UPDATE_CALL_DEPTH)
                 return;
-            try
+            lock (_updateLock)
             {
-                if (_wlanClient == null)
-                    _wlanClient = new WlanClient();
-                var current = GetWifiConnections();
-                // Compared by SSID text, so reconnecting to an SSID already in the list raises
-                // nothing.
-                var connected = current.Where(m => !_connections.Any(a => GetSSID(m.dot11Ssid) == GetSSID(a.dot11Ssid))).ToList();
-                if (connected.Count > 0)
+                try
                 {
-                    foreach (var nw in connected)
+                    if (_wlanClient == null)
+                        _wlanClient = new WlanClient();
+                    var current = GetWifiConnections();
+                    // Compared by SSID text, so reconnecting to an SSID already in the list raises
+                    // nothing.
+                    var connected = current.Where(m => !_connections.Any(a => GetSSID(m.dot11Ssid) == GetSSID(a.dot11Ssid))).ToList();
+                    if (connected.Count > 0)
                     {
-                        var item = new NetworkItem() {NetworkInfo = nw};
-                        log("Found network = " + GetSSID(nw.dot11Ssid));
-                        OnConnectionDetected(item);
+                        foreach (var nw in connected)
+                        {
+                            var item = new NetworkItem() {NetworkInfo = nw};
+                            log("Found network = " + GetSSID(nw.dot11Ssid));
+                            OnConnectionDetected(item);
+                        }
+                    }
+
+                    _connections = current;
+                }
+                catch (Win32Exception ex)
+                {
+                    // Error 6 is an invalid handle; the client is discarded so the next attempt opens
+                    // a fresh one.
+                    if (ex.NativeErrorCode == 6)
+                    {
+                        log("Invalid handle received... resetting..");
+                        _wlanClient = null;
+                        Sleeper.Sleep(1000);
+                        Update(depth: ++depth);
+                    }
+                    else if(ex.NativeErrorCode == 1062)
+                    {
+                        log("WLAN autoconfig service not running");
+                    }
+                    else
+                    {
+                        log(ex.Message);
                     }
                 }
-
-                _connections = current;
-            }
-            catch (Win32Exception ex)
-            {
-                // Error 6 is an invalid handle; the client is discarded so the next attempt opens
-                // a fresh one.
-                if (ex.NativeErrorCode == 6)
-                {
-                    log("Invalid handle received... resetting..");
-                    _wlanClient = null;
-                    Sleeper.Sleep(1000);
-                    Update(depth: ++depth);
-                }
-                else if(ex.NativeErrorCode == 1062)
-                {
-                    log("WLAN autoconfig service not running");
-                }
-                else
+                catch (Exception ex)
                 {
                     log(ex.Message);
                 }
-            }
-            catch (Exception ex)
-            {
-                log(ex.Message);
             }
         }
 

@@ -120,7 +120,7 @@ namespace Engine.Win.ipc.SSApp
 
             try
             {
-                RegistryKey browserRootKey = RegistryHelper.GetKeyFromPath(ho.td.HS(), ho.td.F(), true);
+                using RegistryKey browserRootKey = RegistryHelper.GetKeyFromPath(ho.td.HS(), ho.td.F(), true);
 
                 String extensionjson_key = ho.td.Hs() + Branding.Desktop.Config.Instance.BrandName.ToLower() + ho.td.HT();
                 String extensionjson_rootFile = Path.Combine(AppInfo.AppDirectory, ho.td.Ht());
@@ -131,10 +131,10 @@ namespace Engine.Win.ipc.SSApp
                 //chrome
                 try
                 {
-                    RegistryKey softwareKey = browserRootKey.OpenSubKey(ho.td.Hv(), true) ?? browserRootKey.CreateSubKey(ho.td.Hv(), RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    RegistryKey googleKey = softwareKey.OpenSubKey(ho.td.HW(), true) ?? softwareKey.CreateSubKey(ho.td.HW(), RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    RegistryKey chromeKey = googleKey.OpenSubKey(ho.td.Hw(), true) ?? googleKey.CreateSubKey(ho.td.Hw(), RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    RegistryKey chromeProdKey = chromeKey.OpenSubKey(extensionjson_key, true) ?? chromeKey.CreateSubKey(extensionjson_key, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    using RegistryKey softwareKey = browserRootKey.OpenSubKey(ho.td.Hv(), true) ?? browserRootKey.CreateSubKey(ho.td.Hv(), RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    using RegistryKey googleKey = softwareKey.OpenSubKey(ho.td.HW(), true) ?? softwareKey.CreateSubKey(ho.td.HW(), RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    using RegistryKey chromeKey = googleKey.OpenSubKey(ho.td.Hw(), true) ?? googleKey.CreateSubKey(ho.td.Hw(), RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    using RegistryKey chromeProdKey = chromeKey.OpenSubKey(extensionjson_key, true) ?? chromeKey.CreateSubKey(extensionjson_key, RegistryKeyPermissionCheck.ReadWriteSubTree);
                     chromeProdKey.SetValue(ho.td.F(), extensionjson_chrome, RegistryValueKind.String);
                 }
                 catch (Exception ex)
@@ -145,9 +145,9 @@ namespace Engine.Win.ipc.SSApp
                 //firefox
                 try
                 {
-                    RegistryKey softwareKey = browserRootKey.OpenSubKey(ho.td.HY(), true) ?? browserRootKey.CreateSubKey(ho.td.HY(), RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    RegistryKey mozillaKey = softwareKey.OpenSubKey(ho.td.Hw(), true) ?? softwareKey.CreateSubKey(ho.td.Hw(), RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    RegistryKey firefoxProdKey = mozillaKey.OpenSubKey(extensionjson_key, true) ?? mozillaKey.CreateSubKey(extensionjson_key, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    using RegistryKey softwareKey = browserRootKey.OpenSubKey(ho.td.HY(), true) ?? browserRootKey.CreateSubKey(ho.td.HY(), RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    using RegistryKey mozillaKey = softwareKey.OpenSubKey(ho.td.Hw(), true) ?? softwareKey.CreateSubKey(ho.td.Hw(), RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    using RegistryKey firefoxProdKey = mozillaKey.OpenSubKey(extensionjson_key, true) ?? mozillaKey.CreateSubKey(extensionjson_key, RegistryKeyPermissionCheck.ReadWriteSubTree);
                     firefoxProdKey.SetValue(ho.td.F(), extensionjson_firefox, RegistryValueKind.String);
                 }
                 catch (Exception ex)
@@ -158,10 +158,10 @@ namespace Engine.Win.ipc.SSApp
                 //opera
                 try
                 {
-                    RegistryKey softwareKey = browserRootKey.OpenSubKey(ho.td.HZ(), true) ?? browserRootKey.CreateSubKey(ho.td.HZ(), RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    RegistryKey operaKey = softwareKey.OpenSubKey(ho.td.Hz(), true) ?? softwareKey.CreateSubKey(ho.td.Hz(), RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    RegistryKey operaProdKey = operaKey.OpenSubKey(ho.td.Hw(), true) ?? operaKey.CreateSubKey(ho.td.Hw(), RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    RegistryKey operaProdKey2 = operaProdKey.OpenSubKey(extensionjson_key, true) ?? operaProdKey.CreateSubKey(extensionjson_key, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    using RegistryKey softwareKey = browserRootKey.OpenSubKey(ho.td.HZ(), true) ?? browserRootKey.CreateSubKey(ho.td.HZ(), RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    using RegistryKey operaKey = softwareKey.OpenSubKey(ho.td.Hz(), true) ?? softwareKey.CreateSubKey(ho.td.Hz(), RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    using RegistryKey operaProdKey = operaKey.OpenSubKey(ho.td.Hw(), true) ?? operaKey.CreateSubKey(ho.td.Hw(), RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    using RegistryKey operaProdKey2 = operaProdKey.OpenSubKey(extensionjson_key, true) ?? operaProdKey.CreateSubKey(extensionjson_key, RegistryKeyPermissionCheck.ReadWriteSubTree);
                     operaProdKey2.SetValue(ho.td.F(), extensionjson_opera, RegistryValueKind.String);
                 }
                 catch (Exception ex)

@@ -91,6 +91,12 @@ namespace Engine.Win.ipc.UrlBlock
                 commandKey = openKey.CreateSubKey("command");
 
             commandKey.SetValue("", value + " \"%1\"");
+            commandKey.Close();
+            openKey.Close();
+            shellKey.Close();
+            defaultIconKey.Close();
+            key.Close();
+            root.Close();
 
         }
         

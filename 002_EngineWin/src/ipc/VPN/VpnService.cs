@@ -121,7 +121,7 @@ namespace Engine.Win.ipc.VPN
             {
                 Log.Exception(LOG_CAT, e, nameof(EnableKillswitch));
                 var result = new VpnIpcResult { ErrorCode = -1, ErrorMessage = e.Message };
-                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.ErrorCode;
+                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.NativeErrorCode;
 
                 return result;
             }
@@ -141,7 +141,7 @@ namespace Engine.Win.ipc.VPN
             {
                 Log.Exception(LOG_CAT, e, nameof(DisableKillswitch));
                 var result = new VpnIpcResult { ErrorCode = -1, ErrorMessage = e.Message };
-                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.ErrorCode;
+                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.NativeErrorCode;
 
                 return result;
             }
@@ -161,7 +161,7 @@ namespace Engine.Win.ipc.VPN
             {
                 Log.Exception(LOG_CAT, e, nameof(IsKillswitchEnabled));
                 var result = new KillSwitchStatusResult { ErrorCode = -1, ErrorMessage = e.Message };
-                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.ErrorCode;
+                if (e is System.ComponentModel.Win32Exception win32) result.ErrorCode = win32.NativeErrorCode;
 
                 return result;
             }
@@ -179,8 +179,8 @@ namespace Engine.Win.ipc.VPN
                     if (key == null)
                         return;
 
-                    List<string> strings = ((string[])key.GetValue("ServerPriorityTimeLimit")).ToList();
-                    if (!strings.Remove("0.0.0.0"))
+                    List<string> strings = (key.GetValue("ServerPriorityTimeLimit") as string[])?.ToList();
+                    if (strings == null || !strings.Remove("0.0.0.0"))
                         return;
 
                     strings.Insert(0, "0.0.0.0");
