@@ -137,14 +137,14 @@ namespace Engine.Win.UrlBlock
             {
                 foreach (var prefix in whitelistedIpv6Prefixes)
                 {
-                    if (host.StartsWith(prefix))
+                    if (host.TrimStart('[').StartsWith(prefix))
                     {
                         return true;
                     }
                 }
             }
 
-            if (host.StartsWith("fe80::"))
+            if (host.TrimStart('[').StartsWith("fe80::"))
             {
                 return true; //IPv6 link layer addresses. Effectively the same as 169.254.x.x
             }
