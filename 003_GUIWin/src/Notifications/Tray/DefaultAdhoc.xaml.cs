@@ -9,6 +9,7 @@ using System.Windows.Markup;
 using GUI.Win.ViewModel;
 using SharedDesktop.Notifications.EventArgs;
 using GetText;
+using GUI.Win.Util;
 using Garleria.WPF;
 
 namespace GUI.Win.Notifications.Tray
@@ -45,12 +46,8 @@ namespace GUI.Win.Notifications.Tray
             ClickCommand = new RelayCommand(DoClickAction);
             LayoutRoot.DataContext = this;
 
-            // Only the translatable texts need re-raising when the language changes. A closed
-            // panel stops listening, so it can be freed; loaded again, it listens again.
-            EventHandler localeChanged = (s, e) => OnPropertyChanged(nameof(Title), nameof(Text));
-            L.LocaleChanged += localeChanged;
-            Loaded += (s, e) => { L.LocaleChanged -= localeChanged; L.LocaleChanged += localeChanged; };
-            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
+            // Only the translatable texts need re-raising when the language changes.
+            this.ListenForLocaleChanges((s, e) => OnPropertyChanged(nameof(Title), nameof(Text)));
         }
 
         #region non-bound

@@ -9,6 +9,7 @@ using System.Windows.Markup;
 using GUI.Win.ViewModel;
 using SharedDesktop.Notifications.EventArgs;
 using GetText;
+using GUI.Win.Util;
 using Garleria.WPF;
 
 namespace GUI.Win.Notifications.Tray
@@ -47,14 +48,10 @@ namespace GUI.Win.Notifications.Tray
             ButtonCommand = new RelayCommand(ButtonAction);
             LayoutRoot.DataContext = this;
 
-            // Icon and SubtitleForeground are not translatable, so they are not re-raised. A closed
-            // panel stops listening, so it can be freed; loaded again, it listens again.
-            EventHandler localeChanged = (s, e) => OnPropertyChanged(
+            // Icon and SubtitleForeground are not translatable, so they are not re-raised.
+            this.ListenForLocaleChanges((s, e) => OnPropertyChanged(
                 nameof(Title), nameof(Subtitle), nameof(Text), nameof(ButtonText), nameof(CloseButtonText)
-            );
-            L.LocaleChanged += localeChanged;
-            Loaded += (s, e) => { L.LocaleChanged -= localeChanged; L.LocaleChanged += localeChanged; };
-            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
+            ));
         }
 
         #region non-bound

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GetText;
+using GUI.Win.Util;
 using Utilizr;
 using SharedDesktop;
 using Branding.Desktop;
@@ -105,16 +106,12 @@ namespace GUI.Win.Notifications.LightBox.App
 			LayoutRoot.DataContext = this;
 
 			// The ITranslatable instances stay the same, so re-raising their properties makes the
-			// bindings read Translation again in the new locale. A closed dialog stops listening, so
-			// it can be freed; loaded again, it listens again.
-			EventHandler localeChanged = (s, e) =>
+			// bindings read Translation again in the new locale.
+			this.ListenForLocaleChanges((s, e) =>
 			{
 				OnPropertyChanged(nameof(Title), nameof(Message), nameof(ButtonText), nameof(CancelButtonText), nameof(CheckBoxText));
 				Actions.ForEach(i => i.InvalidateLocale());
-			};
-			L.LocaleChanged += localeChanged;
-			Loaded += (s, e) => { L.LocaleChanged -= localeChanged; L.LocaleChanged += localeChanged; };
-			Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
+			});
 		}
 
 		/// <summary>

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GetText;
+using GUI.Win.Util;
 using Garleria.WPF;
 
 namespace GUI.Win.Notifications.LightBox.App
@@ -48,12 +49,8 @@ namespace GUI.Win.Notifications.LightBox.App
 			LayoutRoot.DataContext = this;
 
 			// The text properties are get-only, so a locale change only re-raises them and the
-			// bindings re-read Translation. A closed dialog stops listening, so it can be freed;
-			// loaded again, it listens again.
-			EventHandler localeChanged = (s, e) => OnPropertyChanged(nameof(Title), nameof(Message), nameof(AffirmButtonText), nameof(NegativeButtonText));
-			L.LocaleChanged += localeChanged;
-			Loaded += (s, e) => { L.LocaleChanged -= localeChanged; L.LocaleChanged += localeChanged; };
-			Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
+			// bindings re-read Translation.
+			this.ListenForLocaleChanges((s, e) => OnPropertyChanged(nameof(Title), nameof(Message), nameof(AffirmButtonText), nameof(NegativeButtonText)));
 		}
 
 		protected virtual void OnPropertyChanged(params string[] propertyNames)

@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GetText;
+using GUI.Win.Util;
 using SystemToolsWindows.WebData;
 using SystemToolsWindows.WebData.Implementation;
 using Utilizr.Extensions;
@@ -41,11 +42,7 @@ namespace GUI.Win.Notifications.LightBox.App
 			ButtonText = GetText.L._i(SystemToolsWindowsStrings.ButtonSave);
 			ButtonCommand = buttonCommand;
 
-			// A closed viewer stops listening, so it can be freed; loaded again, it listens again.
-			EventHandler localeChanged = (s, e) => OnPropertyChanged(nameof(HeaderText), nameof(DescriptionText), nameof(ButtonText));
-			L.LocaleChanged += localeChanged;
-			Loaded += (s, e) => { L.LocaleChanged -= localeChanged; L.LocaleChanged += localeChanged; };
-			Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
+			this.ListenForLocaleChanges((s, e) => OnPropertyChanged(nameof(HeaderText), nameof(DescriptionText), nameof(ButtonText)));
 
 			// Cookies are grouped by host with leading and trailing dots and slashes trimmed.
 			// Groups are ordered by cookie count, largest first, then by host. For example,
