@@ -95,8 +95,7 @@ namespace AviraLib
             {
                 try
                 {
-                    Process? process = sender as Process;
-                    HandleUpdateFinished(process);
+                    HandleUpdateFinished(sender as Process);
                 }
                 catch (Exception ex)
                 {
@@ -124,8 +123,8 @@ namespace AviraLib
                     string updaterLogPath = Path.Combine(Path.GetDirectoryName(updateProcess.StartInfo.FileName), "avupdate.log");
                     if (File.Exists(updaterLogPath))
                     {
-                        string lastLines = File.ReadAllText(updaterLogPath);
-                        message += Environment.NewLine + "avupdate.log contents" + Environment.NewLine + lastLines;
+                        string updaterLog = File.ReadAllText(updaterLogPath);
+                        message += Environment.NewLine + "avupdate.log contents" + Environment.NewLine + updaterLog;
                     }
                     else
                     {
@@ -164,10 +163,10 @@ namespace AviraLib
 
             try
             {
-                var sTo = X509Certificate.CreateFromSignedFile(filePath);
+                var certificate = X509Certificate.CreateFromSignedFile(filePath);
                 // Matches the signer by substring of the certificate subject; a file with no
                 // readable signature counts as unsigned.
-                return sTo.Subject.Contains(DriverNames.AVIRA);
+                return certificate.Subject.Contains(DriverNames.AVIRA);
             }
             catch (Exception)
             {

@@ -121,23 +121,23 @@ namespace AviraLib
 
         public static bool IsDriverServiceInstalled()
         {
-            ShellResult result1 = Shell.Exec("SC.exe", "query", DriverNames.BDFILTER);
+            ShellResult filterQuery = Shell.Exec("SC.exe", "query", DriverNames.BDFILTER);
             // The service name must appear in the SC output as well as a zero exit code.
-            bool serviceInstalled = result1.Output.Split('\n').Any(i => i.Contains(DriverNames.BDFILTER));
+            bool serviceInstalled = filterQuery.Output.Split('\n').Any(i => i.Contains(DriverNames.BDFILTER));
             Log.Info("driverinstall", $"{DriverNames.BDFILTER} returned {serviceInstalled}");
             Console.WriteLine($"{DriverNames.BDFILTER} returned {serviceInstalled}");
 
-            if (result1.ExitCode != 0 || !serviceInstalled)
+            if (filterQuery.ExitCode != 0 || !serviceInstalled)
             {
                 return false;
             }
 
-            ShellResult result2 = Shell.Exec("SC.exe", "query", DriverNames.BDFILTER_LLPO);
-            bool llpoServiceInstalled = result2.Output.Split('\n').Any(i => i.Contains(DriverNames.BDFILTER_LLPO));
+            ShellResult llpoQuery = Shell.Exec("SC.exe", "query", DriverNames.BDFILTER_LLPO);
+            bool llpoServiceInstalled = llpoQuery.Output.Split('\n').Any(i => i.Contains(DriverNames.BDFILTER_LLPO));
             Log.Info("driverinstall", $"{DriverNames.BDFILTER_LLPO} returned {llpoServiceInstalled}");
             Console.WriteLine($"{DriverNames.BDFILTER_LLPO} returned {llpoServiceInstalled}");
 
-            if (result2.ExitCode != 0 || !llpoServiceInstalled)
+            if (llpoQuery.ExitCode != 0 || !llpoServiceInstalled)
             {
                 return false;
             }
@@ -149,16 +149,16 @@ namespace AviraLib
             try
             {
                 string[] drivers = { DriverNames.BDFILTER, DriverNames.BDFILTER_LLPO };
-                var systemDriverDir = Utilizr.Info.Platform.IsWin8AndHigher ? "drivers" : "system32\\DRIVERS";
+                var systemDriverDir = Platform.IsWin8AndHigher ? "drivers" : "system32\\DRIVERS";
                 var arch = Platform.Is64BitOS ? "x64" : "x86";
-                var systemDriversDir = Path.Combine(windowsFolder, "system32", @"DriverStore\FileRepository");
+                var driverStoreDir = Path.Combine(windowsFolder, "system32", @"DriverStore\FileRepository");
                 foreach (var driver in drivers)
                 {
                     // Redirection is turned off so a 32-bit process reads the real system32 and
                     // not SysWOW64.
                     using var disableRedir = new DisableRedirectionFS();
 
-                    string installedDriverFilePath = Path.Combine(systemDriversDir,  driver + ".sys");
+                    string installedDriverFilePath = Path.Combine(driverStoreDir,  driver + ".sys");
 
                     // A driver file that cannot be found is skipped, so it does not count against
                     // the installation.
