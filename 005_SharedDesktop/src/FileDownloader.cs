@@ -217,7 +217,7 @@ namespace SharedDesktop
                     if (skipIfFileCountMatches && Directory.Exists(extractDir))
                     {
                         Log.Info(logCat, "Comparing file count to see if we need to extract or not: " + extractDir);
-                        var fileCount = global::SharedDesktop.SoftwareUpdate.FileCount.CountFiles(extractDir);
+                        var fileCount = SoftwareUpdate.FileCount.CountFiles(extractDir);
                         if (fileCount == zip.Entries.Count)
                         {
                             Log.Info(logCat, "Files match count, skipping extraction");
@@ -235,7 +235,7 @@ namespace SharedDesktop
                         if (args.EventType == ZipProgressEventType.Extracting_AfterExtractEntry)
                         {
                             Log.Info(logCat, "Extracting: {0}", args.CurrentEntry.FileName);
-                            double percent = (double)args.EntriesExtracted / (double)args.EntriesTotal;
+                            double percent = (double)args.EntriesExtracted / args.EntriesTotal;
                             if (progress != null)
                                 progress(percent, args.EntriesExtracted, args.EntriesTotal);
 

@@ -12,13 +12,13 @@ namespace SharedDesktop.SoftwareUpdate
 		/// </summary>
 		void GetDirectoryAndFileCount(string dir)
 		{
-			string[] objEntries = Directory.GetFileSystemEntries(dir);
-			foreach (string objEntry in objEntries)
+			string[] entries = Directory.GetFileSystemEntries(dir);
+			foreach (string entry in entries)
 			{
-				if (Directory.Exists(objEntry))
+				if (Directory.Exists(entry))
 				{
 					counter++;
-					GetDirectoryAndFileCount(objEntry);
+					GetDirectoryAndFileCount(entry);
 				}
 				else
 				{
@@ -37,8 +37,7 @@ namespace SharedDesktop.SoftwareUpdate
 
 		public static int CountFiles(string dir)
 		{
-			FileCount objCountFiles = new FileCount();
-			return objCountFiles.Count(dir);
+			return new FileCount().Count(dir);
 		}
 	}
 }
