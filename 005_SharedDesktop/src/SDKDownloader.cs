@@ -129,7 +129,7 @@ namespace SharedDesktop
                     }
                     else if (ex is DownloadFailedException)
                     {
-                        var status = Utilizr.Network.NetUtil.UrlReachable(url) ? SDKStatus.ConnectionNotEstablished : SDKStatus.WaitingInternetConnection; ;
+                        var status = Utilizr.Network.NetUtil.UrlReachable(url) ? SDKStatus.ConnectionNotEstablished : SDKStatus.WaitingInternetConnection;
                         ReportProgress(0, status);
                         Log.Info(LogCat, $"Download failed, {status}");
                     }

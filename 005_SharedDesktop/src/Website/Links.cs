@@ -338,8 +338,7 @@ namespace SharedDesktop.Website
 
         void LoginToWebsite(string url, SS_URL_ORIGIN origin, SS_URL_ACTION action, params string[] queryParams)
         {
-            string fullUrl;
-            fullUrl = AddLoginToken(url, origin, action, out _, out _);
+            string fullUrl = AddLoginToken(url, origin, action, out _, out _);
             foreach (var queryParam in queryParams)
             {
                 // Only items of the form "name=value" are used. An item with no '=' or with more
