@@ -15,11 +15,11 @@ namespace Utilizr.FileSystem
             if (commandLine == null)
                 return null;
 
-            string text = commandLine.Trim();
-            if (text.StartsWith("\""))
+            string trimmed = commandLine.Trim();
+            if (trimmed.StartsWith("\""))
             {
-                int close = text.IndexOf('"', 1);
-                return close < 0 ? text.Substring(1) : text.Substring(1, close - 1);
+                int close = trimmed.IndexOf('"', 1);
+                return close < 0 ? trimmed.Substring(1) : trimmed.Substring(1, close - 1);
             }
 
             int end = -1;
@@ -27,10 +27,10 @@ namespace Utilizr.FileSystem
             {
                 int from = 0;
                 int at;
-                while ((at = text.IndexOf(ext, from, StringComparison.OrdinalIgnoreCase)) >= 0)
+                while ((at = trimmed.IndexOf(ext, from, StringComparison.OrdinalIgnoreCase)) >= 0)
                 {
                     int after = at + ext.Length;
-                    if (after == text.Length || char.IsWhiteSpace(text[after]))
+                    if (after == trimmed.Length || char.IsWhiteSpace(trimmed[after]))
                     {
                         if (end < 0 || after < end)
                             end = after;
@@ -40,10 +40,10 @@ namespace Utilizr.FileSystem
                 }
             }
             if (end >= 0)
-                return text.Substring(0, end);
+                return trimmed.Substring(0, end);
 
-            int space = text.IndexOf(' ');
-            return space < 0 ? text : text.Substring(0, space);
+            int space = trimmed.IndexOf(' ');
+            return space < 0 ? trimmed : trimmed.Substring(0, space);
         }
 
         public static bool NamesMatchWithoutExecutableExtension(string name1, string name2)

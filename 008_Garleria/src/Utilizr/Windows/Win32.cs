@@ -128,7 +128,7 @@ namespace Utilizr.Windows
 
         private static WIN32_FIND_DATAW ReadFindData(string path)
         {
-            FileSystemInfo info = Directory.Exists(path) ? new DirectoryInfo(path) : (FileSystemInfo)new FileInfo(path);
+            FileSystemInfo info = Directory.Exists(path) ? new DirectoryInfo(path) : new FileInfo(path);
             if (!info.Exists)
                 throw new Win32Exception(ERROR_FILE_NOT_FOUND, path);
 
