@@ -229,7 +229,7 @@ namespace SecurityService
                 {
                     try
                     {
-                        ServiceMutex.TesterInvalidateService.SafeWaitOne(-1);
+                        ServiceMutex.TesterInvalidateService.SafeWaitOne(Timeout.Infinite);
                         SingletonServiceHelper<SSAppService, ISSAppService, ISSAppServiceCallbacks>.Instance.InvalidateUpdateTimerInterval();
                     }
                     catch (Exception ex) { Log.Exception(StringTable.StringEntry127(), ex); }

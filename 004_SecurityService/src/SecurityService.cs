@@ -141,9 +141,8 @@ namespace SecurityService
                 catch (TargetInvocationException e)
                 {
                     Log.Exception(e);
-                    if (e.InnerException is DllNotFoundException)
+                    if (e.InnerException is DllNotFoundException exc)
                     {
-                        var exc = e.InnerException as DllNotFoundException;
                         Log.Exception(exc, StringTable.StringEntry30());
                         // Only a missing DLL whose message matches triggers a repair update check,
                         // and at most once per 24 hours. The service keeps running without the URL
@@ -283,7 +282,7 @@ namespace SecurityService
                     {
                         // Waits with no timeout. After each signal the update timer interval is
                         // recalculated, then the loop waits again.
-                        Engine.Win.ServiceMutex.TesterInvalidateService.SafeWaitOne(-1, false);
+                        Engine.Win.ServiceMutex.TesterInvalidateService.SafeWaitOne(Timeout.Infinite, false);
                         SingletonServiceHelper<SSAppService, ISSAppService, ISSAppServiceCallbacks>.Instance.InvalidateUpdateTimerInterval();
                     }
                     catch (Exception e)
@@ -468,13 +467,13 @@ namespace SecurityService
         private void LaunchAppDelayed(int delay = 180000, bool stayInSystemTray = true, bool forPostUpdate = false)
         {
             _launchAppAbort.Reset();
-            Utilizr.Async.AsyncHelper.BeginExecute(new Utilizr.Async.Action(() =>
+            AsyncHelper.BeginExecute(() =>
             {
                 if (!_launchAppAbort.WaitOne(delay))
                 {
                     ServiceSideAppLauncher.LaunchApp(stayInSystemTray, forPostUpdate, stayInSystemTray, true);
                 }
-            }), null, false);
+            }, null, false);
 
         }
 
