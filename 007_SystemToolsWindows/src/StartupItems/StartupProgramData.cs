@@ -112,15 +112,15 @@ namespace SystemToolsWindows.StartupItems
 		
 		public override bool Equals(object obj)
 		{
-			var obj2 = obj as StartupProgramData;
-			if (obj2 == null) return false;
+			var other = obj as StartupProgramData;
+			if (other == null) return false;
 			
 			// All five fields must match, and they are the same fields that feed GetHashCode.
-			return string.Equals(obj2.Data, Data)
-			       && string.Equals(obj2.Location, Location)
-			       && obj2.SaveType.Equals(SaveType)
-			       && obj2.RegType == RegType
-			       && obj2.RegView == RegView;
+			return string.Equals(other.Data, Data)
+			       && string.Equals(other.Location, Location)
+			       && other.SaveType.Equals(SaveType)
+			       && other.RegType == RegType
+			       && other.RegView == RegView;
 		}
 
 		public override int GetHashCode()

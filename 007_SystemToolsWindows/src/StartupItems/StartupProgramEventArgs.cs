@@ -191,11 +191,11 @@ namespace SystemToolsWindows.StartupItems
 
 		public override bool Equals(object obj)
 		{
-			var obj2 = obj as StartupProgramEventArgs;
-			if (obj2 == null)
+			var other = obj as StartupProgramEventArgs;
+			if (other == null)
 				return false;
 
-			return ExecutableExtensionRemover.NamesMatchWithoutExecutableExtension(obj2.Name, Name);
+			return ExecutableExtensionRemover.NamesMatchWithoutExecutableExtension(other.Name, Name);
 		}
 
 		public override int GetHashCode()

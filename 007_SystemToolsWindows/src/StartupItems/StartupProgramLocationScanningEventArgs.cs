@@ -9,7 +9,7 @@ namespace SystemToolsWindows.StartupItems
 	/// </summary>
 	[Serializable]
 	[DataContract]
-	[DebuggerDisplay("Item = {Item}, Scanned = {Scanned}")]
+	[DebuggerDisplay("Location = {Location}, Scanned = {Scanned}")]
 	public class StartupProgramLocationScanningEventArgs : EventArgs
 	{
 		[DataMember]

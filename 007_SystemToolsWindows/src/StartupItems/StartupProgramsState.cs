@@ -3,10 +3,12 @@ namespace SystemToolsWindows.StartupItems
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using SystemToolsWindows.StartupItems.Model;
+    using SystemToolsWindows.StartupItems.Type;
     using System;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using Utilizr.FileSystem;
     using Utilizr.Globalization;
     using Utilizr.Info;
     using Utilizr.Logging;
@@ -207,22 +209,22 @@ namespace SystemToolsWindows.StartupItems
 
             try
             {
-                string text = ReadJsonContents(JsonFilePath);
+                string json = ReadJsonContents(JsonFilePath);
                 // Saved before parsing, so unparseable text becomes the revert target too.
-                _lastSavedVersion = text;
-                JObject o = JObject.Parse(text);
+                _lastSavedVersion = json;
+                JObject root = JObject.Parse(json);
                 // The property names are ignored; only the values are read, in document order.
-                if (o == null)
+                if (root == null)
                     return retval;
 
-                foreach (JProperty p in o.Properties())
+                foreach (JProperty property in root.Properties())
                 {
                     // Each value is turned back into JSON text and then deserialized separately;
                     // null or empty values are skipped.
-                    var j = p?.Value?.ToString();
+                    var programJson = property?.Value?.ToString();
 
-                    if (!string.IsNullOrEmpty(j))
-                        startups.Add(JsonConvert.DeserializeObject<JStartupProgram>(j));
+                    if (!string.IsNullOrEmpty(programJson))
+                        startups.Add(JsonConvert.DeserializeObject<JStartupProgram>(programJson));
                 }
 
                 retval = true;
@@ -368,10 +370,10 @@ namespace SystemToolsWindows.StartupItems
                         string path = string.Empty;
 
                         //file, lets combine the output dir with the name
-                        if (data.SaveType == SystemToolsWindows.StartupItems.Type.StartupProgramType.File)
-                            path = Path.Combine(FileOutputDirectory, Path.GetFileName(Utilizr.FileSystem.ExecutableExtensionRemover.GetExecutablePathWithoutArguments(data.Data)));
+                        if (data.SaveType == StartupProgramType.File)
+                            path = Path.Combine(FileOutputDirectory, Path.GetFileName(ExecutableExtensionRemover.GetExecutablePathWithoutArguments(data.Data)));
                         else
-                            path = Utilizr.FileSystem.ExecutableExtensionRemover.GetExecutablePathWithoutArguments(data.Data);
+                            path = ExecutableExtensionRemover.GetExecutablePathWithoutArguments(data.Data);
 
                         // Any exception while resolving the path is ignored, and that entry simply
                         // gives no icon.

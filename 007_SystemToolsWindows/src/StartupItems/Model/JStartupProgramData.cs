@@ -3,6 +3,7 @@ namespace SystemToolsWindows.StartupItems.Model
     using Newtonsoft.Json;
     using SystemToolsWindows.StartupItems.Type;
     using System;
+    using Utilizr.Globalization;
     using Utilizr.Windows;
 
     /// <summary>
@@ -84,7 +85,7 @@ namespace SystemToolsWindows.StartupItems.Model
             return ToString().GetHashCode();
         }
 
-        public override string ToString() => string.Format(global::Utilizr.Globalization.Lang.JStartupProgramData_JStartupProgramData_ToString,
+        public override string ToString() => string.Format(Lang.JStartupProgramData_JStartupProgramData_ToString,
             this.Data,
             this.Location,
             this.StartupProgramType,

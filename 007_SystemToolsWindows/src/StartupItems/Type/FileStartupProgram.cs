@@ -15,7 +15,7 @@ namespace SystemToolsWindows.StartupItems.Type
         /// </summary>
         public static StartupProgramType StartupProgramType
         {
-            get { return SystemToolsWindows.StartupItems.Type.StartupProgramType.File; }
+            get { return StartupProgramType.File; }
         }
 
         /// <summary>

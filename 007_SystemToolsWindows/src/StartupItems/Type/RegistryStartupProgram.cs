@@ -25,11 +25,11 @@ namespace SystemToolsWindows.StartupItems.Type
             {
                 // The flag is set when the view is anything other than Registry64. For Default it
                 // follows the OS, so on a 64-bit OS it is false.
-                var is64Bit = !(toDisableData.RegView == RegistryViewType.Registry64);
+                var use32BitView = !(toDisableData.RegView == RegistryViewType.Registry64);
                 if(toDisableData.RegView == RegistryViewType.Default)
-                    is64Bit = !Platform.Is64BitOS;
+                    use32BitView = !Platform.Is64BitOS;
 
-                using (var key = RegistryHelper.GetKeyFromPath(toDisableData.Location, is64Bit, userSID, true))
+                using (var key = RegistryHelper.GetKeyFromPath(toDisableData.Location, use32BitView, userSID, true))
                     // The value is deleted by the item's Name, which must match the registry value
                     // name.
                     key.DeleteValue(toDisable.Name);
@@ -50,11 +50,11 @@ namespace SystemToolsWindows.StartupItems.Type
 
             try
             {
-                var is64Bit = !(toEnableData.RegView == RegistryViewType.Registry64);
+                var use32BitView = !(toEnableData.RegView == RegistryViewType.Registry64);
                 if (toEnableData.RegView == RegistryViewType.Default)
-                    is64Bit = !Platform.Is64BitOS ;
+                    use32BitView = !Platform.Is64BitOS ;
 
-                using (var key = RegistryHelper.GetKeyFromPath(toEnableData.Location, is64Bit, userSID, true))
+                using (var key = RegistryHelper.GetKeyFromPath(toEnableData.Location, use32BitView, userSID, true))
                     // The stored string is converted back to the value kind before writing, so the
                     // type the value had before it was disabled is kept.
                     key.SetValue(toEnable.Name, RegistryHelper.ConvertToCorrectType(toEnableData.Data, toEnableData.RegType), toEnableData.RegType);
