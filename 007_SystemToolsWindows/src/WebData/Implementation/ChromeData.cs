@@ -15,9 +15,9 @@ namespace SystemToolsWindows.WebData.Implementation
     {
         public override string ProcessName => "chrome";
 
-        public override Browser WebBrowser => global::SystemToolsWindows.WebData.Browser.Chrome;
+        public override Browser WebBrowser => Browser.Chrome;
 
-        public override CookieStorage CookieStorage => global::SystemToolsWindows.WebData.Implementation.CookieStorage.SQLite;
+        public override CookieStorage CookieStorage => CookieStorage.SQLite;
 
         protected override string UserChoiceRegistryValue => "ChromeHTML";
 

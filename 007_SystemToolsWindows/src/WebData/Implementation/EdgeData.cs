@@ -17,9 +17,9 @@ namespace SystemToolsWindows.WebData.Implementation
     {
         public override string ProcessName => "msedge";
 
-        public override Browser WebBrowser => global::SystemToolsWindows.WebData.Browser.Edge;
+        public override Browser WebBrowser => Browser.Edge;
 
-        public override CookieStorage CookieStorage => global::SystemToolsWindows.WebData.Implementation.CookieStorage.SQLite;
+        public override CookieStorage CookieStorage => CookieStorage.SQLite;
 
         protected override string UserChoiceRegistryValue => "AppXq0fevzme2pys62n3e0fbqa7peapykr8v";
 

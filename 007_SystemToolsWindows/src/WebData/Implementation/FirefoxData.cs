@@ -17,9 +17,9 @@ namespace SystemToolsWindows.WebData.Implementation
     {
         public override string ProcessName => "firefox";
 
-        public override Browser WebBrowser => global::SystemToolsWindows.WebData.Browser.Firefox;
+        public override Browser WebBrowser => Browser.Firefox;
 
-        public override CookieStorage CookieStorage => global::SystemToolsWindows.WebData.Implementation.CookieStorage.SQLite;
+        public override CookieStorage CookieStorage => CookieStorage.SQLite;
 
         protected override string UserChoiceRegistryValue => "FirefoxURL-308046B0AF4A39CB";
 

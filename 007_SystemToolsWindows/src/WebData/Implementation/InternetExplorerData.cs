@@ -13,9 +13,9 @@ namespace SystemToolsWindows.WebData.Implementation
     {
         public override string ProcessName => "iexplore";
 
-        public override Browser WebBrowser => global::SystemToolsWindows.WebData.Browser.InternetExplorer;
+        public override Browser WebBrowser => Browser.InternetExplorer;
 
-        public override CookieStorage CookieStorage => global::SystemToolsWindows.WebData.Implementation.CookieStorage.TextFiles;
+        public override CookieStorage CookieStorage => CookieStorage.TextFiles;
 
         protected override string UserChoiceRegistryValue => "IE.HTTP";
 

@@ -9,7 +9,7 @@ namespace SystemToolsWindows.WebData.Implementation
     {
         public override string ProcessName => "opera";
 
-        public override Browser WebBrowser => global::SystemToolsWindows.WebData.Browser.Opera;
+        public override Browser WebBrowser => Browser.Opera;
 
         protected override string UserChoiceRegistryValue => "OperaStable";
 

@@ -11,9 +11,9 @@ namespace SystemToolsWindows.WebData.Implementation
     {
         public override string ProcessName => "Safari";
 
-        public override Browser WebBrowser => global::SystemToolsWindows.WebData.Browser.Safari;
+        public override Browser WebBrowser => Browser.Safari;
 
-        public override CookieStorage CookieStorage => global::SystemToolsWindows.WebData.Implementation.CookieStorage.BinaryCookies;
+        public override CookieStorage CookieStorage => CookieStorage.BinaryCookies;
 
         protected override string UserChoiceRegistryValue => "SafariURL";
 
