@@ -46,7 +46,7 @@ namespace Engine.Win.Update
 				ServiceMutex.AppUpdating.Set();
 				Updates.Finish(error);
 			};
-			Log.Info("win-update-handler", "--START--");
+			Log.Info(_logCat, "--START--");
 			if (StringEx.IsNullOrEmpty(newVersion.version))
 			{
 				throw new UpdateException(GetText.L._i("Missing version in current release manifest"));
@@ -63,7 +63,7 @@ namespace Engine.Win.Update
 				string updateDirectory = Path.Combine(AppInfo.UpdatesDirectory, dirName);
 				string filepath = Path.Combine(updateDirectory, "update.zip");
 				string extractionDir = PathHelper.Combine(updateDirectory, "new");
-				string backupDir = Path.Combine(updateDirectory, "prev");
+				string backupDir = Path.Combine(updateDirectory, _backupDirName);
 				Loadable<Updates>.Instance.WorkingDirectory = updateDirectory;
 				Loadable<Updates>.SaveInstance();
 				RecreateDir(extractionDir);
@@ -77,7 +77,7 @@ namespace Engine.Win.Update
 				}
 				catch (Exception ex)
 				{
-					Log.Exception("win-update-handler", ex);
+					Log.Exception(_logCat, ex);
 				}
 				try
 				{
@@ -86,20 +86,20 @@ namespace Engine.Win.Update
 				}
 				catch (Exception ex)
 				{
-					Log.Exception("win-update-handler", ex);
+					Log.Exception(_logCat, ex);
 				}
 				string[] ignoreFiles = new string[1] { Antivirus.AvgioDll };
 				string[] ignoreDirs = new string[1] { AviraSDK.SavapiDirectoryName };
 				ReplaceAppFiles(filepath, extractionDir, backupDir, ignoreFiles, ignoreDirs, sdkPath, sdkVersion, isUserInitiated);
 				UpdateRegistryValues(newVersion.version, isUserInitiated);
 				RemoveUpdateFiles(updateDirectory, isUserInitiated);
-				done(obj: false);
+				done(false);
 				Relaunch(isUserInitiated);
 			}
 			catch (Exception)
 			{
 				Engine.Win.wsc.WSCHelper.ResumeForUpdates();
-				done(obj: true);
+				done(true);
 				throw;
 			}
 		}
@@ -108,14 +108,14 @@ namespace Engine.Win.Update
 		{
 			if (!Directory.Exists(dir))
 			{
-				Log.Info("win-update-handler", "Creating directory " + dir + " if it does not exist");
+				Log.Info(_logCat, "Creating directory " + dir + " if it does not exist");
 				Directory.CreateDirectory(dir);
 			}
 		}
 
 		private void RecreateDir(string dir)
 		{
-			Log.Info("win-update-handler", "Recreating directory " + dir);
+			Log.Info(_logCat, "Recreating directory " + dir);
 			if (Directory.Exists(dir))
 			{
 				Directory.Delete(dir, recursive: true);
@@ -126,7 +126,7 @@ namespace Engine.Win.Update
 
 		private void DownloadUpdatePackage(VersionItem newVersion, string zipPath, bool isUserInitiated)
 		{
-			Log.Info("win-update-handler", "Downloading update package for " + newVersion.version);
+			Log.Info(_logCat, "Downloading update package for " + newVersion.version);
 			OnUpdateStatusChanged(isUserInitiated, 0.0, UpdateProgressStatus.DownloadStart);
 			FileInfo fileInfo = new FileInfo(zipPath);
 			if (fileInfo.Exists && fileInfo.Length > 0)
@@ -141,7 +141,7 @@ namespace Engine.Win.Update
 
 		private void ExtractUpdates(string zipFile, string extractionDir, bool isUserInitiated)
 		{
-			Log.Info("win-update-handler", "Extracting update package");
+			Log.Info(_logCat, "Extracting update package");
 			double safePercent;
 			if (!ZipFile.IsZipFile(zipFile))
 			{
@@ -153,7 +153,7 @@ namespace Engine.Win.Update
 				safePercent = 0.0;
 				zip.ExtractProgress += delegate(object sender, ExtractProgressEventArgs args)
 				{
-					double percent = ((args.EntriesTotal > 0) ? ((double)args.EntriesExtracted / (double)args.EntriesTotal) : 0.0);
+					double percent = ((args.EntriesTotal > 0) ? ((double)args.EntriesExtracted / args.EntriesTotal) : 0.0);
 					safePercent = Math.Max(safePercent, percent);
 					OnUpdateStatusChanged(isUserInitiated, safePercent, UpdateProgressStatus.UpdateExtraction);
 				};
@@ -168,30 +168,30 @@ namespace Engine.Win.Update
 			string configPath = Path.Combine(extractionDir, Loadable<Config>.Instance.BrandName + ".exe");
 			if (!File.Exists(configPath))
 			{
-				Log.Warning("win-update-handler", "Config '" + configPath + "' does not exist. Will not join Avira Updater build.");
+				Log.Warning(_logCat, "Config '" + configPath + "' does not exist. Will not join Avira Updater build.");
 				return;
 			}
 			bool loadFailed;
 			AppConfig appConfig = Loadable<AppConfig>.Load(new AppConfig(), out loadFailed, configPath);
 			if (loadFailed)
 			{
-				Log.Warning("win-update-handler", "Could not set embedded [" + appConfig.EmbeddedResourceName + "] by parsing config file '" + configPath + "'");
+				Log.Warning(_logCat, "Could not set embedded [" + appConfig.EmbeddedResourceName + "] by parsing config file '" + configPath + "'");
 				return;
 			}
 			string installedRelease = Loadable<Updates>.Instance.InstalledAvSDKRelease;
 			if (!appConfig.IsNewVersionRequired(installedRelease))
 			{
-				Log.Info("win-update-handler", "No need to download new SDK version, currently installed version=[" + installedRelease + "] same as latest published version=[" + appConfig.SDKVersion);
+				Log.Info(_logCat, "No need to download new SDK version, currently installed version=[" + installedRelease + "] same as latest published version=[" + appConfig.SDKVersion);
 				return;
 			}
-			Log.Info("win-update-handler", "Downloading SDK version " + appConfig.SDKVersion);
+			Log.Info(_logCat, "Downloading SDK version " + appConfig.SDKVersion);
 			AviraSDK.DownloadSDK(appConfig.SDKVersion, downloadOnly: true, out sdkPath, delegate(double percent, SDKDownloader.SDKStatus status)
 			{
 				UpdateProgressStatus progressStatus = ((status == SDKDownloader.SDKStatus.ExtractionFailed) ? UpdateProgressStatus.SdkExtractionFailed : UpdateProgressStatus.SdkDownload);
 				OnUpdateStatusChanged(isUserInitiated, percent, progressStatus);
 			});
 			sdkVersion = appConfig.SDKVersion;
-			Log.Info("win-update-handler", "SDK version " + appConfig.SDKVersion + " downloaded and extracted succesfully");
+			Log.Info(_logCat, "SDK version " + appConfig.SDKVersion + " downloaded and extracted succesfully");
 		}
 
 		private void ReplaceAppFiles(string zipFile, string extractionDir, string backupDir, string[] ignoreFiles, string[] ignoreDirs, string sdkPath, string sdkVersion, bool isUserInitiated)
@@ -199,13 +199,13 @@ namespace Engine.Win.Update
 			List<UpdateTransaction> rollbackList = Loadable<Updates>.Instance.AppUpdateTransactions;
 			try
 			{
-				Log.Info("win-update-handler", "--Replacing Files--");
+				Log.Info(_logCat, "--Replacing Files--");
 				OnUpdateStatusChanged(isUserInitiated, 1.0, UpdateProgressStatus.AppFilesReplace);
 				ReplaceFiles(extractionDir, AppInfo.AppDirectory, backupDir, rollbackList, ignoreFiles, ignoreDirs);
 				CheckReplaceSdkFiles(sdkVersion, sdkPath, backupDir, rollbackList, isUserInitiated);
 				if (File.Exists(Files.UpdaterSimulatePowerFailurePath))
 				{
-					Log.Info("win-update-handler", "Created " + Files.UpdaterSimulatePowerFailureFileName + " file to simulate power failure by crashing process (bypasses rollback handlers), exiting process now");
+					Log.Info(_logCat, "Created " + Files.UpdaterSimulatePowerFailureFileName + " file to simulate power failure by crashing process (bypasses rollback handlers), exiting process now");
 					Environment.Exit(-1);
 				}
 				if (File.Exists(Files.UpdaterTriggerFileReplaceRollbackPath))
@@ -215,7 +215,7 @@ namespace Engine.Win.Update
 			}
 			catch (Exception ex)
 			{
-				Log.Exception("win-update-handler", ex, "Failed to replace app files before rollback");
+				Log.Exception(_logCat, ex, "Failed to replace app files before rollback");
 				OnUpdateStatusChanged(isUserInitiated, 1.0, UpdateProgressStatus.AppFilesReplaceFailed);
 				RollbackFailedUpdate(zipFile);
 				throw;
@@ -228,7 +228,7 @@ namespace Engine.Win.Update
 			{
 				return;
 			}
-			Log.Info("win-update-handler", "Found avira SDK version [" + Loadable<Updates>.Instance.InstalledAvSDKRelease + "] in path [" + sdkPath + "], upating SDK to version [" + sdkVersion + "]");
+			Log.Info(_logCat, "Found avira SDK version [" + Loadable<Updates>.Instance.InstalledAvSDKRelease + "] in path [" + sdkPath + "], upating SDK to version [" + sdkVersion + "]");
 			string sdkBackupDir = Path.Combine(backupDir, "vpn_agent");
 			ReplaceSdkFiles(sdkVersion, sdkPath, sdkBackupDir, isUserInitiated, rollbackList);
 		}
@@ -241,7 +241,7 @@ namespace Engine.Win.Update
 			}
 			catch (Exception ex)
 			{
-				Log.Exception("win-update-handler", ex, "Could not replace SDK files");
+				Log.Exception(_logCat, ex, "Could not replace SDK files");
 				Loadable<Updates>.Instance.InstalledAvSDKRelease = null;
 				Loadable<Updates>.SaveInstance();
 			}
@@ -249,13 +249,13 @@ namespace Engine.Win.Update
 
 		private void ReplaceSdkFiles(string sdkVersion, string sdkPath, string sdkBackupDir = null, bool isUserInitiated = false, List<UpdateTransaction> rollbackList = null)
 		{
-			Log.Info("win-update-handler", "Copying SDK files");
+			Log.Info(_logCat, "Copying SDK files");
 			if (StringEx.IsNotNullOrEmpty(sdkBackupDir))
 			{
 				RecreateDir(sdkBackupDir);
 			}
 			OnUpdateStatusChanged(isUserInitiated, 1.0, UpdateProgressStatus.SdkFilesReplace);
-			string[] ignoreDirs = new string[1] { "prev" };
+			string[] ignoreDirs = new string[1] { _backupDirName };
 			CreateDir(AviraSDK.SavapiDirectory);
 			ReplaceFiles(sdkPath, AviraSDK.SavapiDirectory, sdkBackupDir, rollbackList, null, ignoreDirs);
 			AviraSDK.CopyPostInstallFiles();
@@ -263,11 +263,11 @@ namespace Engine.Win.Update
 			{
 				Loadable<Updates>.Instance.InstalledAvSDKRelease = sdkVersion;
 				Loadable<Updates>.SaveInstance();
-				Log.Info("win-update-handler", "Successfully stored new avira sdk version=[" + sdkVersion + "] in registry");
+				Log.Info(_logCat, "Successfully stored new avira sdk version=[" + sdkVersion + "] in registry");
 			}
 			catch (Exception)
 			{
-				Log.Warning("win-update-handler", "Failed to save new avira sdk version=[" + sdkVersion + "] in registry");
+				Log.Warning(_logCat, "Failed to save new avira sdk version=[" + sdkVersion + "] in registry");
 				throw;
 			}
 		}
@@ -277,16 +277,15 @@ namespace Engine.Win.Update
 			string dirName = Path.GetFileName(sourceDir);
 			if (ignoreDirs != null && ignoreDirs.Any((string p) => p.Equals(dirName, StringComparison.OrdinalIgnoreCase)))
 			{
-				Log.Info("win-update-handler", "Ignoring dir " + dirName);
+				Log.Info(_logCat, "Ignoring dir " + dirName);
 				return;
 			}
-			string[] files = Directory.GetFiles(sourceDir);
-			foreach (string sourcePath in files)
+			foreach (string sourcePath in Directory.GetFiles(sourceDir))
 			{
 				string fileName = Path.GetFileName(sourcePath);
 				if (ignoreFiles != null && ignoreFiles.Any((string p) => p.Equals(fileName, StringComparison.OrdinalIgnoreCase)))
 				{
-					Log.Info("win-update-handler", "Ignoring path " + dirName);
+					Log.Info(_logCat, "Ignoring path " + dirName);
 					continue;
 				}
 				string destPath = Path.Combine(destinationDir, fileName);
@@ -300,18 +299,17 @@ namespace Engine.Win.Update
 					ReplaceFile(sourcePath, destPath);
 				}
 			}
-			string[] directories = Directory.GetDirectories(sourceDir);
-			foreach (string directory in directories)
+			foreach (string directory in Directory.GetDirectories(sourceDir))
 			{
-				string file = Path.Combine(destinationDir, Path.GetFileName(directory));
+				string destinationSubDir = Path.Combine(destinationDir, Path.GetFileName(directory));
 				string backup = null;
 				if (StringEx.IsNotNullOrEmpty(backupDir))
 				{
 					backup = Path.Combine(backupDir, Path.GetFileName(directory));
 					CreateDir(backup);
 				}
-				CreateDir(file);
-				ReplaceFiles(directory, file, backup, rollbackList, ignoreFiles, ignoreDirs);
+				CreateDir(destinationSubDir);
+				ReplaceFiles(directory, destinationSubDir, backup, rollbackList, ignoreFiles, ignoreDirs);
 			}
 		}
 
@@ -325,10 +323,10 @@ namespace Engine.Win.Update
 
 		private void ReplaceFile(string source, string destination)
 		{
-			Log.Info("win-update-handler", "Copying file from -> to " + destination);
+			Log.Info(_logCat, "Copying file from -> to " + destination);
 			if (File.Exists(destination))
 			{
-				Log.Info("win-update-handler", "Removing existing file " + destination);
+				Log.Info(_logCat, "Removing existing file " + destination);
 				File.Delete(destination);
 			}
 			File.Copy(source, destination);
@@ -345,7 +343,7 @@ namespace Engine.Win.Update
 			}
 			catch (Exception)
 			{
-				Log.Info("win-update-handler", "File locked and cannot be moved. Will be renamed to unblock subsequent file move operation " + source);
+				Log.Info(_logCat, "File locked and cannot be moved. Will be renamed to unblock subsequent file move operation " + source);
 				File.Copy(source, dest);
 				RenameLockedFile(source);
 			}
@@ -360,14 +358,12 @@ namespace Engine.Win.Update
 		{
 			foreach (UpdateTransaction appUpdateTransaction in Loadable<Updates>.Instance.AppUpdateTransactions)
 			{
-				Log.Info("win-update-handler", "Restoring " + appUpdateTransaction.SourceFile);
+				Log.Info(_logCat, "Restoring " + appUpdateTransaction.SourceFile);
 				try
 				{
 					if (!File.Exists(appUpdateTransaction.BackupFile))
 					{
-						string p = "File '" + appUpdateTransaction.BackupFile + "' does not exist";
-						string p2 = "ignoring";
-						Log.Info("win-update-handler", p + " whilst restoring after failed update, " + p2);
+						Log.Info(_logCat, "File '" + appUpdateTransaction.BackupFile + "' does not exist whilst restoring after failed update, ignoring");
 					}
 					else
 					{
@@ -378,22 +374,22 @@ namespace Engine.Win.Update
 						ReplaceFile(appUpdateTransaction.BackupFile, appUpdateTransaction.SourceFile);
 					}
 				}
-				catch (Exception exception)
+				catch (Exception ex)
 				{
-					Log.Exception("win-update-handler", exception, "RollbackFailedUpdate");
+					Log.Exception(_logCat, ex, "RollbackFailedUpdate");
 				}
 			}
 			try
 			{
 				if (!string.IsNullOrEmpty(zipFile))
 				{
-					Log.Info("win-update-handler", "Deleting update directory");
+					Log.Info(_logCat, "Deleting update directory");
 					Directory.Delete(Path.GetDirectoryName(zipFile), recursive: true);
 				}
 			}
-			catch (Exception exception2)
+			catch (Exception ex)
 			{
-				Log.Exception("win-update-handler", exception2, "RollbackFailedUpdate");
+				Log.Exception(_logCat, ex, "RollbackFailedUpdate");
 			}
 		}
 
@@ -402,7 +398,7 @@ namespace Engine.Win.Update
 			string brandName = Loadable<Config>.Instance.BrandName;
 			if (StringEx.IsNullOrEmpty(brandName))
 			{
-				Log.Error("win-update-handler", "Cannot update registry values because brand is not loaded from config");
+				Log.Error(_logCat, "Cannot update registry values because brand is not loaded from config");
 				return;
 			}
 			Version newVersion;
@@ -410,9 +406,9 @@ namespace Engine.Win.Update
 			{
 				newVersion = new Version(version);
 			}
-			catch (Exception exception)
+			catch (Exception ex)
 			{
-				Log.Exception("win-update-handler", exception, "New version is not a valid Version string");
+				Log.Exception(_logCat, ex, "New version is not a valid Version string");
 				return;
 			}
 			try
@@ -425,7 +421,7 @@ namespace Engine.Win.Update
 				}
 				if (key == null)
 				{
-					Log.Error("win-update-handler", "Could not get/create registry key for [{0}]", registryKey);
+					Log.Error(_logCat, "Could not get/create registry key for [{0}]", registryKey);
 					return;
 				}
 				OnUpdateStatusChanged(isUserInitiated, 1.0, UpdateProgressStatus.AppRegistryUpdate);
@@ -446,16 +442,16 @@ namespace Engine.Win.Update
 					{
 						key.SetValue(tuple.Name, tuple.Value, tuple.Type);
 					}
-					catch (Exception exception2)
+					catch (Exception ex)
 					{
-						Log.Exception("win-update-handler", exception2, "Failed to set registry value name=[{0}] value=[{1}]", tuple.Name, tuple.Value);
+						Log.Exception(_logCat, ex, "Failed to set registry value name=[{0}] value=[{1}]", tuple.Name, tuple.Value);
 					}
 				}
 				key.Close();
 			}
-			catch (Exception exception3)
+			catch (Exception ex)
 			{
-				Log.Exception("win-update-handler", exception3);
+				Log.Exception(_logCat, ex);
 			}
 		}
 
@@ -466,46 +462,46 @@ namespace Engine.Win.Update
 
 		public static void RemoveUpdateFiles(string workingDirectory)
 		{
-			Log.Info("win-update-handler", "Removing update directory " + workingDirectory);
+			Log.Info(_logCat, "Removing update directory " + workingDirectory);
 			try
 			{
 				Directory.Delete(workingDirectory, recursive: true);
 			}
-			catch (Exception exception)
+			catch (Exception ex)
 			{
-				Log.Exception("win-update-handler", exception, "Failed to delete update directory");
+				Log.Exception(_logCat, ex, "Failed to delete update directory");
 			}
 		}
 
 		private void Relaunch(bool isUserInitiated)
 		{
-			Log.Info("win-update-handler", "Relaunching Application");
+			Log.Info(_logCat, "Relaunching Application");
 			OnUpdateStatusChanged(isUserInitiated, 1.0, UpdateProgressStatus.AppLaunch);
 			try
 			{
-				foreach (WMIProcessInfo runningProcessesForFile in ProcessHelper.GetRunningProcessesForFile(Path.Combine(AppInfo.AppDirectory, Loadable<Config>.Instance.BrandName + ".exe")))
+				foreach (WMIProcessInfo processInfo in ProcessHelper.GetRunningProcessesForFile(Path.Combine(AppInfo.AppDirectory, Loadable<Config>.Instance.BrandName + ".exe")))
 				{
 					try
 					{
-						runningProcessesForFile.Process.Kill();
+						processInfo.Process.Kill();
 					}
-					catch (Exception exception)
+					catch (Exception ex)
 					{
-						Log.Exception("win-update-handler", exception);
+						Log.Exception(_logCat, ex);
 					}
 				}
 			}
-			catch (Exception exception2)
+			catch (Exception ex)
 			{
-				Log.Exception("win-update-handler", exception2);
+				Log.Exception(_logCat, ex);
 			}
 			try
 			{
 				Utilizr.Windows.ServiceUtil.StopWindowsService("MSI_Fastest_VPN_Windows", TimeSpan.FromSeconds(10));
 			}
-			catch (Exception exception3)
+			catch (Exception ex)
 			{
-				Log.Exception("win-update-handler", exception3);
+				Log.Exception(_logCat, ex);
 			}
 			try
 			{
@@ -514,13 +510,13 @@ namespace Engine.Win.Update
 				AsyncHelper.BeginExecute(delegate
 				{
 					Thread.Sleep(20000);
-					Log.Info("win-update-handler", "Exiting process");
+					Log.Info(_logCat, "Exiting process");
 					Environment.Exit(1);
 				});
 			}
-			catch (Exception exception4)
+			catch (Exception ex)
 			{
-				Log.Exception("win-update-handler", exception4, "Relaunch - Error starting");
+				Log.Exception(_logCat, ex, "Relaunch - Error starting");
 			}
 		}
 
@@ -529,12 +525,11 @@ namespace Engine.Win.Update
 			try
 			{
 				ServiceMutex.AppUpdating.Reset();
-				WinUpdateHandler winUpdateHandler = new WinUpdateHandler();
-				winUpdateHandler.RollbackFailedUpdate();
+				new WinUpdateHandler().RollbackFailedUpdate();
 			}
 			catch (Exception ex)
 			{
-				Log.Exception("win-update-handler", ex);
+				Log.Exception(_logCat, ex);
 				throw;
 			}
 			finally
