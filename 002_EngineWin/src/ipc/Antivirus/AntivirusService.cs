@@ -117,7 +117,7 @@ namespace Engine.Win.ipc.Antivirus
 
                 AviraSDK.BeginDownloadSDK(
                     downloadOnly,
-                    (progress, text) => _callbackManager.InvokeAll(p => p.Wrapper().OnSDKDownloadProgress(progress, text)),
+                    (progress, status) => _callbackManager.InvokeAll(p => p.Wrapper().OnSDKDownloadProgress(progress, status)),
                     (ex) => _callbackManager.InvokeAll(p => p.Wrapper().OnSDKDownloadError(ex.Message, ex.StackTrace)),
                     () =>
                     {
@@ -151,7 +151,7 @@ namespace Engine.Win.ipc.Antivirus
             try
             {
                 AviraSDK.UpdateAviraDefinitions(
-                    (progress, text) => _callbackManager.InvokeAll(p => p.Wrapper().OnAviraDefinitionsProgress(progress, text)),
+                    (progress, status) => _callbackManager.InvokeAll(p => p.Wrapper().OnAviraDefinitionsProgress(progress, status)),
                     ex => _callbackManager.InvokeAll(p => p.Wrapper().OnAviraDefinitionsError(ex)),
                     () => _callbackManager.InvokeAll(p => p.Wrapper().OnAviraDefinitionsComplete())
                 );
@@ -619,7 +619,7 @@ namespace Engine.Win.ipc.Antivirus
             {
                 await this.InitializeAntivirusSDK(false, message);
                 int i = 0;
-                var l = items.Count;
+                var itemCount = items.Count;
                 foreach (var item in items)
                 {
                     try
@@ -634,7 +634,7 @@ namespace Engine.Win.ipc.Antivirus
                     finally
                     {
                         i++;
-                        QuarantineProgressEventArgs e = new QuarantineProgressEventArgs(item, QuarantineProgressMode.Delete, (double)i / (double)l, success);
+                        QuarantineProgressEventArgs e = new QuarantineProgressEventArgs(item, QuarantineProgressMode.Delete, (double)i / itemCount, success);
                         this._callbackManager.InvokeAll(p => p.Wrapper().QuarantineDeleteProgressCallback(e));
                     }
                 }
@@ -675,7 +675,7 @@ namespace Engine.Win.ipc.Antivirus
             {
                 await this.InitializeAntivirusSDK(false, message);
                 int i = 0;
-                var l = items.Count;
+                var itemCount = items.Count;
                 foreach (var item in items)
                 {
                     bool restored = true;
@@ -691,7 +691,7 @@ namespace Engine.Win.ipc.Antivirus
                     finally
                     {
                         i++;
-                        QuarantineProgressEventArgs e = new QuarantineProgressEventArgs(item, QuarantineProgressMode.Restore, (double)i / (double)l, restored);
+                        QuarantineProgressEventArgs e = new QuarantineProgressEventArgs(item, QuarantineProgressMode.Restore, (double)i / itemCount, restored);
                         this._callbackManager.InvokeAll(p => p.Wrapper().QuarantineRestoreProgressCallback(e));
                     }
                 }

@@ -148,9 +148,9 @@ namespace Engine.Win.ipc.Antivirus
         {
         }
 
-        public async Task OnSDKDownloadProgress(double progress, SDKDownloader.SDKStatus text)
+        public async Task OnSDKDownloadProgress(double progress, SDKDownloader.SDKStatus status)
         {
-            SDKDownloadProgress?.Invoke(this, new SDKDownloadEventArgs { Progress = progress, Status = text });
+            SDKDownloadProgress?.Invoke(this, new SDKDownloadEventArgs { Progress = progress, Status = status });
         }
 
         public async Task OnSDKDownloadComplete()
@@ -163,9 +163,9 @@ namespace Engine.Win.ipc.Antivirus
             SDKDownloadError?.Invoke(this, new SDKDownloadEventArgs { Error = new Exception(error + Environment.NewLine + stackTrace) });
         }
 
-        public async Task OnAviraDefinitionsProgress(double progress, SDKDownloader.SDKStatus text)
+        public async Task OnAviraDefinitionsProgress(double progress, SDKDownloader.SDKStatus status)
         {
-            AviraDefinitionsProgress?.Invoke(this, new SDKDownloadEventArgs { Progress = progress, Status = text });
+            AviraDefinitionsProgress?.Invoke(this, new SDKDownloadEventArgs { Progress = progress, Status = status });
         }
 
         public async Task OnAviraDefinitionsComplete()

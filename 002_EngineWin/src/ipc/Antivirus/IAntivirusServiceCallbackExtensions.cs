@@ -29,9 +29,9 @@ namespace Engine.Win.ipc.Antivirus
 			_cb.QuickScanProgressCallback(quickScanProgressArgs).Wait();
 		}
 
-		public void CustomScanProgressCallback(AviraLib.ScanProgressEventArgs quickScanProgressArgs)
+		public void CustomScanProgressCallback(AviraLib.ScanProgressEventArgs customScanProgressArgs)
 		{
-			_cb.CustomScanProgressCallback(quickScanProgressArgs).Wait();
+			_cb.CustomScanProgressCallback(customScanProgressArgs).Wait();
 		}
 
 		public void SystemScanItemFound(AviraLib.ScanItemFoundArgs item)
@@ -145,9 +145,9 @@ namespace Engine.Win.ipc.Antivirus
 		/// <summary>
 		/// Progress and status are forwarded as received. No range is enforced here.
 		/// </summary>
-		public void OnSDKDownloadProgress(double progress, SDKDownloader.SDKStatus text)
+		public void OnSDKDownloadProgress(double progress, SDKDownloader.SDKStatus status)
 		{
-			_cb.OnSDKDownloadProgress(progress, text).Wait();
+			_cb.OnSDKDownloadProgress(progress, status).Wait();
 		}
 
 		public void OnSDKDownloadComplete()
@@ -160,9 +160,9 @@ namespace Engine.Win.ipc.Antivirus
 			_cb.OnSDKDownloadError(error, stackTrace).Wait();
 		}
 
-		public void OnAviraDefinitionsProgress(double progress, SDKDownloader.SDKStatus text)
+		public void OnAviraDefinitionsProgress(double progress, SDKDownloader.SDKStatus status)
 		{
-			_cb.OnAviraDefinitionsProgress(progress, text).Wait();
+			_cb.OnAviraDefinitionsProgress(progress, status).Wait();
 		}
 
 		public void OnAviraDefinitionsComplete()

@@ -54,13 +54,13 @@ namespace Engine.Win.ipc.Antivirus
 
         Task RebootRequired();
 
-        Task OnSDKDownloadProgress(double progress, SDKDownloader.SDKStatus text);
+        Task OnSDKDownloadProgress(double progress, SDKDownloader.SDKStatus status);
 
         Task OnSDKDownloadComplete();
 
         Task OnSDKDownloadError(string error, string stackTrace);
 
-        Task OnAviraDefinitionsProgress(double progress, SDKDownloader.SDKStatus text);
+        Task OnAviraDefinitionsProgress(double progress, SDKDownloader.SDKStatus status);
 
         Task OnAviraDefinitionsComplete();
 
