@@ -429,13 +429,9 @@ namespace Engine.Win.ipc.Antivirus
 			return _svc.SetDefinitionUpdateInterval(interval, new Message()).Result;
 		}
 
-		/// <summary>
-		/// The cast throws InvalidCastException if the proxy does not also implement
-		/// IAuthenticatedService.
-		/// </summary>
-		public AuthResult Authenticate(string s)
+		public AuthResult Authenticate(string token)
 		{
-			return ((IAuthenticatedService)_svc).Authenticate(s, new Message()).Result;
+			return _svc.Authenticate(token, new Message()).Result;
 		}
 	}
 

@@ -24,66 +24,53 @@ namespace Engine.Win.ipc.Applications
         {
             // A fresh Message is created per call; CoreIpc uses it to carry per-call context, so
             // one is never shared between calls.
-            var t = _svc.StartScan(userSID, new Message());
             // Task.Result blocks and wraps a failure of the remote call in an AggregateException
             // rather than the original exception.
-            return t.Result;
+            return _svc.StartScan(userSID, new Message()).Result;
         }
 
         public void AbortScan()
         {
-            var t = _svc.AbortScan(new Message());
-            t.Wait();
+            _svc.AbortScan(new Message()).Wait();
         }
 
         public bool SetProgramsToUninstall(List<ApplicationsEventArgs> applications)
         {
-            var t = _svc.SetProgramsToUninstall(applications, new Message());
-            return t.Result;
+            return _svc.SetProgramsToUninstall(applications, new Message()).Result;
         }
 
         public IEnumerable<ApplicationsEventArgs> GetProgramsToUninstall()
         {
-            var t = _svc.GetProgramsToUninstall(new Message());
-            return t.Result;
+            return _svc.GetProgramsToUninstall(new Message()).Result;
         }
 
 
         public void SendUninstallWorkerStarting()
         {
-            var t = _svc.SendUninstallWorkerStarting(new Message());
-            t.Wait();
+            _svc.SendUninstallWorkerStarting(new Message()).Wait();
         }
 
 
         public void SendItemStartingUninstall(ApplicationsEventArgs application)
         {
-            var t = _svc.SendItemStartingUninstall(application, new Message());
-            t.Wait();
+            _svc.SendItemStartingUninstall(application, new Message()).Wait();
         }
 
         public void SendItemUninstalled(ApplicationsEventArgs application)
         {
-            var t = _svc.SendItemUninstalled(application, new Message());
-            t.Wait();
+            _svc.SendItemUninstalled(application, new Message()).Wait();
         }
 
 
         public void SendUninstallWorkerCompleting()
         {
-            var t = _svc.SendUninstallWorkerCompleting(new Message());
-            t.Wait();
+            _svc.SendUninstallWorkerCompleting(new Message()).Wait();
         }
 
 
-        /// <summary>
-        /// Only works when the object behind the proxy also implements IAuthenticatedService;
-        /// otherwise the cast throws InvalidCastException.
-        /// </summary>
-        public AuthResult Authenticate(string s)
+        public AuthResult Authenticate(string token)
         {
-            var t = ((IAuthenticatedService)_svc).Authenticate(s, new Message());
-            return t.Result;
+            return _svc.Authenticate(token, new Message()).Result;
         }
     }
 
@@ -119,58 +106,49 @@ namespace Engine.Win.ipc.Applications
         {
             // Waiting here means a slow or stalled client handler holds up the service thread that
             // raised the event.
-            var t = _cb.ScanStarted();
-            t.Wait();
+            _cb.ScanStarted().Wait();
         }
 
         public void ItemFound(ApplicationsEventArgs args)
         {
-            var t = _cb.ItemFound(args);
-            t.Wait();
+            _cb.ItemFound(args).Wait();
         }
 
         public void ItemStartingUninstall(ApplicationsEventArgs args)
         {
-            var t = _cb.ItemStartingUninstall(args);
-            t.Wait();
+            _cb.ItemStartingUninstall(args).Wait();
         }
 
         public void ItemUninstalled(ApplicationsEventArgs args)
         {
-            var t = _cb.ItemUninstalled(args);
-            t.Wait();
+            _cb.ItemUninstalled(args).Wait();
         }
 
         public void ScanComplete()
         {
-            var t = _cb.ScanComplete();
-            t.Wait();
+            _cb.ScanComplete().Wait();
         }
 
 
         public void SetProgramsToUninstallStarted()
         {
-            var t = _cb.SetProgramsToUninstallStarted();
-            t.Wait();
+            _cb.SetProgramsToUninstallStarted().Wait();
         }
 
         public void SetProgramsToUninstallComplete()
         {
-            var t = _cb.SetProgramsToUninstallComplete();
-            t.Wait();
+            _cb.SetProgramsToUninstallComplete().Wait();
         }
 
 
         public void UninstallWorkerStarting()
         {
-            var t = _cb.UninstallWorkerStarting();
-            t.Wait();
+            _cb.UninstallWorkerStarting().Wait();
         }
 
         public void UninstallWorkerCompleting()
         {
-            var t = _cb.UninstallWorkerCompleting();
-            t.Wait();
+            _cb.UninstallWorkerCompleting().Wait();
         }
 
 
@@ -180,14 +158,12 @@ namespace Engine.Win.ipc.Applications
         /// </summary>
         public void UninstallForXpAndLowerStarted()
         {
-            var t = _cb.UninstallForXpAndLowerStarted();
-            t.Wait();
+            _cb.UninstallForXpAndLowerStarted().Wait();
         }
 
         public void UninstallForXpAndLowerComplete()
         {
-            var t = _cb.UninstallForXpAndLowerComplete();
-            t.Wait();
+            _cb.UninstallForXpAndLowerComplete().Wait();
         }
     }
 

@@ -39,9 +39,9 @@ namespace Engine.Win.ipc.JunkShredder
             return _svc.StartClean(info, new Message()).Result;
         }
 
-        public AuthResult Authenticate(string s)
+        public AuthResult Authenticate(string token)
         {
-            return ((IAuthenticatedService)_svc).Authenticate(s, new Message()).Result;
+            return _svc.Authenticate(token, new Message()).Result;
         }
     }
 

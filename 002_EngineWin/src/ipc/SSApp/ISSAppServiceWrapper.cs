@@ -40,9 +40,9 @@ namespace Engine.Win.ipc.SSApp
             _svc.InvalidateAccountType(new UiPath.CoreIpc.Message()).Wait();
         }
 
-        public Utilizr.IPC.AuthResult Authenticate(string s)
+        public Utilizr.IPC.AuthResult Authenticate(string token)
         {
-            return ((Utilizr.IPC.IAuthenticatedService)_svc).Authenticate(s, new UiPath.CoreIpc.Message()).Result;
+            return _svc.Authenticate(token, new UiPath.CoreIpc.Message()).Result;
         }
     }
     public static class ISSAppServiceExtensions

@@ -23,9 +23,9 @@ namespace Engine.Win.ipc.StartupPrograms
         {
             return _svc.RemoveDuplicates(duplicate, new UiPath.CoreIpc.Message()).Result;
         }
-        public Utilizr.IPC.AuthResult Authenticate(string s)
+        public Utilizr.IPC.AuthResult Authenticate(string token)
         {
-            return ((Utilizr.IPC.IAuthenticatedService)_svc).Authenticate(s, new UiPath.CoreIpc.Message()).Result;
+            return _svc.Authenticate(token, new UiPath.CoreIpc.Message()).Result;
         }
     }
     public static class IStartupProgramServiceExtensions

@@ -60,7 +60,7 @@ namespace Engine.Win.ipc.StartupPrograms
                 }
                 OnScanStarted();
 
-                _startupProgramManagement.StartScanning(userSID, (AsyncCallback)delegate (IAsyncResult o){
+                _startupProgramManagement.StartScanning(userSID, delegate (IAsyncResult o){
                     OnScanComplete();
                 });
 
@@ -211,7 +211,7 @@ namespace Engine.Win.ipc.StartupPrograms
 
                 OnApplyStateChangesStarted();
 
-                _startupProgramManagement.ApplyStateChange(startupProgram, newStateIsEnabled, userSID, (AsyncCallback)delegate (IAsyncResult o){
+                _startupProgramManagement.ApplyStateChange(startupProgram, newStateIsEnabled, userSID, delegate (IAsyncResult o){
                     OnApplyStateChangesComplete();
                 });
 
@@ -264,7 +264,7 @@ namespace Engine.Win.ipc.StartupPrograms
                     return false;
                 }
 
-                _startupProgramManagement.RemoveDuplicate(duplicate, (AsyncCallback)delegate (IAsyncResult o)
+                _startupProgramManagement.RemoveDuplicate(duplicate, delegate (IAsyncResult o)
                 {
                    OnRemoveDuplicateComplete();
                 });

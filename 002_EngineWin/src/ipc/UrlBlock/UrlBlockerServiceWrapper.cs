@@ -72,9 +72,9 @@ namespace Engine.Win.ipc.UrlBlock
             return _svc.UpdateBlockCrypto(blockCrypto, new Message()).Result;
         }
 
-        public AuthResult Authenticate(string s)
+        public AuthResult Authenticate(string token)
         {
-            return ((IAuthenticatedService) _svc).Authenticate(s, new Message()).Result;
+            return _svc.Authenticate(token, new Message()).Result;
         }
     }
 

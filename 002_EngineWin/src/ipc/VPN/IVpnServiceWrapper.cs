@@ -32,11 +32,9 @@ namespace Engine.Win.ipc.VPN
         {
             return _svc.RunOpenVpnWithConfigFile(new Message(), host, configFile, upScript, downScript).Result;
         }
-        public Utilizr.IPC.AuthResult Authenticate(string s)
+        public Utilizr.IPC.AuthResult Authenticate(string token)
         {
-            // The cast throws InvalidCastException if the proxy does not also implement
-            // IAuthenticatedService.
-            return ((Utilizr.IPC.IAuthenticatedService)_svc).Authenticate(s, new Message()).Result;
+            return _svc.Authenticate(token, new Message()).Result;
         }
         public VpnIpcResult EnableKillswitch(HostEntry[] hostEntries, ADDR_AND_MASK[] remoteAddrs, ADDR_AND_MASK[] localAddrs, bool persistReboot)
         {

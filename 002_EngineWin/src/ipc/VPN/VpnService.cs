@@ -73,8 +73,7 @@ namespace Engine.Win.ipc.VPN
             try
             {
                 Log.Info(LOG_CAT, $"RunOpenVpn: host {host}, mode {mode}, pingTimeout {pingTimeout}, upScript {upScript}, downScript {downScript}");
-                var exit = ProcessManager.LaunchOpenVPN(host, caFile, mode, 1194, pingTimeout, upScript, downScript);
-                return exit;
+                return ProcessManager.LaunchOpenVPN(host, caFile, mode, 1194, pingTimeout, upScript, downScript);
             }
             catch (Exception e)
             {
@@ -96,8 +95,7 @@ namespace Engine.Win.ipc.VPN
             try
             {
                 Log.Info(LOG_CAT, "RunOpenVpnWithConfigFile: host " + host + ", configFile " + configFile + ", upScript " + upScript + ", downScript " + downScript);
-                var exit = ProcessManager.LaunchOpenVPNWithConfig(host, configFile, upScript, downScript, 30, null, 1194, "udp");
-                return exit;
+                return ProcessManager.LaunchOpenVPNWithConfig(host, configFile, upScript, downScript, 30, null, 1194, "udp");
             }
             catch (Exception e)
             {
