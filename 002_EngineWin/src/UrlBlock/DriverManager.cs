@@ -104,9 +104,9 @@ namespace Engine.Win.UrlBlock
 			string localDriverPath = DriverSourceFile();
 			if (File.Exists(_driverWinPath))
 			{
-				string md5 = Utilizr.Crypto.Hash.MD5(File.ReadAllBytes(_driverWinPath));
-				string md52 = Utilizr.Crypto.Hash.MD5(File.ReadAllBytes(localDriverPath));
-				if (md5 != md52)
+				string installedMd5 = Utilizr.Crypto.Hash.MD5(File.ReadAllBytes(_driverWinPath));
+				string bundledMd5 = Utilizr.Crypto.Hash.MD5(File.ReadAllBytes(localDriverPath));
+				if (installedMd5 != bundledMd5)
 					return true;
 			}
 			return false;

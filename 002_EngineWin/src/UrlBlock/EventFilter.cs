@@ -61,7 +61,7 @@ namespace Engine.Win.UrlBlock
 
             NF_RULE rule = new NF_RULE();
             NF_RULE_EX ruleEx = new NF_RULE_EX();
-            rule.filteringFlag = (uint)0;
+            rule.filteringFlag = (uint)NF_FILTERING_FLAG.NF_ALLOW;
             rule.ip_family = 2; // IPv4
             rule.remoteIpAddress = IPAddress.Parse("192.168.1.0").GetAddressBytes();
             rule.remoteIpAddressMask = IPAddress.Parse("255.255.255.0").GetAddressBytes();
@@ -315,9 +315,9 @@ namespace Engine.Win.UrlBlock
             connInfo = new NF_TCP_CONN_INFO();
 
             nfapinet.NFAPI.nf_getTCPConnInfo(id, ref connInfo);
-            System.Net.IPEndPoint localEndpoint = NFUtil.ConvertEndpoint(connInfo.remoteAddress);
+            System.Net.IPEndPoint remoteEndpoint = NFUtil.ConvertEndpoint(connInfo.remoteAddress);
 
-            var evt = new UrlEvent(url, connInfo.processId, localEndpoint.Address, localEndpoint.Port);
+            var evt = new UrlEvent(url, connInfo.processId, remoteEndpoint.Address, remoteEndpoint.Port);
 
             if (UrlEvent != null)
                 UrlEvent(this, evt);

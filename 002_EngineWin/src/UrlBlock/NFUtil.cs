@@ -18,7 +18,7 @@ namespace Engine.Win.UrlBlock
             if (buf == null)
                 return new SocketAddress(AddressFamily.InterNetwork);
 
-            SocketAddress addr = new SocketAddress((AddressFamily)(int)buf[0], 28);
+            SocketAddress addr = new SocketAddress((AddressFamily)buf[0], 28);
             for (int i = 0; i < 28; i++)
                 addr[i] = buf[i];
 

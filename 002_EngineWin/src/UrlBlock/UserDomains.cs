@@ -21,10 +21,10 @@ namespace Engine.Win.UrlBlock
         public UserDomains()
         {
             _passPhrase = new SecureString();
-            var combinedBytes = "PASSPHRASE_PLACEHOLDER".ToCharArray();
-            foreach (var tmpByte in combinedBytes)
+            var passPhraseChars = "PASSPHRASE_PLACEHOLDER".ToCharArray();
+            foreach (var passPhraseChar in passPhraseChars)
             {
-                _passPhrase.AppendChar(tmpByte);
+                _passPhrase.AppendChar(passPhraseChar);
             }
         }
 

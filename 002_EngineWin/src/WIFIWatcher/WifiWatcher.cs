@@ -120,7 +120,7 @@ namespace Engine.Win.WIFIWatcher
 
         List<Wlan.WlanAvailableNetwork> GetWifiConnections()
         {
-            List<Wlan.WlanAvailableNetwork> tmp = new List<Wlan.WlanAvailableNetwork>();
+            List<Wlan.WlanAvailableNetwork> connectedNetworks = new List<Wlan.WlanAvailableNetwork>();
             foreach (var item in _wlanClient.Interfaces)
             {
                 // One entry per SSID, keeping the entry whose profileName sorts last, so the entry
@@ -141,11 +141,11 @@ namespace Engine.Win.WIFIWatcher
 
                     if (connected)
                     {
-                        tmp.Add(cn);
+                        connectedNetworks.Add(cn);
                     }
                 }
             }
-            return tmp;
+            return connectedNetworks;
         }
 
         void log(string message)
