@@ -770,7 +770,7 @@ namespace Engine.Win
             Log.Info(LogCat, "Av definitions FetchVdfFiles success!");
 
             // The timestamp is written only after the .vdf files are confirmed present.
-            Loadable<AntivirusConfig>.Instance.DefinitionsUpdatedUtc = (long)DateTime.UtcNow.ToUnixTimestamp();
+            Loadable<AntivirusConfig>.Instance.DefinitionsUpdatedUtc = DateTime.UtcNow.ToUnixTimestamp();
             Loadable<AntivirusConfig>.SaveInstance();
         }
 

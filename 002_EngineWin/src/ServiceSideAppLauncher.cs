@@ -104,13 +104,13 @@ namespace Engine.Win
             while (launched && retriesForGuiLaunch < 3 && retryOnNoProcess)
             {
                 Thread.Sleep(5 * 1000);
-                var p = Process.GetProcessesByName(Loadable<Config>.Instance.BrandName);
+                var appProcesses = Process.GetProcessesByName(Loadable<Config>.Instance.BrandName);
 
-                if (p.Length > 0)
+                if (appProcesses.Length > 0)
                 {
                     // Resumes only the first process with the brand name, which may not be the one
                     // just launched.
-                    Win32.ResumeProcess(p[0]);
+                    Win32.ResumeProcess(appProcesses[0]);
                     Log.Info(Strings.SERVICE_LAUNCH_CHECKWINDOWEFFECT);
                     break;
                 }
@@ -144,11 +144,11 @@ namespace Engine.Win
                 }
             }
 
-            bool user = false;
+            bool launched = false;
             if (process == null)
             {
                 Log.Info(Strings.SERVICE_LAUNCH_SECONDEXPLORERCHECKNOTFOUND);
-                return user;
+                return launched;
             }
 
             Log.Info(string.Format(Strings.SERVICE_LAUNCH_FOUNDEXPLORER, process.Id)); 
@@ -163,15 +163,15 @@ namespace Engine.Win
                 Log.Info(string.Format(Strings.SERVICE_LAUNCH_FOUNDEXPLORERUSER, userToken, envBlock));
 
                 bool waitForExit = false;
-                user = Processes.LaunchProcessAsUser(cmd, userToken, envBlock, waitForExit);
-                Log.Info(string.Format(Strings.SERVICE_LAUNCH_ISLAUNCHED, user));
+                launched = Processes.LaunchProcessAsUser(cmd, userToken, envBlock, waitForExit);
+                Log.Info(string.Format(Strings.SERVICE_LAUNCH_ISLAUNCHED, launched));
             }
             catch (Exception ex)
             {
                 Log.Exception(Strings.SERVICE_LAUNCH_SERVICELAUNCHERR, ex, Strings.LINE_INFO_FILE_NAME);
             }
 
-            return user;
+            return launched;
         }
     }
 }

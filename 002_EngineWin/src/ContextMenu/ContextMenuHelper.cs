@@ -49,7 +49,7 @@ namespace Engine.Win.ContextMenu
         private static void CreateContextMenuRegistryKeys()
         {
 	        // The launcher executable path serves as both the menu icon and the command target.
-	        string appDir = Path.Combine(AppInfo.AppDirectory, Config.Instance.BrandName + "_launcher.exe");
+	        string launcherPath = Path.Combine(AppInfo.AppDirectory, Config.Instance.BrandName + "_launcher.exe");
 
 	        // System Scan (file extension)
 	        using (RegistryKey root = Registry.ClassesRoot.CreateSubKey(HO.ContextMenu.LegacyBaseRegKeyJapFile + Config.Instance.BrandName))
@@ -57,7 +57,7 @@ namespace Engine.Win.ContextMenu
                 // The default value is the caption Explorer shows. InvalidateLocale rewrites only
                 // this value.
                 root.SetValue(HO.ContextMenu.Empty, GetScanText());
-                root.SetValue(HO.ContextMenu.Icon, String.Concat(HO.ContextMenu.QuotationMark, appDir, HO.ContextMenu.QuotationMark));
+                root.SetValue(HO.ContextMenu.Icon, String.Concat(HO.ContextMenu.QuotationMark, launcherPath, HO.ContextMenu.QuotationMark));
                 root.SetValue(HO.ContextMenu.MultiSelectModel, ContextMenuHelper.MULTI_SELECT_MODEL);
                 root.SetValue(HO.ContextMenu.Position, HO.ContextMenu.Impartial);
                 root.SetValue(HO.ContextMenu.SubCommands, HO.ContextMenu.Empty);
@@ -67,7 +67,7 @@ namespace Engine.Win.ContextMenu
                 {
                     // The command is the quoted launcher followed by fixed arguments. The folder
                     // and drive entries add the Folder token before them.
-                    command.SetValue(HO.ContextMenu.Empty, String.Concat(HO.ContextMenu.QuotationMark, appDir, HO.ContextMenu.ProtectedExecutableArguments));
+                    command.SetValue(HO.ContextMenu.Empty, String.Concat(HO.ContextMenu.QuotationMark, launcherPath, HO.ContextMenu.ProtectedExecutableArguments));
                 }
             }
 
@@ -75,7 +75,7 @@ namespace Engine.Win.ContextMenu
             using (RegistryKey root = Registry.ClassesRoot.CreateSubKey(HO.ContextMenu.LegacyBaseRegKeyFolder + Config.Instance.BrandName))
             {
                 root.SetValue(HO.ContextMenu.Empty, GetScanText());
-                root.SetValue(HO.ContextMenu.Icon, String.Concat(HO.ContextMenu.QuotationMark, appDir, HO.ContextMenu.QuotationMark));
+                root.SetValue(HO.ContextMenu.Icon, String.Concat(HO.ContextMenu.QuotationMark, launcherPath, HO.ContextMenu.QuotationMark));
                 root.SetValue(HO.ContextMenu.MultiSelectModel, ContextMenuHelper.MULTI_SELECT_MODEL);
                 root.SetValue(HO.ContextMenu.Position, HO.ContextMenu.Impartial);
                 root.SetValue(HO.ContextMenu.SubCommands, HO.ContextMenu.Empty);
@@ -83,7 +83,7 @@ namespace Engine.Win.ContextMenu
 
                 using (RegistryKey command = root.CreateSubKey(HO.ContextMenu.Command))
                 {
-					command.SetValue(HO.ContextMenu.Empty, String.Concat(HO.ContextMenu.QuotationMark, appDir, HO.ContextMenu.Folder, HO.ContextMenu.ProtectedExecutableArguments));
+					command.SetValue(HO.ContextMenu.Empty, String.Concat(HO.ContextMenu.QuotationMark, launcherPath, HO.ContextMenu.Folder, HO.ContextMenu.ProtectedExecutableArguments));
                 }
 			}
 
@@ -92,14 +92,14 @@ namespace Engine.Win.ContextMenu
             {
                 // Unlike the file and folder entries, the drive entry sets no Position value.
                 root.SetValue(HO.ContextMenu.Empty, GetScanText());
-                root.SetValue(HO.ContextMenu.Icon, String.Concat(HO.ContextMenu.QuotationMark, appDir, HO.ContextMenu.QuotationMark));
+                root.SetValue(HO.ContextMenu.Icon, String.Concat(HO.ContextMenu.QuotationMark, launcherPath, HO.ContextMenu.QuotationMark));
                 root.SetValue(HO.ContextMenu.MultiSelectModel, ContextMenuHelper.MULTI_SELECT_MODEL);
                 root.SetValue(HO.ContextMenu.SubCommands, HO.ContextMenu.Empty);
                 root.SetValue(HO.ContextMenu.CommandStateSync, HO.ContextMenu.Empty);
 
                 using (RegistryKey command = root.CreateSubKey(HO.ContextMenu.Command))
                 {
-					command.SetValue(HO.ContextMenu.Empty, String.Concat(HO.ContextMenu.QuotationMark, appDir, HO.ContextMenu.Folder, HO.ContextMenu.ProtectedExecutableArguments));
+					command.SetValue(HO.ContextMenu.Empty, String.Concat(HO.ContextMenu.QuotationMark, launcherPath, HO.ContextMenu.Folder, HO.ContextMenu.ProtectedExecutableArguments));
                 }
 			}
         }

@@ -48,7 +48,7 @@ namespace Engine.Win.wsc
 
 			// If the service is uninstalled due to AV update or whatever, make sure we reset
 			// state to uninitialised so we can know to reinstall:
-			_serviceWatcher = new ServiceWatcher("AMSProtectedService");
+			_serviceWatcher = new ServiceWatcher(AMS_SERVICE_NAME);
 			// Forces the next call to reinitialise after the service stops.
 			_serviceWatcher.Stopped += (sender, args) =>
 			{
