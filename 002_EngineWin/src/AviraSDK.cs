@@ -468,7 +468,7 @@ namespace Engine.Win
 
         #region Download
 
-        private static void DownloadSDKIplm(string version, string extractLocation, SDKDownloader.DownloadProgress progressDelegate, bool infiniteRetries)
+        private static void DownloadSDKImpl(string version, string extractLocation, SDKDownloader.DownloadProgress progressDelegate, bool infiniteRetries)
         {
             // The downloaded archive is kept under the user's application data folder, per brand
             // and version.
@@ -489,7 +489,7 @@ namespace Engine.Win
             if (downloadOnly)
             {
                 // this call wont return until download and installation is complete, so handle what you want to happen in progress event
-                DownloadSDKIplm(version, extractLocation, progressDelegate, infinteRetries);
+                DownloadSDKImpl(version, extractLocation, progressDelegate, infinteRetries);
                 return;
             }
 
@@ -507,7 +507,7 @@ namespace Engine.Win
             progressDelegate.Invoke(0, IsSDKInstalled ? SDKDownloader.SDKStatus.DownloadingUpdate : SDKDownloader.SDKStatus.Downloading);
 
             // trigger caller progress function, since we get to this point it knows the av sdk will download
-            DownloadSDKIplm(version, extractLocation, progressDelegate, infinteRetries);
+            DownloadSDKImpl(version, extractLocation, progressDelegate, infinteRetries);
 
             var hdlr = new WinUpdateHandler();
             // The installed SDK is replaced only after the download and extraction have completed.
