@@ -347,18 +347,12 @@ namespace GUI.Win.ViewModel
 				// There is no equality check, so assigning the current value still raises change
 				// events and refreshes the preview.
 				_selected = value;
-				OnPropertyChanged(new string[1]
-				{
-					"Selected"
-				});
+				OnPropertyChanged("Selected");
 				WinFileDuplicateGroup winFileDuplicateGroup = value as WinFileDuplicateGroup;
 				if (winFileDuplicateGroup != null)
 				{
 					LastSelectedGroup = winFileDuplicateGroup;
-					OnPropertyChanged(new string[1]
-					{
-						"LastSelectedGroup"
-					});
+					OnPropertyChanged("LastSelectedGroup");
 					OnSelectedDuplicateGroupChanged(value);
 					UpdatePreview(fromGroupNotItem: true);
 					// When a group is selected, the last selected item is kept if it belongs to
@@ -367,10 +361,7 @@ namespace GUI.Win.ViewModel
 					if (!winFileDuplicateGroup.AllItems.Any((IFileDuplicateItem p) => p == LastSelectedItem))
 					{
 						LastSelectedItem = (WinFileDuplicateItem)winFileDuplicateGroup.AllItems.FirstOrDefault();
-						OnPropertyChanged(new string[1]
-						{
-							"LastSelectedItem"
-						});
+						OnPropertyChanged("LastSelectedItem");
 						OnSelectedDuplicateItemChanged(LastSelectedItem);
 						UpdatePreview(fromGroupNotItem: false);
 					}
@@ -381,11 +372,7 @@ namespace GUI.Win.ViewModel
 				{
 					LastSelectedItem = winFileDuplicateItem;
 					LastSelectedGroup = winFileDuplicateItem.OwnerGroup;
-					OnPropertyChanged(new string[2]
-					{
-						"LastSelectedItem",
-						"LastSelectedGroup"
-					});
+					OnPropertyChanged("LastSelectedItem", "LastSelectedGroup");
 					OnSelectedDuplicateItemChanged(value);
 					UpdatePreview(fromGroupNotItem: false);
 				}
@@ -942,7 +929,7 @@ namespace GUI.Win.ViewModel
 			{
 				Log.Exception(base.LogCat, ex, "DuplicatesViewModel");
 				ITranslatable msg = L._i("An error has occurred while trying to scan.%1$sPlease try again.%1$sIf the problem persists please contact %3$s support (error: %2$s)", () => L.args(Environment.NewLine, ex.Message, Loadable<Config>.Instance.BrandDisplayName));
-				MainWindowViewModel.Instance.ShowErrorLightgbox(msg, (string)null, null);
+				MainWindowViewModel.Instance.ShowErrorLightgbox(msg, null, null);
 				// Setting the cancel flag makes ScanComplete reset the state instead of showing
 				// results. It still raises ScanCompleted, so listeners waiting for this scan are
 				// released.
@@ -1028,16 +1015,16 @@ namespace GUI.Win.ViewModel
 				_rawResults = (from p in _fileDuplicatesManagement.DuplicateGroups
 					orderby p.OriginalItem.FileName
 					select p).ToList().ConvertAll((IFileDuplicateGroup p) => (WinFileDuplicateGroup)p);
-				_rawResults.ForEach(delegate(WinFileDuplicateGroup i)
+				_rawResults.ForEach(delegate(WinFileDuplicateGroup group)
 				{
 					// OwnerGroup must be set on every item. The Selected setter and the arrow-key
 					// handlers map an item row back to its group through it.
-					foreach (WinFileDuplicateItem allItem in i.AllItems)
+					foreach (WinFileDuplicateItem item in group.AllItems)
 					{
-						allItem.OwnerGroup = i;
+						item.OwnerGroup = group;
 					}
 					// These handlers are removed again in ResetValues before the list is cleared.
-					i.GroupToggled += DuplicateGroup_GroupToggled;
+					group.GroupToggled += DuplicateGroup_GroupToggled;
 				});
 				_progressEstimator.FinishedWithAnimation();
 				HasScanned = true;
@@ -1095,18 +1082,18 @@ namespace GUI.Win.ViewModel
 			}
 			// Groups that the current filter excludes are not in Results, so a toggle from such a
 			// group is ignored.
-			int num = Results.IndexOf(winFileDuplicateGroup);
-			if (num < 0)
+			int groupIndex = Results.IndexOf(winFileDuplicateGroup);
+			if (groupIndex < 0)
 			{
 				return;
 			}
 			// Expanded item rows always sit directly after their group header row.
-			int num2 = num + 1;
+			int firstItemIndex = groupIndex + 1;
 			if (winFileDuplicateGroup.IsGroupToggled)
 			{
-				if (num2 <= Results.Count)
+				if (firstItemIndex <= Results.Count)
 				{
-					Results.InsertRange(num2, winFileDuplicateGroup.AllItems.Cast<IFileDuplicateListViewItem>());
+					Results.InsertRange(firstItemIndex, winFileDuplicateGroup.AllItems.Cast<IFileDuplicateListViewItem>());
 				}
 			}
 			else
@@ -1115,9 +1102,9 @@ namespace GUI.Win.ViewModel
 				// early if the list ends first.
 				for (int i = 0; i < winFileDuplicateGroup.AllItemsCount; i++)
 				{
-					if (Results.Count > num2)
+					if (Results.Count > firstItemIndex)
 					{
-						Results.RemoveAt(num2);
+						Results.RemoveAt(firstItemIndex);
 					}
 				}
 			}
@@ -1141,9 +1128,9 @@ namespace GUI.Win.ViewModel
 				return;
 			}
 			WinFileDuplicateGroup winFileDuplicateGroup = null;
-			if (listViewItem.DataContext is WinFileDuplicateGroup winFileDuplicateGroup2)
+			if (listViewItem.DataContext is WinFileDuplicateGroup rowGroup)
 			{
-				winFileDuplicateGroup = winFileDuplicateGroup2;
+				winFileDuplicateGroup = rowGroup;
 			}
 			else
 			{
@@ -1170,9 +1157,9 @@ namespace GUI.Win.ViewModel
 				return;
 			}
 			WinFileDuplicateGroup winFileDuplicateGroup = null;
-			if (listViewItem.DataContext is WinFileDuplicateGroup winFileDuplicateGroup2)
+			if (listViewItem.DataContext is WinFileDuplicateGroup rowGroup)
 			{
-				winFileDuplicateGroup = winFileDuplicateGroup2;
+				winFileDuplicateGroup = rowGroup;
 			}
 			else
 			{
@@ -1198,12 +1185,12 @@ namespace GUI.Win.ViewModel
 				return;
 			}
 			// This relies on SelectedIndex being kept in step with Results by the view.
-			int num = SelectedIndex - 1;
-			if (num < 0)
+			int previousIndex = SelectedIndex - 1;
+			if (previousIndex < 0)
 			{
 				return;
 			}
-			IFileDuplicateListViewItem fileDuplicateListViewItem = Results[num];
+			IFileDuplicateListViewItem fileDuplicateListViewItem = Results[previousIndex];
 			if (!(fileDuplicateListViewItem is WinFileDuplicateGroup winFileDuplicateGroup))
 			{
 				Selected = fileDuplicateListViewItem;
@@ -1229,12 +1216,12 @@ namespace GUI.Win.ViewModel
 			{
 				return;
 			}
-			int num = SelectedIndex + 1;
-			if (num >= Results.Count)
+			int nextIndex = SelectedIndex + 1;
+			if (nextIndex >= Results.Count)
 			{
 				return;
 			}
-			IFileDuplicateListViewItem fileDuplicateListViewItem = Results[num];
+			IFileDuplicateListViewItem fileDuplicateListViewItem = Results[nextIndex];
 			if (!(fileDuplicateListViewItem is WinFileDuplicateGroup winFileDuplicateGroup))
 			{
 				Selected = fileDuplicateListViewItem;
@@ -1274,8 +1261,8 @@ namespace GUI.Win.ViewModel
 			// than the slider's range still match. Below the top, it is rounded up, and the
 			// minimum is rounded down, so a file whose size lies on a boundary is kept. For
 			// example, a display value of 1023.4 becomes a bound of 1024.
-			double num = ((!(vm.MaximumSize.DisplayValue < vm.MaximumSizeMaximumValue)) ? double.PositiveInfinity : Math.Ceiling(vm.MaximumSize.DisplayValue));
-			ApplySortFilter(Math.Floor(_cachedMinBytesFilter.DisplayValue), num, _cachedSortOrder.Value);
+			double maxSizeBytes = ((!(vm.MaximumSize.DisplayValue < vm.MaximumSizeMaximumValue)) ? double.PositiveInfinity : Math.Ceiling(vm.MaximumSize.DisplayValue));
+			ApplySortFilter(Math.Floor(_cachedMinBytesFilter.DisplayValue), maxSizeBytes, _cachedSortOrder.Value);
 			// Convert.ToInt64 rounds the display value to the nearest whole number before it is
 			// formatted with no decimals.
 			string minBytesStr = ByteConverter.ToBytesString(Convert.ToInt64(vm.MinimumSize.DisplayValue), 0);
@@ -1388,31 +1375,31 @@ namespace GUI.Win.ViewModel
 					}
 					// The extension is normalised before the lookups, so ".JPG" becomes "jpg".
 					// TrimStart removes every leading dot.
-					string value = rawResult.OriginalItem.FileExtension.TrimStart('.').ToLower();
-					bool num = Utilizr.FileSystem.FileExtensions.Photos.Contains(value);
-					bool flag = Utilizr.FileSystem.FileExtensions.Documents.Contains(value);
-					bool flag2 = Utilizr.FileSystem.FileExtensions.Videos.Contains(value);
+					string extension = rawResult.OriginalItem.FileExtension.TrimStart('.').ToLower();
+					bool isPhoto = Utilizr.FileSystem.FileExtensions.Photos.Contains(extension);
+					bool isDocument = Utilizr.FileSystem.FileExtensions.Documents.Contains(extension);
+					bool isVideo = Utilizr.FileSystem.FileExtensions.Videos.Contains(extension);
 					// A group is unselected if its type belongs to any excluded category. An
 					// extension found in several lists is removed by whichever excluded category
 					// it matches first.
-					if (!vm.IncludePhotos && num)
+					if (!vm.IncludePhotos && isPhoto)
 					{
 						rawResult.UnselectAll();
 						continue;
 					}
-					if (!vm.IncludeDocuments && flag)
+					if (!vm.IncludeDocuments && isDocument)
 					{
 						rawResult.UnselectAll();
 						continue;
 					}
-					if (!vm.IncludeVideos && flag2)
+					if (!vm.IncludeVideos && isVideo)
 					{
 						rawResult.UnselectAll();
 						continue;
 					}
 					// "Others" means the extension is in none of the photo, document or video
 					// lists.
-					if (!vm.IncludeOthers && !(num || flag || flag2))
+					if (!vm.IncludeOthers && !(isPhoto || isDocument || isVideo))
 					{
 						rawResult.UnselectAll();
 						continue;
@@ -1457,8 +1444,7 @@ namespace GUI.Win.ViewModel
 			{
 				vm.SelectedSortOrder = _cachedSortOrder.Value;
 			}
-			DuplicatesFilterAndSort duplicatesFilterAndSort = new DuplicatesFilterAndSort(vm);
-			CurrentLightBox = new LightBoxInfo(duplicatesFilterAndSort, true, true, false, null);
+			CurrentLightBox = new LightBoxInfo(new DuplicatesFilterAndSort(vm), true, true, false, null);
 		}
 
 		private void AutoSelect(object parameter = null)
@@ -1470,11 +1456,11 @@ namespace GUI.Win.ViewModel
 				CloseCurrentLightBox();
 			});
 			duplicatesAutoSelectViewModel.PersistCurrentValues();
-			DuplicatesAutoSelect dataContext = new DuplicatesAutoSelect
+			DuplicatesAutoSelect view = new DuplicatesAutoSelect
 			{
 				DataContext = duplicatesAutoSelectViewModel
 			};
-			CurrentLightBox = new LightBoxInfo(dataContext, true, true, false, null);
+			CurrentLightBox = new LightBoxInfo(view, true, true, false, null);
 		}
 
 		private void ConfirmDelete(object paramter = null)
@@ -1534,7 +1520,7 @@ namespace GUI.Win.ViewModel
 			// still reaches the end when some files cannot be removed. For example, 3 deleted and
 			// 1 failed out of 8 gives 0.5. ConfirmDelete opens the confirm dialog only when this
 			// list is non-empty.
-			ProgressPercent = (double)(e.Total + e.TotalFailed) / (double)ConfirmDeleteFiles.Count;
+			ProgressPercent = (double)(e.Total + e.TotalFailed) / ConfirmDeleteFiles.Count;
 		}
 
 		private void CleanCompleted(object sender, EventArgs e)
@@ -1586,9 +1572,9 @@ namespace GUI.Win.ViewModel
 			{
 				// Clones are taken before ResetValues clears the totals, so the inline Smart Scan
 				// results keep the removed counts.
-				IEnumerable<DataPointInfo> enumerable = from p in CleanProgressDataPoints
+				IEnumerable<DataPointInfo> clones = from p in CleanProgressDataPoints
 					select (DataPointInfo)p.Clone();
-				duplicateResultsViewModel.InlineCompleteDataPoints = enumerable.ToObservableCollection();
+				duplicateResultsViewModel.InlineCompleteDataPoints = clones.ToObservableCollection();
 				duplicateResultsViewModel.InlineWorkingProgressPercent = 1.0;
 				duplicateResultsViewModel.CurrentView = InlineView.Complete;
 			}
@@ -1605,8 +1591,7 @@ namespace GUI.Win.ViewModel
 		{
 			// A group preview shows its original item's file path. An item preview shows the
 			// item's own path.
-			string text = (fromGroupNotItem ? LastSelectedGroup?.OriginalItem?.FilePath : LastSelectedItem?.FilePath);
-			PreviewedFilePath = text;
+			PreviewedFilePath = fromGroupNotItem ? LastSelectedGroup?.OriginalItem?.FilePath : LastSelectedItem?.FilePath;
 		}
 
 		private void CloseCurrentLightBox(object paramter = null)
