@@ -156,10 +156,9 @@ public class DuplicatesAutoSelectViewModel : ParentViewModel
         Criterias = new List<DuplicatesAutoSelectCriteriaWrapper>();
         // Every enum value becomes an option in declaration order. The first value becomes the
         // default selection, so the enum must have at least one member or Criterias[0] throws.
-        DuplicatesAutoSelectCriteria[] array = (DuplicatesAutoSelectCriteria[])Enum.GetValues(typeof(DuplicatesAutoSelectCriteria));
-        foreach (DuplicatesAutoSelectCriteria item in array)
+        foreach (DuplicatesAutoSelectCriteria criteria in Enum.GetValues(typeof(DuplicatesAutoSelectCriteria)))
         {
-            Criterias.Add(new DuplicatesAutoSelectCriteriaWrapper(item));
+            Criterias.Add(new DuplicatesAutoSelectCriteriaWrapper(criteria));
         }
 
         SelectedCriteria = Criterias[0].Criteria;
@@ -201,9 +200,9 @@ public class DuplicatesAutoSelectViewModel : ParentViewModel
                     // application dispatcher.
                     SafeInvoker.SafeInvoke(System.Windows.Application.Current.Dispatcher, Close);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    ShowError(ex2);
+                    ShowError(ex);
                 }
             });
         }

@@ -35,8 +35,8 @@ public class DuplicatesFilterAndSortViewModel : ParentViewModel
     {
         get
         {
-            var lMinVal = Convert.ToInt64(MinimumSize.DisplayValue);
-            return GetText.L._i("At least {0}", () => L.args(ByteConverter.ToBytesString(lMinVal, 0, false)));
+            var minimumBytes = Convert.ToInt64(MinimumSize.DisplayValue);
+            return GetText.L._i("At least {0}", () => L.args(ByteConverter.ToBytesString(minimumBytes, 0, false)));
         }
     }
 
@@ -44,14 +44,14 @@ public class DuplicatesFilterAndSortViewModel : ParentViewModel
     {
         get
         {
-            var lMaxVal = Convert.ToInt64(MaximumSize.DisplayValue);
+            var maximumBytes = Convert.ToInt64(MaximumSize.DisplayValue);
             // A maximum at or above 1 GiB is shown as no limit instead of "Up to 1 GB". Example:
             // 1073741824 gives "Not Limited".
-            if (lMaxVal >= 1073741824)
+            if (maximumBytes >= 1073741824)
             {
                 return "Not Limited".WrapAsTranslatable();
             }
-            return GetText.L._i("Up to {0}", () => L.args(ByteConverter.ToBytesString(lMaxVal, 0, false)));
+            return GetText.L._i("Up to {0}", () => L.args(ByteConverter.ToBytesString(maximumBytes, 0, false)));
         }
     }
 
@@ -172,10 +172,9 @@ public class DuplicatesFilterAndSortViewModel : ParentViewModel
         _close = close;
         _viewModel = vm;
         SortOrders = new List<DuplicatesSortOrderWrapper>();
-        DuplicatesSortOrder[] array = (DuplicatesSortOrder[])Enum.GetValues(typeof(DuplicatesSortOrder));
-        foreach (DuplicatesSortOrder item in array)
+        foreach (DuplicatesSortOrder order in Enum.GetValues(typeof(DuplicatesSortOrder)))
         {
-            SortOrders.Add(new DuplicatesSortOrderWrapper(item));
+            SortOrders.Add(new DuplicatesSortOrderWrapper(order));
         }
         // The first enum value is the default sort order, so the enum must not be empty.
         SelectedSortOrder = SortOrders[0].Order;
@@ -214,9 +213,9 @@ public class DuplicatesFilterAndSortViewModel : ParentViewModel
                     // dispatcher, so it runs on whatever thread invoked the callback.
                     Close();
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    ShowError(ex2);
+                    ShowError(ex);
                 }
             });
         }
