@@ -319,9 +319,9 @@ namespace GUI.Win.Util
 					if (lightPopup == null)
 						return;
 
-					var iNotificationUI = lightPopup as INotification;
+					var notification = lightPopup as INotification;
 
-					if (iNotificationUI == null)
+					if (notification == null)
 						throw new InvalidOperationException($"{lightPopup.GetType()} does not implement interface {typeof(INotification)}");
 
 					// The handler removes itself, so the close bookkeeping runs at most once per
@@ -330,12 +330,12 @@ namespace GUI.Win.Util
 					closeHandler = (sClose, eClose) =>
 					{
 						_taskbarIcon?.CloseBalloon();
-						iNotificationUI.CloseNotification -= closeHandler;
+						notification.CloseNotification -= closeHandler;
 						AppState.NotificationManager.NotificationWasClosed(e);
 					};
-					iNotificationUI.CloseNotification += closeHandler;
+					notification.CloseNotification += closeHandler;
 
-					iNotificationUI.Actioned += (sender, args) =>
+					notification.Actioned += (sender, args) =>
 					{
 						AppCenterHelper.TrackEvent(Strings.NotificationEventPrefix + e.KeyName + Strings.NotificationActionedSuffix, null, Engine.Win.AccountTypeFilter.All, true);
 					};
@@ -400,8 +400,7 @@ namespace GUI.Win.Util
 		private void OpenAbout()
 		{
 			OpenMainWindowAndBringIntoFocus();
-			var lb = new LightBoxInfo(new About(), true, true, false, null);
-			MainWindowViewModel.Instance.CurrentLightBox = lb;
+			MainWindowViewModel.Instance.CurrentLightBox = new LightBoxInfo(new About(), true, true, false, null);
 		}
 
 		public void ExitApp()
@@ -417,12 +416,12 @@ namespace GUI.Win.Util
 				// ignored so exit still proceeds.
 				try
 				{
-					var p1 = IpcClients.Invoke<IAntivirusService>(av =>
+					IpcClients.Invoke<IAntivirusService>(av =>
 						{
 							av.Wrapper().AbortAnyScan();
 						}, null, false, false);
 
-					var p2 = IpcClients.Invoke<global::Engine.Win.ipc.SSApp.ISSAppService>(p =>
+					IpcClients.Invoke<global::Engine.Win.ipc.SSApp.ISSAppService>(p =>
 					{
 						p.Wrapper().FlushLogs();
 					}, null, false, false);
@@ -450,12 +449,12 @@ namespace GUI.Win.Util
 
 		static void DumpInstalledDrivers()
 		{
-			var dict = new Dictionary<string, Dictionary<string, dynamic>>();
+			var drivers = new Dictionary<string, Dictionary<string, dynamic>>();
 
-			dynamic loc = COMObject.CreateObject(Strings.SWbemLocator);
-			using (loc)
+			dynamic locator = COMObject.CreateObject(Strings.SWbemLocator);
+			using (locator)
 			{
-				var connection = loc.ConnectServer(".", @"root\cimv2");
+				var connection = locator.ConnectServer(".", @"root\cimv2");
 				var driversRes = connection.ExecQuery("select * from Win32_SystemDriver");
 				// Each driver is keyed by name, so a later driver with the same name replaces the
 				// earlier entry. If a property read fails, the entry stays with only the fields
@@ -464,17 +463,17 @@ namespace GUI.Win.Util
 				{
 					dynamic driver = new COMObject(item);
 
-					var dict2 = new Dictionary<string, dynamic>();
-					dict[driver.Name] = dict2;
+					var properties = new Dictionary<string, dynamic>();
+					drivers[driver.Name] = properties;
 
 					try
 					{
-						dict2["name"] = driver.Name;
-						dict2["description"] = driver.Description;
-						dict2["startname"] = driver.StartName;
-						dict2["startmode"] = driver.StartMode;
-						dict2["state"] = driver.State;
-						dict2["pathname"] = driver.PathName;
+						properties["name"] = driver.Name;
+						properties["description"] = driver.Description;
+						properties["startname"] = driver.StartName;
+						properties["startmode"] = driver.StartMode;
+						properties["state"] = driver.State;
+						properties["pathname"] = driver.PathName;
 					}
 					catch (Exception ex)
 					{
@@ -483,25 +482,25 @@ namespace GUI.Win.Util
 				}
 			}
 
-			var s = JsonConvert.SerializeObject(dict, Formatting.Indented);
-			File.WriteAllText(System.IO.Path.Combine(AppInfo.LogDirectory, Strings.Drivers), s);
+			var json = JsonConvert.SerializeObject(drivers, Formatting.Indented);
+			File.WriteAllText(System.IO.Path.Combine(AppInfo.LogDirectory, Strings.Drivers), json);
 		}
 
 		static void DumpEventLogs()
 		{
-			foreach (var log2 in EventLog.GetEventLogs())
+			foreach (var eventLog in EventLog.GetEventLogs())
 			{
 				// Only the two event logs named by Strings.V and Strings.Windows_Defender are
 				// dumped.
-				if (log2.Log != Strings.V && log2.Log != Strings.Windows_Defender)
+				if (eventLog.Log != Strings.V && eventLog.Log != Strings.Windows_Defender)
 				{
 					continue;
 				}
-				using(var fs = File.Create(System.IO.Path.Combine(AppInfo.LogDirectory, Strings.Reg_Backup + log2.Log + Strings.DOT_txt)))
+				using(var fs = File.Create(System.IO.Path.Combine(AppInfo.LogDirectory, Strings.Reg_Backup + eventLog.Log + Strings.DOT_txt)))
 				using(var sw = new StreamWriter(fs, Encoding.UTF8))
 				{
 					sw.WriteLine(Strings.At_the_beginning__this_is_not_a_json_object_but_it_makes_importing_this_file_easer);
-					foreach (EventLogEntry logEntry in log2.Entries)
+					foreach (EventLogEntry logEntry in eventLog.Entries)
 					{
 						// Entries older than 14 days are skipped. TimeGenerated is compared with
 						// UtcNow, so the cutoff can be off by the local UTC offset.
@@ -532,12 +531,12 @@ namespace GUI.Win.Util
 				{
 					// The flush is awaited here, unlike in ExitApp, so the service logs are
 					// complete before they are zipped.
-					var temp = IpcClients.Invoke<ISSAppService>(p =>
+					var flush = IpcClients.Invoke<ISSAppService>(p =>
 					{
 						p.Wrapper().FlushLogs();
 					}, null, true, false);
 
-					IpcClients.EndInvoke(temp);
+					IpcClients.EndInvoke(flush);
 				}
 				catch (Exception ex)
 				{
@@ -628,15 +627,15 @@ namespace GUI.Win.Util
 				{
 					try
 					{
-						var node2 = System.IO.Path.Combine(AviraSDK.SavapiDirectory, fileName);
-						if (!System.IO.File.Exists(node2))
+						var sdkFile = System.IO.Path.Combine(AviraSDK.SavapiDirectory, fileName);
+						if (!System.IO.File.Exists(sdkFile))
 						{
 							continue;
 						}
 
 						additionalItems.Add(new AdditionalItem
 						{
-							Path = node2,
+							Path = sdkFile,
 							PathInArchive = Strings.ProgramData
 						});
 					}
@@ -647,8 +646,7 @@ namespace GUI.Win.Util
 				}
 
 				AppInfo.ZipLogs(path, new AdditionalItem[0], additionalItems.ToArray());
-				var fileName2 = System.IO.Path.GetFileName(path);
-				NotificationHelper.Instance.ShowGeneratedTroubleshootingData(fileName2);
+				NotificationHelper.Instance.ShowGeneratedTroubleshootingData(System.IO.Path.GetFileName(path));
 			}
 			catch (Exception ex)
 			{
