@@ -95,8 +95,8 @@ namespace GUI.Win.ViewModel
 
             NavItemVm = new NavigationItemViewModel(View.NavigationItemPages.AdBlock, description, Header, NavCategory.Security, true, View.NavigationIcons.Ads, null);
             // The page is built only when first needed and binds straight to this instance.
-            NavItemVm.View = new LazyUI(new Func<UIElement>(() => new View.AdBlock { DataContext = this }));
-            NavItemVm.AddonPadlockTooltip = L._i("Available as an in-app {0} purchase", new Func<LArgsInfo>(() => L.args(Branding.Desktop.Config.Instance.BrandDisplayName)));
+            NavItemVm.View = new LazyUI(() => new View.AdBlock { DataContext = this });
+            NavItemVm.AddonPadlockTooltip = L._i("Available as an in-app {0} purchase", () => L.args(Branding.Desktop.Config.Instance.BrandDisplayName));
 
             // Sets the padlock from the current account before any account update arrives.
             UpdatePadlockState();

@@ -92,11 +92,11 @@ namespace GUI.Win.ViewModel
 
                 // Starts on every change of ScanComplete. 1000 * 60 ms is one minute, after which
                 // CloseCommand runs.
-                AsyncHelper.BeginExecute(new Utilizr.Async.Action(() =>
+                AsyncHelper.BeginExecute(() =>
                 {
                     Sleeper.Sleep(1000 * 60);
                     CloseCommand.Execute(null);
-                }));
+                });
             }
         }
 

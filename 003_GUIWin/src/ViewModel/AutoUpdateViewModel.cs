@@ -218,7 +218,7 @@ namespace GUI.Win.ViewModel
             Log.Info(LogCat, $"Update failed [is user action: {isUserAction}]. {errorMessage}");
             // The service's error text goes on a new line under the translated heading. It is
             // inserted as is and not translated.
-            var error = L._("Update failed{0}{1}", global::System.Environment.NewLine, errorMessage);
+            var error = L._("Update failed{0}{1}", Environment.NewLine, errorMessage);
             var buttonText = L._("Close");
             HandleFailure(error, buttonText);
         }

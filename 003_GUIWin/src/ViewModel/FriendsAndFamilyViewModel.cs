@@ -71,7 +71,7 @@ namespace GUI.Win.ViewModel
             Text3 = L._i(ProductHomeStrings.FriendsAndFamilyText3, () => L.args(Text.BrandDisplayNameEdition.Translation));
 
             ButtonCommand = new RelayCommand(GoToWebsite);
-            ((Loadable<Account>)Loadable<Account>.Instance).Saved += (s, e) => UpdateHiddenState();
+            Loadable<Account>.Instance.Saved += (s, e) => UpdateHiddenState();
             // IsPaid is computed with no setter, so its change must be raised here for bindings to
             // update.
             SSApp.AppState.AccountTypeChanged += (s, e) =>

@@ -223,9 +223,9 @@ namespace GUI.Win.ViewModel
         {
             // Progress events from the service go through the limiter instead of setting
             // ProgressPercentage on every callback.
-            _progressLimiter.ExecuteActionDrop(new Utilizr.Async.Action(() => {
+            _progressLimiter.ExecuteActionDrop(() => {
                 ProgressPercentage = e.Progress;
-            }));
+            });
         }
         
         public void ReloadQuarantineItems(bool onlyReloadIfViewingNow = false)
@@ -311,7 +311,7 @@ namespace GUI.Win.ViewModel
 
             // Sorting only affects what the dialog shows. toRestore keeps its original order.
             _guiConfirm.Value.ConfirmItems = toRestore.Select(p => p.OriginalPath).OrderBy(p => p).ToList();
-            CurrentLightBox = new LightBoxInfo((UIElement)_guiConfirm.Value);
+            CurrentLightBox = new LightBoxInfo(_guiConfirm.Value);
         }
         
         /// <summary>
@@ -370,7 +370,7 @@ namespace GUI.Win.ViewModel
             _guiConfirm.Value.ConfirmCommand     = new RelayCommand(o => { CloseCurrentLightBox(); Delete(toDelete); });
             
             _guiConfirm.Value.ConfirmItems = toDelete.Select(p => p.OriginalPath).OrderBy(p => p).ToList();
-            CurrentLightBox = new LightBoxInfo((UIElement)_guiConfirm.Value);
+            CurrentLightBox = new LightBoxInfo(_guiConfirm.Value);
         }
         
         private void Delete(List<AviraLib.QuarantineItem> toDelete)
