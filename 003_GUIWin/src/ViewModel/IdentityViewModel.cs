@@ -223,8 +223,7 @@ namespace GUI.Win.ViewModel
             );
 
             // Each icon holds its own translatables, so each one is invalidated separately.
-            var icons = Icons;
-            icons?.ForEach(p => {
+            Icons?.ForEach(p => {
                 p.InvalidateLocale();
             });
         }

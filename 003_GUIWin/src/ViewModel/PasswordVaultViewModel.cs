@@ -58,7 +58,7 @@ namespace GUI.Win.ViewModel
         /// Created on first access. The constructor subscribes to app events and starts the
         /// background loops, so it must run only once.
         /// </summary>
-        public new static PasswordVaultViewModel Instance => _instance ?? (_instance = new PasswordVaultViewModel());
+        public static PasswordVaultViewModel Instance => _instance ?? (_instance = new PasswordVaultViewModel());
 
 
         private readonly LazyUI _guiMain;
@@ -186,8 +186,8 @@ namespace GUI.Win.ViewModel
 
         private PasswordVaultViewModel()
         {
-            var d = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            BaseDirectory = PathHelper.Combine(d, Config.Instance.BrandName, "Password Vault");
+            var documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+            BaseDirectory = PathHelper.Combine(documents, Config.Instance.BrandName, "Password Vault");
             SetupVm = new PasswordVaultSetupViewModel(this);
             UnlockVm = new PasswordVaultUnlockViewModel(this);
             ListVm = new PasswordVaultListViewModel(this);

@@ -10,7 +10,7 @@ namespace GUI.Win.Notifications.LightBox.App
 	public partial class CustomDuplicateScan : UserControl
 	{
 		/// <summary>
-		/// Only loads its XAML, an empty Grid, and holds no state.
+		/// Only loads its XAML and holds no state.
 		/// </summary>
 		public CustomDuplicateScan()
 		{
