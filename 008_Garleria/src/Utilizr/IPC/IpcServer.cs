@@ -14,6 +14,7 @@ namespace Utilizr.IPC
         private readonly Type _contract;
         private readonly List<IpcConnection> _connections = new List<IpcConnection>();
         private NamedPipeServerStream _listening;
+        private IAsyncResult _accepting;
         private bool _stopped;
 
         public string Address { get; }
@@ -39,7 +40,7 @@ namespace Utilizr.IPC
                     return;
 
                 var pipe = _listening = NewPipe();
-                pipe.BeginWaitForConnection(ar =>
+                var accepting = pipe.BeginWaitForConnection(ar =>
                 {
                     try
                     {
@@ -66,6 +67,8 @@ namespace Utilizr.IPC
                     }
                     Listen();
                 }, null);
+                if (!accepting.CompletedSynchronously)
+                    _accepting = accepting;
             }
         }
 
@@ -92,6 +95,7 @@ namespace Utilizr.IPC
             }
             foreach (var connection in connections)
                 connection.Dispose();
+            _accepting?.AsyncWaitHandle.WaitOne();
             Log.Info(IpcConnection.LogCat, "Stopped serving {0} at {1}", _contract.Name, Address);
         }
     }
