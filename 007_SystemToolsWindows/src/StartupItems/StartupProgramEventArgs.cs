@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Runtime.Serialization;
 using SystemToolsWindows.Certificate;
 using Utilizr.FileSystem;
@@ -202,9 +201,7 @@ namespace SystemToolsWindows.StartupItems
 		{
 			// Hashes the name as Equals compares it, without an executable extension and ignoring
 			// case; a null Name hashes the same as an empty one.
-			var name = Name ?? string.Empty;
-			var extension = ExecutableExtensionRemover.FileExtensions.FirstOrDefault(e => name.EndsWith(e, StringComparison.OrdinalIgnoreCase));
-			return StringComparer.OrdinalIgnoreCase.GetHashCode(extension == null ? name : name.Substring(0, name.Length - extension.Length));
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(ExecutableExtensionRemover.RemoveExtension(Name ?? string.Empty));
 		}
 
 		protected virtual void OnStateChanged()

@@ -51,7 +51,7 @@ namespace Utilizr.FileSystem
             return string.Equals(RemoveExtension(name1), RemoveExtension(name2), StringComparison.OrdinalIgnoreCase);
         }
 
-        private static string RemoveExtension(string name)
+        public static string RemoveExtension(string name)
         {
             if (name == null)
                 return null;
